@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using WelleNex.Common;
 namespace WelleNex.Model
 {
     public enum StoredProcedureEnum
