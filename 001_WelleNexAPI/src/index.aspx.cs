@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using PluSoft.Utils;
 using WelleNex.BLL;
 using WelleNex.BLL.SxfPay;
-using WelleNex.BLL.Util;
 using WelleNex.Model;
 
 namespace WelleNex.API

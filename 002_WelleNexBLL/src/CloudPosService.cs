@@ -6,7 +6,6 @@ using System.Web;
 using System.Configuration;
 using PluSoft.Utils;
 using PluSoft;
-using PluSoft.Model;
 using System.Text;
 using WelleNex.BLL.POSWebServiceVip;
 

@@ -11,7 +11,6 @@ using System.Web;
 using Flurl;
 using Flurl.Http;
 using Newtonsoft.Json.Linq;
-using WelleNex.Common;
 using WelleNex.Model;
 
 namespace WelleNex.BLL

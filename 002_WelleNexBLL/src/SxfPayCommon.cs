@@ -17,7 +17,7 @@ namespace WelleNex.BLL
     public class SxfPayCommon
     {
 
-        public static bool GetCreateOrderPay(int business_id, string openID, decimal amt, string ordNo, ref string msg, out Dictionary<string, object> Result, Boolean Query = true)
+        public static bool GetCreateOrderPay(int business_id, string openID, decimal amt, string ordNo, ref string msg, ref Dictionary<string, object> Result, Boolean Query = true)
         {
             Result = new Dictionary<string, object>();
             Hashtable requestData = new Hashtable();
@@ -376,7 +376,7 @@ namespace WelleNex.BLL
         }
 
         //预下单                
-        public static bool GetCreateOrderPayAppletScanPre(int shop_id, decimal total_fee, string out_trade_no, ref string msg, out Dictionary<string, object> Result)
+        public static bool GetCreateOrderPayAppletScanPre(int shop_id, decimal total_fee, string out_trade_no, ref string msg, ref Dictionary<string, object> Result)
         {
 
             var dt = DBHelper.Select(@"select  * from t_ShouKuanElfin where FCorpID=@shopID", new List<SqlParameter>() { new SqlParameter("@shopID", shop_id) }.ToArray(), DBHelper.ConnMaster);

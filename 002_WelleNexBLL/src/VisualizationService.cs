@@ -1,6 +1,3 @@
-using Model;
-using PluSoft.Data;
-using PluSoft.Enums;
 using System;
 using System.Collections;
 using System.Linq;
@@ -30,7 +27,7 @@ namespace WelleNex.BLL
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
                 sp.Add("@mPageSize", System.Data.SqlDbType.Int, (int)4, (int)ipageSize);
                 sp.Add("@mPageIndex", System.Data.SqlDbType.Int, (int)4, (int)ipageIndex);
-                ArrayList alParas = sp.Get_List();
+                var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
 
@@ -62,7 +59,7 @@ namespace WelleNex.BLL
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
                 sp.Add("@mPageSize", System.Data.SqlDbType.Int, (int)4, (int)ipageSize);
                 sp.Add("@mPageIndex", System.Data.SqlDbType.Int, (int)4, (int)ipageIndex);
-                ArrayList alParas = sp.Get_List();
+                var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
 
@@ -91,7 +88,7 @@ namespace WelleNex.BLL
                 string sql = "exec pr_Vis_GetDataByMonth @mCorpID";
                 SqlParameterList sp = new SqlParameterList();
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
-                ArrayList alParas = sp.Get_List();
+                var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
 
@@ -119,7 +116,7 @@ namespace WelleNex.BLL
                 string sql = "exec pr_Vis_GetStockAnalysis @mCorpID";
                 SqlParameterList sp = new SqlParameterList();
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
-                ArrayList alParas = sp.Get_List();
+                var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
 
@@ -146,7 +143,7 @@ namespace WelleNex.BLL
                 string sql = "exec pr_Vis_GetMapByStock @mCorpID";
                 SqlParameterList sp = new SqlParameterList();
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
-                ArrayList alParas = sp.Get_List();
+                var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
 

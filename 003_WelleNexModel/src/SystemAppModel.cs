@@ -55,5 +55,10 @@ namespace WelleNex.Model
         /// 微信用户ID
         /// </summary>
         public long FWeixinID { get; set; }
+
+        /// <summary>
+        /// 会员ID
+        /// </summary>
+        public long FMemberID { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace WelleNex.Model
     /// <summary>
     /// 系统信息
     /// </summary>
-    public class WxSystemInfo
+    public static class WxSystemInfo
     {
         /// <summary>
         /// 获取集群服务器IP
@@ -123,7 +123,7 @@ namespace WelleNex.Model
             }
         }
 
-        public static int GetSystemAppID(string dSystemAppJson, WxSystemAppID idType)
+        public static int GetSystemAppID(this string dSystemAppJson, WxSystemAppID idType)
         {
             try
             {
