@@ -1,0 +1,88 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WelleNex.Tests.Api;
+
+namespace WelleNex.Tests
+{
+    /// <summary>The shop ordering mini-program (Business and Shop controllers).</summary>
+    public class ShopTests
+    {
+        [Fact]
+        public void CategoriesComeAsATwoLevelTreeOnBothControllers()
+        {
+            Sql(@"insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FIcon,FDeleted) values
+                (3101,301,0,N'饮料','d.png',1),(3102,301,3101,N'可乐','c.png',1),(3103,301,0,N'零食','',1),
+                (3104,301,0,N'停用',null,0),(3105,302,0,N'别家',null,1),(3106,300,0,N'平台',null,1)");
+            string token = ShopToken(301, 1, parentId: 300);
+            foreach (var controller in new[] { "Business", "Shop" })
+            {
+                var result = Call(controller + "/GetGoodClassList", token);
+                Assert.Equal(1, (int)result["Status"]);
+                var roots = (JArray)result["Data"];
+                Assert.Equal(new long[] { 3101, 3103, 3106 }, roots.Select(r => (long)r["FItemID"]).OrderBy(x => x));
+                var drinks = roots.First(r => (long)r["FItemID"] == 3101);
+                Assert.Equal("饮料", (string)drinks["FName"]);
+                Assert.Equal(new long[] { 3102 }, ((JArray)drinks["children"]).Select(c => (long)c["FItemID"]));
+                Assert.Empty((JArray)roots.First(r => (long)r["FItemID"] == 3103)["children"]);
+            }
+            // A corp without categories gets no tree at all.
+            var empty = Call("Business/GetGoodClassList", ShopToken(303, 1));
+            Assert.Equal(JTokenType.Null, empty["Data"].Type);
+        }
+
+        [Fact]
+        public void CartQuantitiesAreSetReadAndRemoved()
+        {
+            Sql(@"insert into t_Goods(FItemID,FCorpID,FName,FCode,FSpec,FUnitName,FSelPrice) values (3201,301,N'可乐','6901','500ml',N'瓶',3.5),(3202,301,N'雪碧','6902','500ml',N'瓶',3);
+                insert into t_GoodsDetail(FItemID,FGoodImg) values (3201,'/img/3201.png'),(3202,'/img/3202.png')");
+            string token = ShopToken(301, 32);
+            Call("Business/SetShoppingCart", token, Form("goods_id", "3201", "qty", "2"));
+            Call("Shop/SetShoppingCart", token, Form("goods_id", "3202", "qty", "1"));
+            Call("Business/SetShoppingCart", token, Form("goods_id", "3201", "qty", "5"));
+            var cart = (JArray)Call("Shop/GetShoppingCart", token)["Data"];
+            var cola = cart.Single(l => (long)l["FItemID"] == 3201);
+            Assert.Equal(5m, (decimal)cola["FQty"]);
+            Assert.Equal(3.5m, (decimal)cola["FPrice"]);
+            Assert.Equal("/img/3201.png", (string)cola["FGoodImg"]);
+            Assert.Equal(2, cart.Count);
+
+            // Quantity 0 removes the line.
+            Call("Business/SetShoppingCart", token, Form("goods_id", "3202", "qty", "0"));
+            Assert.Single((JArray)Call("Business/GetShoppingCart", token)["Data"]);
+
+            var deleted = Call("Business/DelShoppingCart", token, body: "[{\"FGoodsID\":3201}]");
+            Assert.Equal(1, (int)deleted["Status"]);
+            Assert.Empty((JArray)Call("Business/GetShoppingCart", token)["Data"]);
+        }
+
+        [Fact]
+        public void AFailedCartDeleteIsRolledBack()
+        {
+            string token = ShopToken(301, 33);
+            Call("Shop/SetShoppingCart", token, Form("goods_id", "3301", "qty", "1"));
+            var failed = Call("Shop/DelShoppingCart", token, body: "[{\"FGoodsID\":3301},{\"FGoodsID\":\"not-a-goods-id\"}]");
+            Assert.Equal(0, (int)failed["Status"]);
+            Assert.Equal(1L, System.Convert.ToInt64(Scalar("select count(*) from t_UserShopping where FUserID = 33 and FGoodsID = 3301")));
+        }
+
+        [Fact]
+        public void SystemTextIsReadByType()
+        {
+            Sql("delete from t_SystemInfo; insert into t_SystemInfo(privacy,about_us,contact) values (N'隐私条款',N'关于我们',N'电话 123')");
+            string token = ShopToken(301, 1);
+            var expected = new[] { ("1", "privacy", "隐私条款"), ("2", "about_us", "关于我们"), ("3", "contact", "电话 123") };
+            foreach (var controller in new[] { "Business", "Shop" })
+                foreach (var (type, field, text) in expected)
+                {
+                    var result = Call(controller + "/GetSystemInfo", token, Form("type", type));
+                    Assert.Equal(1, (int)result["Status"]);
+                    Assert.Equal(text, (string)result["Data"][field]);
+                }
+            var unknown = Call("Business/GetSystemInfo", token, Form("type", "4"));
+            Assert.Equal(0, (int)unknown["Status"]);
+            Assert.Equal("保存失败", (string)unknown["Message"]);
+            Assert.Equal(JTokenType.Null, unknown["Data"].Type);
+        }
+    }
+}
