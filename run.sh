@@ -46,6 +46,10 @@ start() {
   dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --data "$RUN/sqldata" --scripts "$ROOT/database" > "$RUN/log/sqlserver.log" 2>&1 &
   echo $! > "$RUN/sqlserver.pid"
   wait_for "$RUN/log/sqlserver.log" listening
+  # service stand-in (WeChat, WeiDian, SxfPay, ERP, barcode) on 127.0.0.1:8091 (Web.config's service URLs)
+  mono stubs/Services/bin/Debug/net48/Services.exe --port 8091 --data "$RUN/services" > "$RUN/log/services.log" 2>&1 &
+  echo $! > "$RUN/services.pid"
+  wait_for "$RUN/log/services.log" listening
   user="User www-data"; group="Group www-data"; [ "$(id -u)" = 0 ] || { user=""; group=""; }
   sed -e "s|@RUN@|$RUN|g" -e "s|@PORT@|$PORT|g" -e "s|@MONO_PORT@|$MONO_PORT|g" -e "s|@WEBROOT@|$WEBROOT|g" -e "s|@USER@|$user|g" -e "s|@GROUP@|$group|g" \
     apache.conf.in > "$RUN/apache.conf"

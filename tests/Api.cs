@@ -46,13 +46,17 @@ namespace WelleNex.Tests
         {
             var request = new HttpRequestMessage(HttpMethod.Post, route);
             if (token != null) request.Headers.Add("shop_appid", token);
-            if (body != null) request.Content = new StringContent(body);
+            if (body != null) request.Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
             else if (form != null) request.Content = new FormUrlEncodedContent(form);
             var response = Client.SendAsync(request).Result;
             string text = response.Content.ReadAsStringAsync().Result;
             if (!response.IsSuccessStatusCode) throw new Exception(route + ": " + (int)response.StatusCode + " " + text);
             return JObject.Parse(text);
         }
+
+        /// <summary>The service stand-in: a code as wx.login or a WeiDian authorisation gives it.</summary>
+        public static string StubCode(string path) =>
+            (string)JObject.Parse(Client.GetStringAsync("http://127.0.0.1:8091/" + path).Result)["code"];
 
         public static Dictionary<string, string> Form(params string[] pairs)
         {

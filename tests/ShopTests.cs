@@ -84,5 +84,21 @@ namespace WelleNex.Tests
             Assert.Equal("保存失败", (string)unknown["Message"]);
             Assert.Equal(JTokenType.Null, unknown["Data"].Type);
         }
+
+        [Fact]
+        public void AnOrderFromTheCartIsPostedToTheErp()
+        {
+            string token = ShopToken(301, 34, stockId: 3010);
+            var order = Call("Business/AddOrderPay", token, body: "{\"FPayType\":1,\"FAmount\":7,\"FRemark\":\"下午送\",\"detail\":[{\"FItemID\":3201,\"FQty\":2,\"FPrice\":3.5}]}");
+            Assert.Equal(1, (int)order["Status"]);
+            long id = (long)order["Data"]["id"];
+            Assert.Equal("下午送", (string)Scalar($"select FRemark from y_Pra_Master where KInterID = {id} and FCorpID = 301 and FRStockID = 3010 and FDataType = 10"));
+            Assert.Equal(7m, System.Convert.ToDecimal(Scalar($"select sum(mFAmount) from y_Pra_Detail where mFInterID = {id} and mFGoodID = 3201")));
+
+            // The ERP refuses a bill without lines, and its reason is the answer.
+            var empty = Call("Shop/AddOrderPay", token, body: "{\"FPayType\":1,\"FAmount\":0,\"FRemark\":\"\",\"detail\":[]}");
+            Assert.Equal(0, (int)empty["Status"]);
+            Assert.Equal("单据明细不能为空", (string)empty["Message"]);
+        }
     }
 }

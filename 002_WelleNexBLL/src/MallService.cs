@@ -109,7 +109,7 @@ namespace WelleNex.BLL
                     string m_access_token = m_access_resp?["access_token"] as string;
 
                     // URL地址
-                    var url = $"https://api.weixin.qq.com/wxa/business/getuserphonenumber?access_token=" + m_access_token;
+                    var url = (System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + "/wxa/business/getuserphonenumber?access_token=" + m_access_token;
 
 
                     var jsonData = new { code = m_code };
@@ -838,7 +838,7 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
                 SystemInfo.writeServiceLog("getwxacodeunlimit", "B", "1009", "1", DBHelper.ConnMaster);
                 SystemInfo.writeServiceLog("getwxacodeunlimit", "B", "1009", "1", DBHelper.ConnMaster);
 
-                string url = $"https://api.weixin.qq.com/wxa/getwxacodeunlimit?access_token=" + m_access_token;
+                string url = (System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + "/wxa/getwxacodeunlimit?access_token=" + m_access_token;
                 // json数据
                 string dataJson = "{";
                 dataJson += string.Format("\"scene\":\"{0}\",",scene);
@@ -894,7 +894,7 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
             {
                 try
                 {
-                    string url = $"https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={appId}&secret={secret}";
+                    string url = (System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + $"/cgi-bin/token?grant_type=client_credential&appid={appId}&secret={secret}";
                     HttpResponseMessage response = await httpClient.GetAsync(url);
                     response.EnsureSuccessStatusCode();
 

@@ -2204,7 +2204,7 @@ namespace WelleNex.BLL
         {
             try
             {
-                string url = "http://barcode.example/Home/GetSysGoodByCode";
+                string url = (System.Configuration.ConfigurationManager.AppSettings["BarcodeUrl"] ?? "http://barcode.example") + "/Home/GetSysGoodByCode";
                 string postData = @"mSystemAppID={0}&mCode={1}";
                 postData = string.Format(postData, shop_appid, mCode);
                 string result = MniMngService.HttpPostData(url, postData);

@@ -46,7 +46,7 @@ namespace WelleNex.BLL
             string requestMessage = getRequestPara(requestData);
             try
             {
-                string urlString = "https://openapi.tianquetech.com/order/refund";
+                string urlString = (System.Configuration.ConfigurationManager.AppSettings["SxfApiUrl"] ?? "https://openapi.tianquetech.com") + "/order/refund";
                 string response = WelleNex.BLL.SxfPay.RequestClient.Post(urlString, requestMessage);
                 IDictionary<string, object> responses = null;
                 try
@@ -112,7 +112,7 @@ namespace WelleNex.BLL
             {
                 while (true)
                 {
-                    response = WelleNex.BLL.SxfPay.RequestClient.Post("https://openapi.tianquetech.com/query/refundQuery", requestMessage);
+                    response = WelleNex.BLL.SxfPay.RequestClient.Post((System.Configuration.ConfigurationManager.AppSettings["SxfApiUrl"] ?? "https://openapi.tianquetech.com") + "/query/refundQuery", requestMessage);
                     IDictionary<string, object> responses = null;
                     responses = JsonConvert.DeserializeObject<Dictionary<string, object>>(response);
                     if (responses["code"].ToString() == "0000")

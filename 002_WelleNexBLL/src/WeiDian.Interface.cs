@@ -17,7 +17,7 @@ namespace WelleNex.BLL
         public static string GenWeiDianAuthUrl()
         {
             string state = "333";
-            string url = "https://oauth.open.weidian.com/oauth2/authorize?appkey=" + APPKEY + "&redirect_uri=" + REDIRECT_URI + "&response_type=code&state=" + state + "";
+            string url = (System.Configuration.ConfigurationManager.AppSettings["WeiDianOAuthUrl"] ?? "https://oauth.open.weidian.com") + "/oauth2/authorize?appkey=" + APPKEY + "&redirect_uri=" + REDIRECT_URI + "&response_type=code&state=" + state + "";
 
             return url;
         }
@@ -25,7 +25,7 @@ namespace WelleNex.BLL
         //https://oauth.open.weidian.com/oauth2/access_token?appkey=请求方appkey&secret=请求方secret&code=微店返回code&grant_type=authorization_code
         public static async Task<WeiDianAccessTokenResp> GetWeiDianAccessToken(string code)
         {
-            string url = "https://oauth.open.weidian.com/oauth2/access_token?appkey=" + APPKEY + "&secret=" + Secret + "&code=" + code + "&grant_type=authorization_code";
+            string url = (System.Configuration.ConfigurationManager.AppSettings["WeiDianOAuthUrl"] ?? "https://oauth.open.weidian.com") + "/oauth2/access_token?appkey=" + APPKEY + "&secret=" + Secret + "&code=" + code + "&grant_type=authorization_code";
             WeiDianAccessTokenResp res = null;
             using (var httpClient = new HttpClient())
             {
@@ -52,7 +52,7 @@ namespace WelleNex.BLL
         //https://oauth.open.weidian.com/oauth2/refresh_token?appkey=请求方appkey&secret=请求方secret&grant_type=refresh_token&refresh_token=access_token
         public static async Task<WeiDianAccessTokenResp> RefreshWeiDianTokenAsync(string refresh_token)
         {
-            string url = "https://oauth.open.weidian.com/oauth2/refresh_token?appkey=" + APPKEY + "&secret=" + Secret + "&grant_type=refresh_token&refresh_token=" + refresh_token;
+            string url = (System.Configuration.ConfigurationManager.AppSettings["WeiDianOAuthUrl"] ?? "https://oauth.open.weidian.com") + "/oauth2/refresh_token?appkey=" + APPKEY + "&secret=" + Secret + "&grant_type=refresh_token&refresh_token=" + refresh_token;
             WeiDianAccessTokenResp res = null;
             using (var httpClient = new HttpClient())
             {

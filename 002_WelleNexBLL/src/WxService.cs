@@ -17,7 +17,7 @@ namespace WelleNex.BLL
             dataRequest.SetValue("js_code", code);
             dataRequest.SetValue("grant_type", "authorization_code");
 
-            string url = "https://api.weixin.qq.com/sns/jscode2session?" + dataRequest.ToUrl();
+            string url = (System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + "/sns/jscode2session?" + dataRequest.ToUrl();
 
             string response = HttpService.Get(url);
             var res = Newtonsoft.Json.Linq.JObject.Parse(response);

@@ -40,7 +40,7 @@ namespace WelleNex.BLL.WxThirdParty
                 component_appid	服务方的appid
              */
             //该api用于获取预授权码。预授权码用于公众号或小程序授权时的第三方平台方安全验证。
-            var res = await $"https://api.weixin.qq.com/cgi-bin/component/api_create_preauthcode?component_access_token={component_access_token}"
+            var res = await ((System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + $"/cgi-bin/component/api_create_preauthcode?component_access_token={component_access_token}")
              .PostJsonAsync(new
              {
                  component_appid,
@@ -55,7 +55,7 @@ namespace WelleNex.BLL.WxThirdParty
             public static async Task<Dictionary<string, dynamic>> GetComponentToken(string component_appid, string component_appsecret, string component_verify_ticket)
         {
             //该API用于获取第三方平台的component_access_token
-            var res = await "https://api.weixin.qq.com/cgi-bin/component/api_component_token"
+            var res = await ((System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + "/cgi-bin/component/api_component_token")
                 .PostJsonAsync(new
                 {
                     component_appid,
