@@ -55,8 +55,8 @@ start() {
     apache.conf.in > "$RUN/apache.conf"
   mod-mono-server4 --address 127.0.0.1 --port $MONO_PORT --applications /:"$WEBROOT" --nonstop > "$RUN/log/mono.log" 2>&1 &
   echo $! > "$RUN/mono.pid"
-  apache2 -f "$RUN/apache.conf" -DFOREGROUND > "$RUN/log/apache.out" 2>&1 &
-  echo $! > "$RUN/apache.pid"
+  # Apache runs as a daemon in its own session (it signals its whole process group when it stops) and writes run/apache.pid
+  apache2 -f "$RUN/apache.conf" > "$RUN/log/apache.out" 2>&1
   for i in $(seq 1 120); do
     code=$(curl -s -o /dev/null -w '%{http_code}' -m 60 "http://127.0.0.1:$PORT/" || true)
     case "$code" in ""|000|502|503) sleep 1 ;; *) break ;; esac
