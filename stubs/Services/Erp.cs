@@ -69,6 +69,13 @@ namespace ServicesStandIn
                     object data = JSON.Decode(r["json"] ?? r["mjson"]);
                     var rows = data as ArrayList ?? new ArrayList { data };
                     var ids = new ArrayList();
+                    if (table == "t_UserPower")
+                    {
+                        // One set of rights for each of the users listed with it.
+                        foreach (Hashtable user in (ArrayList)((Hashtable)data)["users"])
+                            ids.Add(Save(table, new Hashtable((Hashtable)data) { ["FUserID"] = user["FItemID"] }, conn, corp, "FUserID"));
+                        return Answer(1, "保存成功", ids);
+                    }
                     foreach (Hashtable row in rows) ids.Add(Save(table, row, conn, corp));
                     return Answer(1, "保存成功", ids.Count == 1 ? ids[0] : ids);
                 }
