@@ -100,5 +100,57 @@ namespace WelleNex.Tests
             Assert.Equal(0, (int)empty["Status"]);
             Assert.Equal("单据明细不能为空", (string)empty["Message"]);
         }
+
+        [Fact]
+        public void GoodsArePagedAndFilteredByClassAndName()
+        {
+            Sql(@"insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FDeleted) values (3501,351,0,N'饮料',1),(3502,351,3501,N'汽水',1);
+                insert into t_Goods(FItemID,FCorpID,FClassID,FCode,FName,FSelPrice,FDeleted) values
+                    (3511,351,3501,'6935001',N'果汁',5,1),(3512,351,3502,'6935002',N'可乐',3,1),(3513,351,3599,'6935003',N'矿泉水',2,1),
+                    (3514,3500,3599,'6935004',N'平台茶',4,1),(3515,351,3501,'6935005',N'停售',1,0),(3516,352,3501,'6935006',N'别家',1,1)");
+            string token = ShopToken(351, 35, parentId: 3500);
+            var page = Call("Business/GetGoodsList", token, Form("page_index", "2", "page_size", "3"));
+            Assert.Equal(2, (int)page["Page_Count"]);
+            Assert.Equal(new long[] { 3514 }, ((JArray)page["Data"]).Select(g => (long)g["FItemID"]));
+            Assert.Equal(4, (int)page["Data"][0]["FRowCount"]);
+
+            var drinks = (JArray)Call("Shop/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "class_id", "3501"))["Data"];
+            Assert.Equal(new long[] { 3511, 3512 }, drinks.Select(g => (long)g["FItemID"]));
+            var water = (JArray)Call("Shop/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "name", "矿泉"))["Data"];
+            Assert.Equal("6935003", (string)water.Single()["FCode"]);
+        }
+
+        [Fact]
+        public void AGoodsItemAndTheShopAreShown()
+        {
+            Sql(@"insert into t_Goods(FItemID,FCorpID,FName,FSelPrice,FDeleted) values (3601,361,N'蛋糕',28,1);
+                insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (3601,'/img/3601.png','/img/a.png$$/img/b.png');
+                insert into t_Corpration(FItemID,FStockID,FName,FManager,FAddress,FEndTime) values (361,3610,N'二号店',N'李',N'中山路2号','2099-01-01')");
+            string token = ShopToken(361, 36, stockId: 3610);
+            var goods = Call("Business/GetGoodsDetail", token, Form("goods_id", "3601"))["Data"];
+            Assert.Equal(28m, (decimal)goods["FPrice"]);
+            Assert.Equal(new[] { "/img/a.png", "/img/b.png" }, ((JArray)goods["FProImage"]).Select(i => (string)i["FGoodImg"]));
+            var shop = Call("Shop/GetShopInfo", token)["Data"];
+            Assert.Equal("二号店", (string)shop["FName"]);
+            Assert.Equal("中山路2号", (string)shop["FAddress"]);
+        }
+
+        [Fact]
+        public void OrdersAreListedWithTheirLinesByState()
+        {
+            Sql(@"insert into t_Goods(FItemID,FCorpID,FName,FSelPrice) values (3701,371,N'面包',6); insert into t_GoodsDetail(FItemID,FGoodImg) values (3701,'/img/3701.png')");
+            string token = ShopToken(371, 37, stockId: 3710);
+            long first = (long)Call("Business/AddOrderPay", token, body: "{\"detail\":[{\"FItemID\":3701,\"FQty\":1,\"FPrice\":6}]}")["Data"]["id"];
+            long second = (long)Call("Business/AddOrderPay", token, body: "{\"detail\":[{\"FItemID\":3701,\"FQty\":3,\"FPrice\":6}]}")["Data"]["id"];
+            Sql($"update y_Pra_Master set FCheckFlag = 1 where KInterID = {second}");
+            string today = System.DateTime.Now.ToString("yyyy-MM-dd");
+            var all = Call("Shop/GetOrderList", token, Form("page_index", "1", "page_size", "10", "star_date", today, "end_date", today));
+            var orders = (JArray)all["Data"];
+            Assert.Equal(new[] { second, first }, orders.Select(o => (long)o["KInterID"]));
+            Assert.Equal(18m, (decimal)orders[0]["detail"][0]["mFAmount"]);
+            Assert.Equal("面包", (string)orders[0]["detail"][0]["FName"]);
+            var toReceive = (JArray)Call("Business/GetOrderList", token, Form("page_index", "1", "page_size", "10", "state_type", "2"))["Data"];
+            Assert.Equal(second, (long)toReceive.Single()["KInterID"]);
+        }
     }
 }
