@@ -31,6 +31,9 @@ namespace ServicesStandIn
             ["/Member/RemoveRank"] = "t_MemberRank", ["/Goods/RemoveGoodRows"] = "t_Goods", ["/Member/removeInfo"] = "t_Member",
             ["/Employee/RemoveInfo"] = "t_Employee", ["/User/RemoveUserInfo"] = "t_User", ["/Member/RemoveTimeRows"] = "t_MemberTime",
         };
+        /// <summary>Tables whose rows go on in a second table under the same FItemID, and names the ERP gives a column.</summary>
+        static readonly Dictionary<string, string> Details = new Dictionary<string, string> { ["t_Member"] = "t_MemberDetail", ["t_Goods"] = "t_GoodsDetail" };
+        static readonly Dictionary<string, string> Renames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["FMembersClassID"] = "FClassID" };
         /// <summary>Bill paths with their master and detail tables and bill number prefix.</summary>
         static readonly Dictionary<string, (string master, string detail, string prefix)> Bills = new Dictionary<string, (string, string, string)>(StringComparer.OrdinalIgnoreCase)
         {
@@ -109,8 +112,9 @@ namespace ServicesStandIn
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (DictionaryEntry e in row)
             {
-                string name = (string)e.Key;
-                if (cols.Contains(name) && !(e.Value is ArrayList) && !(e.Value is Hashtable)) values[name] = e.Value ?? DBNull.Value;
+                string name = Renames.TryGetValue((string)e.Key, out var renamed) ? renamed : (string)e.Key;
+                object value = e.Value is string text && (text == "true" || text == "false") ? (object)(text == "true" ? 1 : 0) : e.Value;
+                if (cols.Contains(name) && !(value is ArrayList) && !(value is Hashtable)) values[name] = value ?? DBNull.Value;
             }
             if (cols.Contains("FCorpID") && corp > 0) values["FCorpID"] = corp;
             long id = CommonFun.ConvertToBigInt(row[key]);
@@ -129,6 +133,7 @@ namespace ServicesStandIn
                 values["__key"] = id;
                 DBHelper.ExeSQL($"UPDATE {table} SET {string.Join(",", values.Keys.Where(k => k != "__key").Select(k => k + " = @" + k))} WHERE {key} = @__key", Parameters(values), conn);
             }
+            if (Details.TryGetValue(table, out var detail)) Save(detail, new Hashtable(row) { [key] = id }, conn, 0, key);
             return id;
         }
 

@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using WelleNex.BLL;
+using Xunit;
+using static WelleNex.Tests.Api;
+
+namespace WelleNex.Tests
+{
+    /// <summary>The shop manager's mini-program (MiniManage controller).</summary>
+    public class ManageTests
+    {
+        static readonly string Owner;
+
+        static ManageTests()
+        {
+            Sql($@"insert into t_MiniSetting values ('wxmanage','secret2');
+                insert into t_Corpration(FItemID,FParentID,FStockID,FName,FManager,FAddress,FEndTime) values
+                    (701,0,7010,N'总店',N'张',N'一路1号','2099-01-01'),(702,701,7020,N'分店',N'赵',N'二路2号','2099-01-01'),(703,0,7030,N'别家',N'钱',N'三路3号','2099-01-01');
+                insert into t_Stock(FItemID,FCorpID,FName) values (7010,701,N'总店'),(7020,702,N'分店');
+                insert into t_User(FItemID,FCorpID,FNumber,FName,FPassword) values (71,701,'owner',N'店主','{Security.Encrypt("pw")}'),(72,702,'clerk',N'店员','{Security.Encrypt("pw")}')");
+            var login = Call("MiniManage/OnUserLogin", null, Form("usercode", "owner", "password", "pw", "appid", "wxmanage",
+                "code", StubCode("stub/wx/code?appid=wxmanage&user=owner-phone")));
+            Owner = (string)login["Data"][0]["shop_appid"];
+        }
+
+        [Fact]
+        public void TheOwnerSeesTheirShopsEachWithItsOwnToken()
+        {
+            var shops = (JArray)Call("MiniManage/GetShopList", Owner, Form("page_index", "1", "page_size", "10"))["Data"];
+            Assert.Equal(new long[] { 701, 702 }, shops.Select(s => (long)s["FItemID"]));
+            string branch = (string)shops[1]["shop_appid"];
+            Assert.Equal(702, SystemInfo.GetSystemAppID(branch, SystemAppID.CorpID));
+            Assert.Equal(72, SystemInfo.GetSystemAppID(branch, SystemAppID.UserID));
+            Assert.Equal(7020, SystemInfo.GetSystemAppID(branch, SystemAppID.StockID));
+            Assert.Equal("分店", (string)Call("MiniManage/GetShopInfo", branch)["Data"]["FName"]);
+        }
+
+        [Fact]
+        public void TheShopProfileIsSavedToTheShopAndItsStock()
+        {
+            var saved = Call("MiniManage/SetShopInfo", Owner, Form("FName", "总店(新)", "FManager", "孙", "FAddress", "新路8号"));
+            Assert.Equal(1, (int)saved["Status"]);
+            var info = Call("MiniManage/GetShopInfo", Owner)["Data"];
+            Assert.Equal("孙", (string)info["FManager"]);
+            Assert.Equal("总店(新)", (string)Scalar("select FName from t_Stock where FItemID = 7010"));
+        }
+
+        [Fact]
+        public void AMemberIsSavedThroughTheErpThenListedAndShown()
+        {
+            var saved = Call("MiniManage/SetMemberInfo", Owner, Form("FItemID", "0", "FNumber", "M001", "FName", "会员甲", "FPhone", "13900000071",
+                "FDiscount", "0.9", "FBirthday", "1990-05-06", "FSheFlag", "true", "FSheAmount", "100", "FSex", "1"));
+            Assert.Equal(1, (int)saved["Status"]);
+            long id = (long)saved["Data"]["id"];
+
+            var list = Call("MiniManage/GetMemberList", Owner, Form("name", "甲", "page_index", "1", "page_size", "10"));
+            Assert.Equal(id, (long)((JArray)list["Data"]).Single()["FItemID"]);
+            Assert.Equal(1, (int)list["Page_Count"]);
+
+            var member = Call("MiniManage/GetMemberInfo", Owner, Form("item_id", id.ToString()))["Data"];
+            Assert.Equal("13900000071", (string)member["FPhone"]);
+            Assert.Equal(0.9m, (decimal)member["FDiscount"]);
+            Assert.True((bool)member["FSheFlag"]);
+            Assert.Equal(new DateTime(1990, 5, 6), (DateTime)member["FBirthday"]);
+        }
+
+        [Fact]
+        public void SystemTextIsReadForTheManager()
+        {
+            Sql("delete from t_SystemInfo; insert into t_SystemInfo(privacy,about_us,contact) values (N'隐私',N'关于',N'联系')");
+            Assert.Equal("联系", (string)Call("MiniManage/GetSystemInfo", Owner, Form("type", "3"))["Data"]["contact"]);
+        }
+    }
+}
