@@ -40,7 +40,7 @@ wait_for() {  # wait_for <log file> <text>: until the stand-in says it listens
 
 start() {
   stop
-  mkdir -p "$RUN/tmp" "$RUN/log"
+  mkdir -p "$RUN/tmp" "$RUN/log" "$WEBROOT/Upload/proImage"
   # SQL Server stand-in on 127.0.0.1:14330 (Web.config's connection strings), on a new store
   rm -rf "$RUN/sqldata"
   dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --data "$RUN/sqldata" --scripts "$ROOT/database" > "$RUN/log/sqlserver.log" 2>&1 &

@@ -47,3 +47,51 @@ BEGIN
     WHERE m.FCorpID = @FCorpID AND m.FItemID = @FItemID
 END
 GO
+
+-- A corp's goods by number or barcode (@mNumber) or name (@mName), and class; paged, 0-based.
+CREATE PROCEDURE pr_bi_GetGoodsList
+    @mPageSize INT, @mPageIndex INT, @mCorpID BIGINT, @mClassID BIGINT, @mNumber VARCHAR(100), @mType INT, @mName VARCHAR(100)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY g.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            g.FItemID, g.FNumber, g.FCode, g.FName, g.FSpec, g.FUnitName, g.FClassID, c.FName AS FClassName, g.FPurPrice, g.FPosPrice,
+            g.FSelPrice, d.FGoodImg
+        FROM t_Goods g LEFT JOIN t_GoodsDetail d ON d.FItemID = g.FItemID LEFT JOIN t_GoodsClass c ON c.FItemID = g.FClassID
+        WHERE g.FCorpID = @mCorpID AND g.FDeleted > 0 AND (@mClassID = 0 OR g.FClassID = @mClassID)
+            AND ((@mNumber = '' AND @mName = '') OR g.FNumber LIKE '%' + @mNumber + '%' OR g.FCode LIKE '%' + @mNumber + '%' OR g.FName LIKE '%' + @mName + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- One goods item of a corp, with its images ('$'-separated FProImage).
+CREATE PROCEDURE pr_bi_GetGoodsInfo
+    @FCorpID BIGINT, @FItemID BIGINT
+AS
+BEGIN
+    SELECT g.FItemID, g.FNumber, g.FCode, g.FName, g.FSpec, g.FUnitName, g.FClassID, c.FName AS FClassName, g.FPurPrice, g.FPosPrice,
+        g.FSelPrice, g.FVipPrice, g.FMallPrice, g.FRmoPrice, g.FPoint, g.FPriceType, g.FSupplyItemID AS FSupplierID, s.FName AS FSupplierName,
+        g.FHome, g.FLife, g.FWeighPlu, g.FDeleted, d.FGoodImg, d.FProImage
+    FROM t_Goods g LEFT JOIN t_GoodsDetail d ON d.FItemID = g.FItemID LEFT JOIN t_GoodsClass c ON c.FItemID = g.FClassID
+        LEFT JOIN t_Supplier s ON s.FItemID = g.FSupplyItemID
+    WHERE g.FCorpID = @FCorpID AND g.FItemID = @FItemID
+END
+GO
+
+-- A corp's suppliers by name or number; paged, 0-based.
+CREATE PROCEDURE pr_bi_GetSupplierList
+    @mPageSize INT, @mPageIndex INT, @mCorpID BIGINT, @mName VARCHAR(100)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            FItemID, FNumber, FName, FPhone, FContacts, FAddress, FRemark
+        FROM t_Supplier
+        WHERE FCorpID = @mCorpID AND FDeleted > 0 AND (@mName = '' OR FName LIKE '%' + @mName + '%' OR FNumber LIKE '%' + @mName + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using WelleNex.BLL;
 using Xunit;
@@ -70,6 +71,57 @@ namespace WelleNex.Tests
         {
             Sql("delete from t_SystemInfo; insert into t_SystemInfo(privacy,about_us,contact) values (N'隐私',N'关于',N'联系')");
             Assert.Equal("联系", (string)Call("MiniManage/GetSystemInfo", Owner, Form("type", "3"))["Data"]["contact"]);
+        }
+
+        [Fact]
+        public void AGoodsImageIsUploadedAndTheGoodsSavedListedAndShown()
+        {
+            var form = new MultipartFormDataContent();
+            form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71, 1, 2, 3 }), "file", "cake.png");
+            var request = new HttpRequestMessage(HttpMethod.Post, "MiniManage/UploadFile") { Content = form };
+            request.Headers.Add("shop_appid", Owner);
+            var upload = JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal(1, (int)upload["Status"]);
+            string url = (string)upload["Data"]["url"];
+            Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, Client.GetByteArrayAsync(url).Result);
+
+            var saved = Call("MiniManage/SetGoodsInfo", Owner, Form("FItemID", "0", "FNumber", "G001", "FCode", "6970001", "FName", "芝士蛋糕",
+                "FUnitName", "个", "FPosPrice", "25", "FSelPrice", "28", "FDeleted", "1", "FGoodsImgList", url));
+            Assert.Equal(1, (int)saved["Status"]);
+            long id = (long)saved["Data"]["id"];
+
+            var list = (JArray)Call("MiniManage/GetGoodsList", Owner, Form("name", "6970001", "page_index", "1", "page_size", "10"))["Data"];
+            Assert.Equal(id, (long)list.Single()["FItemID"]);
+            var goods = Call("MiniManage/GetGoodsInfo", Owner, Form("item_id", id.ToString()))["Data"];
+            Assert.Equal(28m, (decimal)goods["FSelPrice"]);
+            Assert.Equal(new[] { url }, ((JArray)goods["FGoodsImgList"]).Select(u => (string)u));
+        }
+
+        [Fact]
+        public void ABarcodeIsLookedUpInTheGoodsLibrary()
+        {
+            Sql("insert into t_SysGoods(FCode,FName,FSpec,FUnitName,FPrice) values ('6901234567892',N'矿泉水','550ml',N'瓶',2)");
+            var found = Call("MiniManage/GetSysGoodByCode", Owner, Form("code", "6901234567892"));
+            Assert.Equal(1, (int)found["Status"]);
+            Assert.Equal("矿泉水", (string)found["Data"]["FName"]);
+        }
+
+        [Fact]
+        public void SuppliersAreSavedListedShownAndDeleted()
+        {
+            var saved = Call("MiniManage/SetSupplier", Owner, Form("FItemID", "0", "FName", "鲜奶供应", "FPhone", "021-1234", "FContacts", "周", "FAddress", "牧场路"));
+            long id = (long)saved["Data"]["id"];
+            Assert.Equal("周", (string)Call("MiniManage/GetSupplierInfo", Owner, Form("item_id", id.ToString()))["Data"]["FContacts"]);
+            var list = Call("MiniManage/GetSupplierList", Owner, Form("name", "鲜奶", "page_index", "1", "page_size", "5"));
+            Assert.Equal(id, (long)((JArray)list["Data"]).Single()["FItemID"]);
+
+            var deleted = Call("MiniManage/DeleteInfo", Owner, Form("item_id", id.ToString(), "type", "3"));
+            Assert.Equal(1, (int)deleted["Status"]);
+            Assert.Empty((JArray)Call("MiniManage/GetSupplierList", Owner, Form("name", "鲜奶", "page_index", "1", "page_size", "5"))["Data"]);
+            // Deleting it again finds nothing to delete, and the ERP's reason is the message.
+            var again = Call("MiniManage/DeleteInfo", Owner, Form("item_id", id.ToString(), "type", "3"));
+            Assert.Equal(0, (int)again["Status"]);
+            Assert.Equal("记录不存在", (string)again["Message"]);
         }
     }
 }

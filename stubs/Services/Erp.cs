@@ -52,7 +52,7 @@ namespace ServicesStandIn
 
         public static Response Handle(Request r)
         {
-            if (r.Path.StartsWith("/files/"))
+            if (r.Path.StartsWith("/erp/files/"))
             {
                 string file = Path.Combine(Program.DataFolder, Path.GetFileName(r.Path));
                 return File.Exists(file) ? new Response { ContentType = "application/octet-stream", Body = File.ReadAllBytes(file) } : null;
@@ -79,14 +79,24 @@ namespace ServicesStandIn
                             ids.Add(Save(table, new Hashtable((Hashtable)data) { ["FUserID"] = user["FItemID"] }, conn, corp, "FUserID"));
                         return Answer(1, "保存成功", ids);
                     }
-                    foreach (Hashtable row in rows) ids.Add(Save(table, row, conn, corp));
+                    foreach (Hashtable row in rows)
+                    {
+                        if (table == "t_Goods")
+                        {
+                            // The goods images (ImagFile0..9, paths under this service) are kept '$'-separated, the first as the main one.
+                            var images = Enumerable.Range(0, 10).Select(i => CommonFun.ConvertToString(row["ImagFile" + i])).Where(i => i != "").ToList();
+                            row["FProImage"] = string.Join("$", images);
+                            row["FGoodImg"] = images.FirstOrDefault() ?? "";
+                        }
+                        ids.Add(Save(table, row, conn, corp));
+                    }
                     return Answer(1, "保存成功", ids.Count == 1 ? ids[0] : ids);
                 }
                 if (Removes.TryGetValue(path, out table))
                 {
                     long id = CommonFun.ConvertToBigInt(((Hashtable)JSON.Decode(r["json"]))["FItemID"]);
                     var cols = Columns(table, conn);
-                    string sql = cols.Contains("FDeleted") ? $"UPDATE {table} SET FDeleted = 0 WHERE FItemID = @id" : $"DELETE FROM {table} WHERE FItemID = @id";
+                    string sql = cols.Contains("FDeleted") ? $"UPDATE {table} SET FDeleted = 0 WHERE FItemID = @id AND FDeleted > 0" : $"DELETE FROM {table} WHERE FItemID = @id";
                     if (cols.Contains("FCorpID")) sql += " AND FCorpID = @corp";
                     int n = int.Parse(DBHelper.ExeSQL(sql, new[] { new SqlParameter("@id", id), new SqlParameter("@corp", corp) }, conn));
                     return n > 0 ? Answer(1, "删除成功") : Response.Json(new { status = 0, msg = "删除失败", error = "记录不存在" });
@@ -211,7 +221,7 @@ namespace ServicesStandIn
             int end = latin.IndexOf("\r\n" + boundary, start, StringComparison.Ordinal);
             string stored = Guid.NewGuid().ToString("N") + Path.GetExtension(name);
             File.WriteAllBytes(Path.Combine(Program.DataFolder, stored), r.Body.Skip(start).Take(end - start).ToArray());
-            return Response.Json(new Hashtable { ["status"] = 1, ["msg"] = "上传成功", ["url"] = "http://127.0.0.1:" + Program.Port + "/files/" + stored, ["name"] = name });
+            return Response.Json(new Hashtable { ["status"] = 1, ["msg"] = "上传成功", ["url"] = "http://127.0.0.1:" + Program.Port + "/erp/files/" + stored, ["name"] = name });
         }
 
         /// <summary>The barcode library: the goods of a barcode, from its own table t_SysGoods; {} when unknown.</summary>
