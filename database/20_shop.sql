@@ -33,7 +33,8 @@ BEGIN
 END
 GO
 
--- A base item by id and type. Type 10 is a shop (t_Corpration), found by its id or by its stock's.
+-- A base item by id and type (the numbers of v_BaseItem). Type 10 is a shop (t_Corpration), found
+-- by its id or by its stock's.
 CREATE PROCEDURE pr_bi_GetBaseItemInfo
     @FItemID BIGINT, @FItemType VARCHAR(10)
 AS
@@ -42,6 +43,16 @@ BEGIN
         SELECT c.FItemID, c.FNumber, c.FName, c.FManager, c.FAddress, c.FStockID, s.FName AS FStockName, c.FEndTime
         FROM t_Corpration c LEFT JOIN t_Stock s ON s.FItemID = c.FStockID
         WHERE c.FItemID = @FItemID OR c.FStockID = @FItemID
+    ELSE IF @FItemType = '1' SELECT * FROM t_GoodsClass WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '2' SELECT * FROM t_MemberClass WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '3' SELECT * FROM t_Supplier WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '4' SELECT * FROM t_MemberRank WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '5' SELECT * FROM t_Goods WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '6' SELECT * FROM t_Member WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '7' SELECT * FROM t_MemberTimeClass WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '8' SELECT * FROM t_Employee WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '9' SELECT FItemID, FCorpID, FNumber, FName, FTelephone, FAddress, FType, FAuthorityID, FRemark FROM t_User WHERE FItemID = @FItemID
+    ELSE IF @FItemType = '11' SELECT * FROM t_MemberTime WHERE FItemID = @FItemID
 END
 GO
 

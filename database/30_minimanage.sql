@@ -95,3 +95,43 @@ BEGIN
     ORDER BY t.FRow
 END
 GO
+
+-- Base data of every type the manager picks from, by the type numbers the code deletes them by
+-- (MiniMngCommon.GetErpController): 1 goods class, 2 member class, 3 supplier, 4 member rank,
+-- 5 goods, 6 member, 7 time-card class, 8 employee, 9 user, 10 shop, 11 time card.
+CREATE VIEW v_BaseItem AS
+    SELECT 1 AS FType, FItemID, FNumber, FName, FParentID AS FClassID, FCorpID, FDeleted FROM t_GoodsClass
+    UNION ALL SELECT 2, FItemID, FNumber, FName, FParentID, FCorpID, FDeleted FROM t_MemberClass
+    UNION ALL SELECT 3, FItemID, FNumber, FName, 0, FCorpID, FDeleted FROM t_Supplier
+    UNION ALL SELECT 4, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_MemberRank
+    UNION ALL SELECT 5, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_Goods
+    UNION ALL SELECT 6, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_Member
+    UNION ALL SELECT 7, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_MemberTimeClass
+    UNION ALL SELECT 8, FItemID, FNumber, FName, 0, FCorpID, FDeleted FROM t_Employee
+    UNION ALL SELECT 9, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_User
+    UNION ALL SELECT 10, FItemID, FNumber, FName, FParentID, CASE WHEN FParentID > 0 THEN FParentID ELSE FItemID END, 1 FROM t_Corpration
+    UNION ALL SELECT 11, FItemID, FNumber, FName, FTimeClassID, FCorpID, FDeleted FROM t_MemberTime
+GO
+
+-- A corp's base items of a type, by name or number and class (0 for all); paged, 0-based.
+CREATE PROCEDURE pr_bi_GetBaseItemList
+    @mPageSize INT, @mPageIndex INT, @mCorpID INT, @mBillType VARCHAR(10), @mName VARCHAR(100), @mClassID INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY FItemID) AS FRow, COUNT(*) OVER () AS FRowCount, FItemID, FNumber, FName, FClassID
+        FROM v_BaseItem
+        WHERE FType = CAST(@mBillType AS INT) AND FCorpID = @mCorpID AND FDeleted > 0 AND (@mClassID = 0 OR FClassID = @mClassID)
+            AND (@mName = '' OR FName LIKE '%' + @mName + '%' OR FNumber LIKE '%' + @mName + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- The pick-list of a type under a parent class (@mClassID), as pr_bi_GetBaseItemList.
+CREATE PROCEDURE pr_ic_SelectItems
+    @mPageSize INT, @mPageIndex INT, @mCorpID INT, @mBillType VARCHAR(10), @mName VARCHAR(100), @mClassID INT
+AS
+    EXEC pr_bi_GetBaseItemList @mPageSize, @mPageIndex, @mCorpID, @mBillType, @mName, @mClassID
+GO

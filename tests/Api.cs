@@ -44,7 +44,7 @@ namespace WelleNex.Tests
         /// <summary>Calls a route with the shop_appid header and form fields; the JSON envelope it answers.</summary>
         public static JObject Call(string route, string token, Dictionary<string, string> form = null, string body = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, route);
+            var request = new HttpRequestMessage(form == null && body == null ? HttpMethod.Get : HttpMethod.Post, route);
             if (token != null) request.Headers.Add("shop_appid", token);
             if (body != null) request.Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
             else if (form != null) request.Content = new FormUrlEncodedContent(form);

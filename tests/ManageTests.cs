@@ -123,5 +123,50 @@ namespace WelleNex.Tests
             Assert.Equal(0, (int)again["Status"]);
             Assert.Equal("记录不存在", (string)again["Message"]);
         }
+
+        [Fact]
+        public void BaseDataIsSavedThenListedPickedAndShown()
+        {
+            long Saved(string route, params string[] fields) => (long)Call("MiniManage/" + route, Owner, Form(fields))["Data"]["id"];
+            long memberClass = Saved("SetMemberType", "FItemID", "0", "FName", "金卡", "FDiscount", "0.8", "FTypeID", "1");
+            long goodsClass = Saved("SetGoodsType", "FItemID", "0", "FName", "烘焙", "FTypeID", "2");
+            long rank = Saved("SetMemberRank", "FItemID", "0", "FName", "钻石");
+            long timeClass = Saved("SetTimeType", "FItemID", "0", "FName", "洗车");
+            var card = Call("MiniManage/SetTimeInfo", Owner, body: "{\"FItemID\":0,\"FClassID\":" + timeClass + ",\"FNumber\":\"T01\",\"FName\":\"洗车十次卡\",\"FAmount\":200,\"FTime\":10,\"FDate1\":\"2026-01-01\",\"FDate2\":\"2026-12-31\",\"FState\":1}");
+            Assert.Equal(1, (int)card["Status"]);
+
+            foreach (var (type, id, name) in new[] { ("2", memberClass, "金卡"), ("1", goodsClass, "烘焙"), ("4", rank, "钻石"), ("7", timeClass, "洗车") })
+            {
+                var list = (JArray)Call("MiniManage/GetBaseItemList?type=" + type + "&page_index=1&page_size=10", Owner)["Data"];
+                Assert.Contains(list, r => (long)r["FItemID"] == id && (string)r["FName"] == name);
+            }
+            Assert.Equal(0.8m, (decimal)Call("MiniManage/GetBaseItemInfo", Owner, Form("item_id", memberClass.ToString(), "type", "2"))["Data"]["FDiscount"]);
+            var cards = (JArray)Call("MiniManage/SelectItems", Owner, Form("type", "11", "parent_id", timeClass.ToString(), "page_index", "1", "page_size", "10"))["Data"];
+            long cardId = (long)cards.Single()["FItemID"];
+            var shown = Call("MiniManage/GetBaseItemInfo", Owner, Form("item_id", cardId.ToString(), "type", "11"))["Data"];
+            Assert.Equal(10m, (decimal)shown["FSetQty"]);
+            Assert.Equal(7010L, (long)shown["FStockID"]);
+            // A pick-list with nothing in it gives no list.
+            Assert.Equal(JTokenType.Null, Call("MiniManage/SelectItems", Owner, Form("type", "11", "parent_id", "999", "page_index", "1", "page_size", "10"))["Data"].Type);
+        }
+
+        [Fact]
+        public void StaffAreSavedAndANewUserLogsInWithTheirRights()
+        {
+            var user = Call("MiniManage/SetUserInfo", Owner, body: "{\"FItemID\":\"\",\"FName\":\"收银员\",\"FType\":1,\"FPassword\":\"pw9\",\"FTelephone\":\"13700000079\"}");
+            Assert.Equal(1, (int)user["Status"]);
+            long userId = (long)user["Data"]["id"];
+            var login = Call("MiniManage/OnUserLogin", null, Form("usercode", "13700000079", "password", "pw9", "appid", "wxmanage",
+                "code", StubCode("stub/wx/code?appid=wxmanage&user=cashier-phone")));
+            Assert.Equal(userId, (long)login["Data"][0]["FUserID"]);
+
+            var employee = Call("MiniManage/SetEmployeeInfo", Owner, body: "{\"FItemID\":0,\"FName\":\"导购\",\"FTelephone\":\"13700000080\",\"FSalePer\":0.05,\"FUserID\":" + userId + "}");
+            long employeeId = (long)employee["Data"]["id"];
+            Assert.Equal(userId, (long)Call("MiniManage/GetBaseItemInfo", Owner, Form("item_id", employeeId.ToString(), "type", "8"))["Data"]["FUserID"]);
+
+            var rights = Call("MiniManage/SetCashierAuthority", Owner, body: "{\"FUserID\":" + userId + ",\"mClearMoney\":true,\"mReturnPrs\":false,\"mMaxPr_Agio\":0.7}");
+            Assert.Equal(1, (int)rights["Status"]);
+            Assert.Equal("true", (string)Scalar($"select mClearMoney from t_UserPower where FUserID = {userId}"));
+        }
     }
 }

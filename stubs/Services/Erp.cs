@@ -33,7 +33,10 @@ namespace ServicesStandIn
         };
         /// <summary>Tables whose rows go on in a second table under the same FItemID, and names the ERP gives a column.</summary>
         static readonly Dictionary<string, string> Details = new Dictionary<string, string> { ["t_Member"] = "t_MemberDetail", ["t_Goods"] = "t_GoodsDetail" };
-        static readonly Dictionary<string, string> Renames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["FMembersClassID"] = "FClassID" };
+        static readonly Dictionary<string, string> Renames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) 
+        {
+            ["FMembersClassID"] = "FClassID", ["FCardTypeID"] = "FCardType", ["FDate1"] = "FStartDate", ["FDate2"] = "FEndDate", ["FTime"] = "FSetQty",
+        };
         /// <summary>Bill paths with their master and detail tables and bill number prefix.</summary>
         static readonly Dictionary<string, (string master, string detail, string prefix)> Bills = new Dictionary<string, (string, string, string)>(StringComparer.OrdinalIgnoreCase)
         {
@@ -81,6 +84,12 @@ namespace ServicesStandIn
                     }
                     foreach (Hashtable row in rows)
                     {
+                        if (table == "t_User")
+                        {
+                            // Passwords are kept as the login compares them: AES-encrypted; an empty one leaves the old.
+                            string password = CommonFun.ConvertToString(row["FPassword"]);
+                            if (password == "") row.Remove("FPassword"); else row["FPassword"] = Security.Encrypt(password);
+                        }
                         if (table == "t_Goods")
                         {
                             // The goods images (ImagFile0..9, paths under this service) are kept '$'-separated, the first as the main one.
@@ -96,8 +105,8 @@ namespace ServicesStandIn
                 {
                     long id = CommonFun.ConvertToBigInt(((Hashtable)JSON.Decode(r["json"]))["FItemID"]);
                     var cols = Columns(table, conn);
-                    string sql = cols.Contains("FDeleted") ? $"UPDATE {table} SET FDeleted = 0 WHERE FItemID = @id AND FDeleted > 0" : $"DELETE FROM {table} WHERE FItemID = @id";
-                    if (cols.Contains("FCorpID")) sql += " AND FCorpID = @corp";
+                    string sql = cols.ContainsKey("FDeleted") ? $"UPDATE {table} SET FDeleted = 0 WHERE FItemID = @id AND FDeleted > 0" : $"DELETE FROM {table} WHERE FItemID = @id";
+                    if (cols.ContainsKey("FCorpID")) sql += " AND FCorpID = @corp";
                     int n = int.Parse(DBHelper.ExeSQL(sql, new[] { new SqlParameter("@id", id), new SqlParameter("@corp", corp) }, conn));
                     return n > 0 ? Answer(1, "删除成功") : Response.Json(new { status = 0, msg = "删除失败", error = "记录不存在" });
                 }
@@ -109,10 +118,11 @@ namespace ServicesStandIn
             return null;
         }
 
-        static HashSet<string> Columns(string table, string conn)
+        /// <summary>The table's columns and the types they read as.</summary>
+        static Dictionary<string, Type> Columns(string table, string conn)
         {
             var dt = DBHelper.GetDataTable("SELECT * FROM " + table + " WHERE 1 = 0", conn);
-            return new HashSet<string>(dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName), StringComparer.OrdinalIgnoreCase);
+            return dt.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => c.DataType, StringComparer.OrdinalIgnoreCase);
         }
 
         /// <summary>Inserts or updates one row by its key (FItemID, or KInterID); the columns are those the table has.</summary>
@@ -123,10 +133,10 @@ namespace ServicesStandIn
             foreach (DictionaryEntry e in row)
             {
                 string name = Renames.TryGetValue((string)e.Key, out var renamed) ? renamed : (string)e.Key;
-                object value = e.Value is string text && (text == "true" || text == "false") ? (object)(text == "true" ? 1 : 0) : e.Value;
-                if (cols.Contains(name) && !(value is ArrayList) && !(value is Hashtable)) values[name] = value ?? DBNull.Value;
+                if (!cols.TryGetValue(name, out var type) || e.Value is ArrayList || e.Value is Hashtable) continue;
+                values[name] = e.Value is string text && type != typeof(string) && (text == "true" || text == "false") ? (text == "true" ? 1 : 0) : e.Value ?? DBNull.Value;
             }
-            if (cols.Contains("FCorpID") && corp > 0) values["FCorpID"] = corp;
+            if (cols.ContainsKey("FCorpID") && corp > 0) values["FCorpID"] = corp;
             long id = CommonFun.ConvertToBigInt(row[key]);
             bool exists = id > 0 && CommonFun.ConvertToInt(DBHelper.GetDataTable($"SELECT COUNT(*) AS n FROM {table} WHERE {key} = @id",
                 new[] { new SqlParameter("@id", id) }, conn).Rows[0]["n"]) > 0;
@@ -178,9 +188,9 @@ namespace ServicesStandIn
                 foreach (DictionaryEntry e in g)
                 {
                     string name = (string)e.Key == "mFItemID" ? "mFGoodID" : (string)e.Key;
-                    if (detailCols.Contains(name) && name != "mFInterID") values[name] = e.Value ?? DBNull.Value;
+                    if (detailCols.ContainsKey(name) && name != "mFInterID") values[name] = e.Value ?? DBNull.Value;
                 }
-                if (detailCols.Contains("mFRowNo")) values["mFRowNo"] = ++rowNo;
+                if (detailCols.ContainsKey("mFRowNo")) values["mFRowNo"] = ++rowNo;
                 DBHelper.ExeSQL($"INSERT INTO {detailTable} ({string.Join(",", values.Keys)}) VALUES ({string.Join(",", values.Keys.Select(k => "@" + k))})", Parameters(values), conn);
             }
             return Response.Json(new { id, Status = "保存成功", FBillNo = row["FBillNo"] });
