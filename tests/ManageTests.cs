@@ -168,5 +168,53 @@ namespace WelleNex.Tests
             Assert.Equal(1, (int)rights["Status"]);
             Assert.Equal("true", (string)Scalar($"select mClearMoney from t_UserPower where FUserID = {userId}"));
         }
+
+        /// <summary>Pays the newest order of a type through the billing stand-in (the test's own call) and waits for the poll to settle it.</summary>
+        static string PayNewestOrder(int type)
+        {
+            string billNo = (string)Scalar($"select FBillNo from y_iPay where FCorpID = 701 and FType = {type} order by FItemID desc");
+            Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + billNo).Wait();
+            for (int i = 0; i < 60 && Convert.ToInt32(Scalar($"select FPay from y_iPay where FBillNo = '{billNo}'")) == 0; i++) System.Threading.Thread.Sleep(500);
+            return billNo;
+        }
+
+        [Fact]
+        public void APaidRenewalExtendsTheLicenceAndAnUnpaidOneNothing()
+        {
+            Sql("insert into t_ShouKuanElfin(FCorpID,FProvider,FMerchantCode) values (701,3,'MNO701')");
+            var products = (JArray)Call("MiniManage/GetRenewals", Owner)["Data"];
+            Assert.True((bool)products.Single(p => (long)p["FItemID"] == 1)["checked"]);
+            Assert.False((bool)products.Single(p => (long)p["FItemID"] == 6)["checked"]);
+
+            string order = "{\"openid\":\"o-owner\",\"total_fee\":980,\"years\":1,\"detaileds\":[{\"FItemID\":1,\"checked\":true}]}";
+            var pay = Call("MiniManage/SetRenewalsPay", Owner, body: order);
+            Assert.Equal(1, (int)pay["Status"]);
+            Assert.Equal("0000", (string)pay["Data"]["code"]);
+            string unpaid = (string)Scalar("select FBillNo from y_iPay where FCorpID = 701 and FType = 0");
+            Call("MiniManage/SetRenewalsPay", Owner, body: order);
+
+            string paid = PayNewestOrder(0);
+            Assert.Equal(new DateTime(2100, 1, 1), Convert.ToDateTime(Scalar("select FEndTime from t_Corpration where FItemID = 701")));
+            Assert.Equal(new DateTime(2100, 1, 1), Convert.ToDateTime(Scalar("select FEndDate from t_CorpProduct where FCorpID = 701 and FProductID = 1")));
+            Assert.Equal(1L, Convert.ToInt64(Scalar($"select count(*) from t_CorpProductDetail d join y_iPay p on p.FItemID = d.FPayID where p.FBillNo = '{paid}'")));
+            Assert.Equal(0, Convert.ToInt32(Scalar($"select FPay from y_iPay where FBillNo = '{unpaid}'")));
+        }
+
+        [Fact]
+        public void SmsCreditIsBoughtAndTheSignatureSet()
+        {
+            Sql("insert into t_ShouKuanElfin(FCorpID,FProvider,FMerchantCode) select 701,3,'MNO701' where not exists (select 1 from t_ShouKuanElfin where FCorpID = 701)");
+            var account = Call("MiniManage/GetSmsData", Owner)["Data"];
+            Assert.Equal(0, (int)account["FQty"]);
+            Assert.Equal(3, ((JArray)account["detail"]).Count);
+            Call("MiniManage/SetSmsSignInfo", Owner, Form("FSmsSign", "【总店】"));
+
+            var pay = Call("MiniManage/SetSmsOrderPay", Owner, body: "{\"openid\":\"o-owner\",\"total_fee\":100,\"total_qty\":1250}");
+            Assert.Equal(1, (int)pay["Status"]);
+            PayNewestOrder(2);
+            account = Call("MiniManage/GetSmsData", Owner)["Data"];
+            Assert.Equal(1250, (int)account["FQty"]);
+            Assert.Equal("【总店】", (string)account["FSmsSign"]);
+        }
     }
 }

@@ -149,6 +149,11 @@ partial class Session : IDisposable
             RunBatch(Convert.ToString(Eval(e.Dynamic, vars)), new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase), sink);
             return;
         }
+        if (e.Proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        {
+            ExecuteSql(e, vars, sink);
+            return;
+        }
         if (!store.Procs.TryGetValue(e.Proc, out var proc) || proc.IsFunction)
             throw new SqlError(2812, "Could not find stored procedure '" + e.Proc + "'.");
         var local = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
@@ -178,6 +183,32 @@ partial class Session : IDisposable
             target.Value = Coerce(target.Type, local[param].Value);
         }
         if (e.RetVar != null) Lookup(vars, e.RetVar).Value = status;
+    }
+
+    /// <summary>EXEC sp_executesql @stmt, N'@a int, @b bigint OUTPUT', @a = 1, @x OUTPUT: a batch with its own parameters.</summary>
+    void ExecuteSql(ExecNode e, Dictionary<string, Variable> vars, ResultSink sink)
+    {
+        string stmt = Convert.ToString(Eval(e.Args[0].expr, vars));
+        var local = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+        var outputs = new List<(string param, string callerVar)>();
+        var decl = e.Args.Count > 1 ? Lexer.Lex(Convert.ToString(Eval(e.Args[1].expr, vars))) : new List<Tok>();
+        var names = decl.Where(t => t.Kind == K.Var).ToList();
+        for (int i = 0; i < names.Count; i++)
+        {
+            int at = decl.IndexOf(names[i]);
+            string type = decl[at + 1].Text;
+            int a = e.Args.FindIndex(2, x => string.Equals(x.name, names[i].Text, StringComparison.OrdinalIgnoreCase));
+            if (a < 0 && i + 2 < e.Args.Count && e.Args[i + 2].name == null) a = i + 2;
+            var arg = a >= 0 ? e.Args[a] : default;
+            local[names[i].Text] = new Variable(type, a >= 0 ? Coerce(type, Eval(arg.expr, vars)) : null);
+            if (a >= 0 && arg.output && arg.expr.Count == 1 && arg.expr[0].Kind == K.Var) outputs.Add((names[i].Text, arg.expr[0].Text));
+        }
+        RunBatch(stmt, local, sink);
+        foreach (var (param, callerVar) in outputs)
+        {
+            var target = Lookup(vars, callerVar);
+            target.Value = Coerce(target.Type, local[param].Value);
+        }
     }
 
     object DefaultOf(Param prm, Dictionary<string, Variable> vars) => prm.Default == null ? null : Eval(prm.Default, vars);
@@ -310,10 +341,52 @@ partial class Session : IDisposable
             }
             rowCount = rows.Count;
             if (sink == null) return;
+            var hints = SelectTypes(toks, vars);
+            for (int i = 0; i < decls.Length && i < hints.Count; i++)
+                if (hints[i] != null && (decls[i] is "" or "INTEGER" or "REAL" or "TEXT" or "BLOB")) decls[i] = hints[i];
             for (int i = 0; i < cols.Count; i++) Typing.Settle(cols[i], decls[i], rows, i, store.ColumnTypes);
             sink.ResultSet(cols, rows);
         }
         catch (SqliteException e) { throw Translate(e); }
+    }
+
+    /// <summary>
+    /// The T-SQL types of a SELECT's items where the item says it: a variable (its declared type) or
+    /// a CAST/CONVERT; null elsewhere, and nothing for a list with '*'.
+    /// </summary>
+    static List<string> SelectTypes(List<Tok> toks, Dictionary<string, Variable> vars)
+    {
+        var types = new List<string>();
+        if (!toks[0].Is("SELECT")) return types;
+        int i = 1, depth = 0, start = 1;
+        if (i < toks.Count && toks[i].Is("DISTINCT")) start = ++i;
+        var items = new List<List<Tok>>();
+        for (; i <= toks.Count; i++)
+        {
+            var t = i < toks.Count ? toks[i] : null;
+            if (t != null && t.Kind == K.LP) depth++;
+            if (t != null && t.Kind == K.RP) depth--;
+            if (t == null || (depth == 0 && (t.Kind == K.Comma || t.Is("FROM") || t.Is("WHERE") || t.Is("ORDER") || t.Is("GROUP") || t.Is("UNION"))))
+            {
+                items.Add(toks.GetRange(start, i - start));
+                if (t == null || t.Kind != K.Comma) break;
+                start = i + 1;
+            }
+        }
+        foreach (var item in items)
+        {
+            if (item.Any(t => t.IsOp("*"))) return new List<string>();
+            string type = null;
+            if (item.Count > 0 && item[0].Kind == K.Var && (item.Count == 1 || item[1].Is("AS") || item.Count == 2) && vars != null && vars.TryGetValue(item[0].Text, out var v)) type = v.Type;
+            else if (item.Count > 3 && item[0].Is("CONVERT") && item[1].Kind == K.LP) type = item[2].Text;
+            else if (item.Count > 3 && item[0].Is("CAST") && item[1].Kind == K.LP)
+            {
+                int a = item.FindLastIndex(t => t.Is("AS") && item.IndexOf(t) < item.FindLastIndex(x => x.Kind == K.RP));
+                if (a > 0) type = item[a + 1].Text;
+            }
+            types.Add(type?.ToUpperInvariant());
+        }
+        return types;
     }
 
     void SelectAssign(List<Tok> toks, Dictionary<string, Variable> vars)
