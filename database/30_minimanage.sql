@@ -135,3 +135,28 @@ CREATE PROCEDURE pr_ic_SelectItems
 AS
     EXEC pr_bi_GetBaseItemList @mPageSize, @mPageIndex, @mCorpID, @mBillType, @mName, @mClassID
 GO
+
+-- Goods orders placed with a platform corp (y_Pra_Master, @mBillType 10) by itself and its branch
+-- shops, by date, shop (@mStockID, a shop's corp or stock; 0 for all), bill number and state
+-- (@mBillStateID -1 for all, else FCheckFlag: 0 draft, 1 approved, 2 done, 98 rejected, 99 void).
+-- The dates come with the times 00:00:01 and 23:59:59 and are taken as whole days.
+CREATE PROCEDURE pr_Rpt_GetBllList_MallOd
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mCorpID BIGINT, @mCheckFlag INT, @mBillType INT,
+    @mStockID INT, @mObjectID INT, @mBillNo VARCHAR(50), @mBillStateID INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.KInterID, m.FBillNo, m.FDate, m.FCorpID, c.FName AS FCorpName, m.FRStockID, m.FAmount, m.FRemark, m.FCheckFlag,
+            CASE m.FCheckFlag WHEN 0 THEN N'草稿' WHEN 1 THEN N'已审核' WHEN 2 THEN N'已完成' WHEN 98 THEN N'已驳回' ELSE N'已作废' END AS FStateName
+        FROM y_Pra_Master m INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
+        WHERE (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND m.FDataType = @mBillType
+            AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+            AND (@mStockID = 0 OR m.FCorpID = @mStockID OR m.FRStockID = @mStockID)
+            AND (@mBillNo = '' OR m.FBillNo LIKE '%' + @mBillNo + '%')
+            AND (@mBillStateID = -1 OR m.FCheckFlag = @mBillStateID)
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO

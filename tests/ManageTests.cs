@@ -216,5 +216,22 @@ namespace WelleNex.Tests
             Assert.Equal(1250, (int)account["FQty"]);
             Assert.Equal("【总店】", (string)account["FSmsSign"]);
         }
+
+        [Fact]
+        public void ThePlatformSeesTheOrdersOfItsShopsByState()
+        {
+            Sql("insert into t_Goods(FItemID,FCorpID,FName,FSelPrice) values (7101,701,N'牛奶',5)");
+            string branch = ShopToken(702, 72, parentId: 701, stockId: 7020);
+            long first = (long)Call("Business/AddOrderPay", branch, body: "{\"detail\":[{\"FItemID\":7101,\"FQty\":4,\"FPrice\":5}]}")["Data"]["id"];
+            long second = (long)Call("Business/AddOrderPay", branch, body: "{\"detail\":[{\"FItemID\":7101,\"FQty\":1,\"FPrice\":5}]}")["Data"]["id"];
+            Sql($"update y_Pra_Master set FCheckFlag = 2 where KInterID = {second}");
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            JArray Orders(string state) => (JArray)Call("MiniManage/GetMallOrderList", Owner, Form("bill_type", "10", "bill_state", state,
+                "star_date", today, "end_date", today, "page_index", "1", "page_size", "10"))["Data"];
+            var all = Orders("-1");
+            Assert.Equal(new[] { second, first }, all.Select(o => (long)o["KInterID"]));
+            Assert.Equal("分店", (string)all[0]["FCorpName"]);
+            Assert.Equal(first, (long)Orders("0").Single()["KInterID"]);
+        }
     }
 }
