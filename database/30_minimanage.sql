@@ -160,3 +160,112 @@ BEGIN
     ORDER BY t.FRow
 END
 GO
+
+-- Goods to put on a bill, with the corp's stock of each; by number, barcode or name (@mNumber),
+-- or one item (@mFItemID > 0); paged, 0-based.
+CREATE PROCEDURE pr_ic_GetBillGoods
+    @mPageSize INT, @mPageIndex INT, @mCorpID INT, @mStockID BIGINT, @mBillType INT, @mClassID BIGINT, @mNumber VARCHAR(100),
+    @mState INT, @mObjectID BIGINT, @mFItemID BIGINT, @mFromType INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY g.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            g.FItemID, g.FNumber, g.FCode, g.FName, g.FSpec, g.FUnitName, g.FPurPrice, g.FSelPrice,
+            (SELECT ISNULL(SUM(q.FQty), 0) FROM t_StockQty q WHERE q.FCorpID = @mCorpID AND q.FGoodsID = g.FItemID) AS FStockQty
+        FROM t_Goods g
+        WHERE g.FCorpID = @mCorpID AND g.FDeleted > 0 AND (@mFItemID = 0 OR g.FItemID = @mFItemID)
+            AND (@mNumber = '' OR g.FNumber LIKE '%' + @mNumber + '%' OR g.FCode LIKE '%' + @mNumber + '%' OR g.FName LIKE '%' + @mNumber + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- Warehouse bills (y_Ins_Master, saved by the ERP) of a type (0 for all), by date, audit flag
+-- (-1 for all) and bill number; paged, 0-based.
+CREATE PROCEDURE pr_Rpt_GetBllList_Ins
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mCorpID BIGINT, @mCheckFlag INT, @mBillType INT,
+    @mStockID INT, @mObjectID INT, @mBillNo VARCHAR(50)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.KInterID, m.FBillNo, m.FDate, m.FDataType, m.FSupplyID, s.FName AS FSupplyName, m.FAmount, m.FRemark, m.FCheckFlag
+        FROM y_Ins_Master m LEFT JOIN t_Supplier s ON s.FItemID = m.FSupplyID
+        WHERE m.FCorpID = @mCorpID AND (@mBillType = 0 OR m.FDataType = @mBillType) AND (@mCheckFlag = -1 OR m.FCheckFlag = @mCheckFlag)
+            AND (@mDate1 = '' OR m.FDate >= @mDate1) AND (@mDate2 = '' OR m.FDate < DATEADD(day, 1, @mDate2))
+            AND (@mBillNo = '' OR m.FBillNo LIKE '%' + @mBillNo + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- Audits a warehouse bill once and books it on its stock: type 2 (stock out) takes the goods out,
+-- every other type puts them in. Answers the bill's KInterID, or 0 with the reason in FStatus.
+CREATE PROCEDURE pr_ic_CheckBillData
+    @mKInterID BIGINT, @mUserID BIGINT, @mCoprID INT, @mDataType VARCHAR(10)
+AS
+BEGIN
+    DECLARE @FStockID BIGINT, @FDataType INT, @FCheckFlag INT, @FSign INT
+    SELECT @FStockID = FStockID, @FDataType = FDataType, @FCheckFlag = FCheckFlag FROM y_Ins_Master WHERE KInterID = @mKInterID AND FCorpID = @mCoprID
+    IF @FStockID IS NULL
+    BEGIN
+        SELECT 0 AS KInterID, N'单据不存在' AS FStatus
+        RETURN
+    END
+    IF @FCheckFlag > 0
+    BEGIN
+        SELECT 0 AS KInterID, N'单据已审核' AS FStatus
+        RETURN
+    END
+    SET @FSign = CASE WHEN @FDataType = 2 THEN -1 ELSE 1 END
+    INSERT INTO t_StockQty (FCorpID, FStockID, FGoodsID, FQty)
+    SELECT DISTINCT @mCoprID, @FStockID, d.mFGoodID, 0 FROM y_Ins_Detail d
+    WHERE d.mFInterID = @mKInterID AND NOT EXISTS (SELECT 1 FROM t_StockQty q WHERE q.FStockID = @FStockID AND q.FGoodsID = d.mFGoodID)
+    UPDATE t_StockQty SET FQty = FQty + @FSign * (SELECT SUM(d.mFQty) FROM y_Ins_Detail d WHERE d.mFInterID = @mKInterID AND d.mFGoodID = t_StockQty.FGoodsID)
+    WHERE FStockID = @FStockID AND FGoodsID IN (SELECT mFGoodID FROM y_Ins_Detail WHERE mFInterID = @mKInterID)
+    UPDATE y_Ins_Master SET FCheckFlag = 1 WHERE KInterID = @mKInterID
+    SELECT @mKInterID AS KInterID, N'审核成功' AS FStatus
+END
+GO
+
+-- A corp's goods with their stock over its stores, by number, barcode or name; paged, 0-based.
+CREATE PROCEDURE pr_Rpt_GetStockTotal
+    @mPageSize INT, @mPageIndex INT, @mCorpID BIGINT, @mStockID BIGINT, @mClassID BIGINT, @mSupplyID BIGINT, @mNumber VARCHAR(100),
+    @mDataType INT, @mType INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY g.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            g.FItemID, g.FNumber, g.FCode, g.FName, g.FSpec, g.FUnitName, g.FPurPrice,
+            ISNULL(SUM(q.FQty), 0) AS FQty, ISNULL(SUM(q.FQty), 0) * g.FPurPrice AS FAmount
+        FROM t_Goods g LEFT JOIN t_StockQty q ON q.FGoodsID = g.FItemID AND q.FCorpID = @mCorpID
+        WHERE g.FCorpID = @mCorpID AND g.FDeleted > 0
+            AND (@mNumber = '' OR g.FNumber LIKE '%' + @mNumber + '%' OR g.FCode LIKE '%' + @mNumber + '%' OR g.FName LIKE '%' + @mNumber + '%')
+        GROUP BY g.FItemID, g.FNumber, g.FCode, g.FName, g.FSpec, g.FUnitName, g.FPurPrice
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- Stock-count bills (y_Stc_Master, saved by the ERP), by date (whole days) and audit flag (-1 for all).
+CREATE PROCEDURE pr_Rpt_GetBllList_Stc
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mCorpID BIGINT, @mCheckFlag INT, @mStockID INT,
+    @mRemark VARCHAR(100), @mContent VARCHAR(100), @mBillNo VARCHAR(50)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.KInterID, m.FBillNo, m.FDate, m.FStockID, m.FRemark, m.FCheckFlag,
+            (SELECT COUNT(*) FROM y_Stc_Detail d WHERE d.mFInterID = m.KInterID) AS FGoodsCount
+        FROM y_Stc_Master m
+        WHERE m.FCorpID = @mCorpID AND (@mCheckFlag = -1 OR m.FCheckFlag = @mCheckFlag) AND (@mStockID = 0 OR m.FStockID = @mStockID)
+            AND (@mDate1 = '' OR m.FDate >= @mDate1) AND (@mDate2 = '' OR m.FDate < DATEADD(day, 1, @mDate2))
+            AND (@mBillNo = '' OR m.FBillNo LIKE '%' + @mBillNo + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO

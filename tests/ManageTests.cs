@@ -233,5 +233,38 @@ namespace WelleNex.Tests
             Assert.Equal("分店", (string)all[0]["FCorpName"]);
             Assert.Equal(first, (long)Orders("0").Single()["KInterID"]);
         }
+
+        [Fact]
+        public void WarehouseBillsAreSavedListedAuditedOnceAndBookedOnStock()
+        {
+            Sql("insert into t_Goods(FItemID,FCorpID,FNumber,FName,FPurPrice,FDeleted) values (7201,701,'W01',N'面粉',2,1)");
+            long Bill(int type, int qty) => (long)Call("MiniManage/AddWarehous", Owner,
+                body: "{\"FSupplierID\":0,\"FDataType\":" + type + ",\"KInterID\":0,\"FRemark\":\"进货\",\"detail\":[{\"FGoodsID\":7201,\"FQty\":" + qty + ",\"FPrice\":2}]}")["Data"]["id"];
+            long billIn = Bill(1, 10);
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            var list = (JArray)Call("MiniManage/GetWarehousList", Owner, Form("star_date", today, "end_date", today, "checkflag", "-1", "data_type", "1", "page_index", "1", "page_size", "10"))["Data"];
+            Assert.Equal(20m, (decimal)list.Single(b => (long)b["KInterID"] == billIn)["FAmount"]);
+            var data = Call("MiniManage/GetBillData", Owner, Form("bill_type", "1", "bill_id", billIn.ToString()))["Data"];
+            Assert.Equal(10m, (decimal)data["detail"][0]["mFQty"]);
+
+            var audit = Call("MiniManage/SetBillAudit", Owner, Form("bill_id", billIn.ToString(), "bill_type", "1"));
+            Assert.Equal(1, (int)audit["Status"]);
+            Assert.Equal("单据已审核", (string)Call("MiniManage/SetBillAudit", Owner, Form("bill_id", billIn.ToString(), "bill_type", "1"))["Message"]);
+            Call("MiniManage/SetBillAudit", Owner, Form("bill_id", Bill(2, 3).ToString(), "bill_type", "2"));
+
+            decimal Stock() => (decimal)((JArray)Call("MiniManage/GetStockTotal", Owner, Form("name", "W01", "page_index", "1", "page_size", "10"))["Data"]).Single()["FQty"];
+            Assert.Equal(7m, Stock());
+            Assert.Equal(7m, (decimal)((JArray)Call("MiniManage/GetBillGoods", Owner, Form("name", "面粉", "type", "1", "page_index", "1", "page_size", "10"))["Data"]).Single()["FStockQty"]);
+
+            // A stock count sets what was counted.
+            var count = Call("MiniManage/AddInventory", Owner, body: "{\"KInterID\":0,\"FRemark\":\"月末盘点\",\"detail\":[{\"FGoodsID\":7201,\"FQty\":5}]}");
+            Assert.Equal(1, (int)count["Status"]);
+            JArray Counts() => (JArray)Call("MiniManage/GetInventoryList", Owner, Form("star_date", today, "end_date", today, "checkflag", "-1", "page_index", "1", "page_size", "10"))["Data"];
+            Assert.Equal(0, (int)Counts().Single()["FCheckFlag"]);
+            Assert.Equal(1, (int)Call("MiniManage/SetInventoryAudit", Owner, Form("type", "false"))["Status"]);
+            Assert.Equal(5m, Stock());
+            Assert.Equal(1, (int)Counts().Single()["FCheckFlag"]);
+            Assert.Equal("没有可完成的盘点数据。", (string)Call("MiniManage/SetInventoryAudit", Owner, Form("type", "false"))["Message"]);
+        }
     }
 }

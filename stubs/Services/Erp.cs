@@ -178,6 +178,8 @@ namespace ServicesStandIn
             }
             row["FAmount"] = goods.Cast<Hashtable>().Sum(g => CommonFun.ConvertToDecimal(g["mFAmount"]));
             row["FUserID"] = SystemInfo.GetSystemAppID(token, SystemAppID.UserID);
+            // Stock 0 is the sender's own store.
+            if (CommonFun.ConvertToBigInt(row["FStockID"]) == 0) row["FStockID"] = SystemInfo.GetSystemAppID(token, SystemAppID.StockID);
             Save(masterTable, row, conn, corp, "KInterID");
             DBHelper.ExeSQL($"DELETE FROM {detailTable} WHERE mFInterID = @id", new[] { new SqlParameter("@id", id) }, conn);
             var detailCols = Columns(detailTable, conn);
@@ -196,15 +198,31 @@ namespace ServicesStandIn
             return Response.Json(new { id, Status = "保存成功", FBillNo = row["FBillNo"] });
         }
 
+        /// <summary>
+        /// Finishes stock counts: each counted goods item's stock becomes its counted quantity; with
+        /// FDataType 1 (a whole-store count) the store's goods not counted go to 0.
+        /// </summary>
         static Response CheckStockBill(ArrayList list)
         {
             int n = 0;
             foreach (Hashtable item in list)
             {
-                string conn = SystemInfo.GetClusterConn(CommonFun.ConvertToString(item["FSystemAppID"]).Replace(' ', '+'));
+                string token = CommonFun.ConvertToString(item["FSystemAppID"]).Replace(' ', '+');
+                string conn = SystemInfo.GetClusterConn(token);
+                var p = new Func<long, SqlParameter[]>(id => new[] {
+                    new SqlParameter("@id", id), new SqlParameter("@stock", CommonFun.ConvertToBigInt(item["FStockID"])),
+                    new SqlParameter("@corp", SystemInfo.GetSystemAppID(token, SystemAppID.CorpID)) });
+                if (CommonFun.ConvertToInt(item["FDataType"]) == 1) DBHelper.ExeSQL("UPDATE t_StockQty SET FQty = 0 WHERE FStockID = @stock", p(0), conn);
                 foreach (Hashtable b in (ArrayList)item["bill_list"])
-                    n += int.Parse(DBHelper.ExeSQL("UPDATE y_Stc_Master SET FCheckFlag = 1 WHERE KInterID = @id AND FCheckFlag = 0",
-                        new[] { new SqlParameter("@id", CommonFun.ConvertToBigInt(b["KInterID"])) }, conn));
+                {
+                    long id = CommonFun.ConvertToBigInt(b["KInterID"]);
+                    if (int.Parse(DBHelper.ExeSQL("UPDATE y_Stc_Master SET FCheckFlag = 1 WHERE KInterID = @id AND FCheckFlag = 0", p(id), conn)) == 0) continue;
+                    n++;
+                    DBHelper.ExeSQL(@"INSERT INTO t_StockQty (FCorpID, FStockID, FGoodsID, FQty) SELECT DISTINCT @corp, @stock, d.mFGoodID, 0 FROM y_Stc_Detail d
+                        WHERE d.mFInterID = @id AND NOT EXISTS (SELECT 1 FROM t_StockQty q WHERE q.FStockID = @stock AND q.FGoodsID = d.mFGoodID)
+                        UPDATE t_StockQty SET FQty = (SELECT SUM(d.mFQty) FROM y_Stc_Detail d WHERE d.mFInterID = @id AND d.mFGoodID = t_StockQty.FGoodsID)
+                        WHERE FStockID = @stock AND FGoodsID IN (SELECT mFGoodID FROM y_Stc_Detail WHERE mFInterID = @id)", p(id), conn);
+                }
             }
             return Response.Json(new { id = n, Status = n > 0 ? "审核成功" : "没有待审核的单据" });
         }
