@@ -55,5 +55,32 @@ namespace WelleNex.Tests
             Assert.Single((JArray)Call("Mall/GetAddressList", token)["Data"]);
             Assert.Equal(0, (int)Call("Mall/GetAddressList", null)["Status"]);
         }
+
+        [Fact]
+        public void TheCatalogueShowsAdvertsGoodsByClassAndTheirDetail()
+        {
+            Sql(@"insert into t_Advertise(FItemID,FCorpID,FDataType,FName,FImgUrl,FUrlType,FGoodsID,FOrder,FSendFlag) values
+                    (8101,801,0,N'轮播','/ad/a.png',0,8301,1,1),(8102,801,2,N'位置','/ad/b.png',0,8301,1,1),(8103,801,1,N'导航','/ad/c.png',1,0,1,1);
+                insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FDeleted) values (8201,801,0,N'食品',1),(8202,801,8201,N'饼干',1),(8203,801,8202,N'夹心',1);
+                insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FDeleted) values
+                    (8301,801,8203,N'夹心饼干',6,1),(8302,801,8201,N'面包',4,1),(8303,801,8299,N'毛巾',9,1),(8304,801,8201,N'不上架',1,1);
+                insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (8301,'/g/1.png','/g/1.png$/g/1b.png'),(8302,'/g/2.png',''),(8303,'/g/3.png',''),(8304,'/g/4.png','');
+                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8301,801,1),(8302,801,1),(8303,801,1),(8304,801,0)");
+            string token = (string)Login("shopper-4")["Data"][0]["systemAppId"];
+            var home = Call("Mall/GetHomeData", token)["Data"];
+            Assert.Equal(8101L, (long)home["AdvCar"].Single()["FItemID"]);
+            Assert.Equal(8103L, (long)home["ClassNav"].Single()["FItemID"]);
+
+            var food = Call("Mall/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "class_id", "8201", "order_type", "2"));
+            Assert.Equal(new long[] { 8301, 8302 }, ((JArray)food["Data"]).Select(g => (long)g["FItemID"]));
+            Assert.Equal(2, (int)food["Count"]);
+            var towel = Call("Mall/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "condition", "毛巾"));
+            Assert.Equal(8303L, (long)((JArray)towel["Data"]).Single()["FItemID"]);
+
+            var detail = Call("Mall/GetGoodsDetails", token, Form("goods_id", "8301"))["Data"];
+            Assert.Equal(new[] { "/g/1.png", "/g/1b.png" }, ((JArray)detail["FProImage"]).Select(i => (string)i["FGoodImg"]));
+            var tree = (JArray)Call("Mall/GetGoodClassList", token)["Data"];
+            Assert.Equal(8202L, (long)tree.Single()["children"].Single()["FItemID"]);
+        }
     }
 }

@@ -1,0 +1,66 @@
+-- The shopper's mall mini-program (Mall controller).
+
+-- The parts of a string between separators, as rows of col.
+CREATE FUNCTION f_split(@str NVARCHAR(4000), @sep NVARCHAR(10)) RETURNS TABLE AS RETURN (
+    WITH parts(col, rest) AS (
+        SELECT CAST(NULL AS NVARCHAR(4000)), @str + @sep
+        UNION ALL
+        SELECT LEFT(rest, CHARINDEX(@sep, rest) - 1), SUBSTRING(rest, CHARINDEX(@sep, rest) + LEN(@sep), LEN(rest))
+        FROM parts WHERE CHARINDEX(@sep, rest) > 0)
+    SELECT col FROM parts WHERE col IS NOT NULL)
+GO
+
+-- A goods class and every class below it, as rows of FItemID.
+CREATE FUNCTION f_GetSonNode(@FItemID INT) RETURNS TABLE AS RETURN (
+    WITH nodes(FItemID) AS (
+        SELECT CAST(@FItemID AS BIGINT)
+        UNION ALL
+        SELECT c.FItemID FROM t_GoodsClass c INNER JOIN nodes n ON c.FParentID = n.FItemID)
+    SELECT FItemID FROM nodes)
+GO
+
+-- A corp's adverts of a type (0 carousel, 1 class navigation, 2 positions), the first @TopNum (0 for all).
+CREATE PROCEDURE pr_wap_GetAdvList
+    @FCorpID BIGINT, @FDataType INT, @TopNum INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY a.FOrder, a.FItemID) AS FRow, a.FItemID, a.FName, ISNULL(h.FHostUrl, '') + a.FImgUrl AS FImgUrl, a.FUrlType,
+            CASE a.FUrlType WHEN 0 THEN a.FGoodsID ELSE a.FGoodsClsID END AS FUrlID
+        FROM t_Advertise a LEFT JOIN t_Corpration c ON c.FItemID = a.FCorpID LEFT JOIN t_BaseHost h ON h.FHostID = c.FHostID
+        WHERE a.FCorpID = @FCorpID AND a.FDataType = @FDataType AND a.FSendFlag = 1
+    ) t
+    WHERE @TopNum = 0 OR t.FRow <= @TopNum
+    ORDER BY t.FRow
+END
+GO
+
+-- The mall's goods (t_GoodsMall) of a corp, by class with the classes below it (0 for all) and name;
+-- order 1 by price rising, 2 by price falling, else as listed; paged, 0-based. Brands are not kept.
+CREATE PROCEDURE pr_wap_GetGoodFormClass
+    @mPageSize INT, @mPageIndex INT, @m_Member_Class_ID INT, @mCorpID INT, @mBrandID INT, @mOrderType INT, @mConditon NVARCHAR(100)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY CASE @mOrderType WHEN 1 THEN a.FPosPrice WHEN 2 THEN -a.FPosPrice ELSE 0 END, a.FItemID) AS FRow,
+            a.FItemID, a.FName, a.FSpec, a.FUnitName, a.FPosPrice AS FPrice, a.FClassID, b.FGoodImg
+        FROM t_GoodsMall m INNER JOIN t_Goods a ON m.FGoodsID = a.FItemID INNER JOIN t_GoodsDetail b ON a.FItemID = b.FItemID
+        WHERE a.FDeleted = 1 AND m.FMallFlag = 1 AND m.FCorpID = @mCorpID
+            AND (@m_Member_Class_ID = 0 OR a.FClassID IN (SELECT FItemID FROM f_GetSonNode(@m_Member_Class_ID)))
+            AND (@mConditon = '' OR a.FName LIKE '%' + @mConditon + '%')
+    ) t
+    WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
+    ORDER BY t.FRow
+END
+GO
+
+-- One mall goods item with its images ('$'-separated FProImage).
+CREATE PROCEDURE pr_wap_GetGoodDetail
+    @mCorpID BIGINT, @FItemID BIGINT
+AS
+BEGIN
+    SELECT a.FItemID, a.FName, a.FSpec, a.FUnitName, a.FPosPrice AS FPrice, a.FClassID, b.FGoodImg, b.FProImage, b.FWeight, b.FBulk
+    FROM t_Goods a LEFT JOIN t_GoodsDetail b ON a.FItemID = b.FItemID
+    WHERE a.FItemID = @FItemID AND a.FDeleted = 1
+END
+GO
