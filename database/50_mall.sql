@@ -64,3 +64,15 @@ BEGIN
     WHERE a.FItemID = @FItemID AND a.FDeleted = 1
 END
 GO
+
+-- The price a goods item goes into the cart at: its seckill price while a seckill of the corp runs,
+-- else its POS price, else the price the shopper saw.
+CREATE PROCEDURE pr_wap_GetGoodPrice
+    @mGoodID BIGINT, @mCorpID BIGINT, @OldPrice DECIMAL(18,2)
+AS
+BEGIN
+    SELECT ISNULL((SELECT TOP 1 d.FSeckillPrce FROM t_GoodsSeckillDetail d INNER JOIN t_GoodsSeckill s ON s.FItemID = d.FSeckillID
+                   WHERE d.FGoodsID = @mGoodID AND s.FCorpID = @mCorpID AND s.FDelete = 0 AND GETDATE() BETWEEN s.FStartDate AND s.FEndDate),
+           ISNULL((SELECT FPosPrice FROM t_Goods WHERE FItemID = @mGoodID), @OldPrice)) AS FPrice
+END
+GO

@@ -14,6 +14,13 @@ namespace WelleNex.Tests
             Sql(@"insert into t_MiniSetting values ('wxmall','secret3');
                 insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FEndTime) values (801,0,8010,'S801',N'商城店','2099-01-01');
                 insert into t_Stock(FItemID,FCorpID,FName) values (8010,801,N'商城店')");
+            Sql(@"insert into t_Advertise(FItemID,FCorpID,FDataType,FName,FImgUrl,FUrlType,FGoodsID,FOrder,FSendFlag) values
+                    (8101,801,0,N'轮播','/ad/a.png',0,8301,1,1),(8102,801,2,N'位置','/ad/b.png',0,8301,1,1),(8103,801,1,N'导航','/ad/c.png',1,0,1,1);
+                insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FDeleted) values (8201,801,0,N'食品',1),(8202,801,8201,N'饼干',1),(8203,801,8202,N'夹心',1);
+                insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FDeleted) values
+                    (8301,801,8203,N'夹心饼干',6,1),(8302,801,8201,N'面包',4,1),(8303,801,8299,N'毛巾',9,1),(8304,801,8201,N'不上架',1,1);
+                insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (8301,'/g/1.png','/g/1.png$/g/1b.png'),(8302,'/g/2.png',''),(8303,'/g/3.png',''),(8304,'/g/4.png','');
+                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8301,801,1),(8302,801,1),(8303,801,1),(8304,801,0)");
         }
 
         static JObject Login(string user) => Call("Mall/OnUserLogin", null, Form("appid", "wxmall", "code", StubCode("stub/wx/code?appid=wxmall&user=" + user),
@@ -59,13 +66,6 @@ namespace WelleNex.Tests
         [Fact]
         public void TheCatalogueShowsAdvertsGoodsByClassAndTheirDetail()
         {
-            Sql(@"insert into t_Advertise(FItemID,FCorpID,FDataType,FName,FImgUrl,FUrlType,FGoodsID,FOrder,FSendFlag) values
-                    (8101,801,0,N'轮播','/ad/a.png',0,8301,1,1),(8102,801,2,N'位置','/ad/b.png',0,8301,1,1),(8103,801,1,N'导航','/ad/c.png',1,0,1,1);
-                insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FDeleted) values (8201,801,0,N'食品',1),(8202,801,8201,N'饼干',1),(8203,801,8202,N'夹心',1);
-                insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FDeleted) values
-                    (8301,801,8203,N'夹心饼干',6,1),(8302,801,8201,N'面包',4,1),(8303,801,8299,N'毛巾',9,1),(8304,801,8201,N'不上架',1,1);
-                insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (8301,'/g/1.png','/g/1.png$/g/1b.png'),(8302,'/g/2.png',''),(8303,'/g/3.png',''),(8304,'/g/4.png','');
-                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8301,801,1),(8302,801,1),(8303,801,1),(8304,801,0)");
             string token = (string)Login("shopper-4")["Data"][0]["systemAppId"];
             var home = Call("Mall/GetHomeData", token)["Data"];
             Assert.Equal(8101L, (long)home["AdvCar"].Single()["FItemID"]);
@@ -81,6 +81,29 @@ namespace WelleNex.Tests
             Assert.Equal(new[] { "/g/1.png", "/g/1b.png" }, ((JArray)detail["FProImage"]).Select(i => (string)i["FGoodImg"]));
             var tree = (JArray)Call("Mall/GetGoodClassList", token)["Data"];
             Assert.Equal(8202L, (long)tree.Single()["children"].Single()["FItemID"]);
+        }
+
+        [Fact]
+        public void TheCartTakesGoodsAtTheirPriceAndChangesAndEmpties()
+        {
+            string token = (string)Login("shopper-5")["Data"][0]["systemAppId"];
+            Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "2", "price", "1"));
+            Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "1", "price", "1"));
+            Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "1", "price", "1"));
+            JArray Cart() => (JArray)Call("Mall/GetShopCart", token)["Data"];
+            var biscuits = Cart().Single(l => (long)l["FGoodsID"] == 8301);
+            Assert.Equal(3.0, (double)biscuits["FQty"]);
+            Assert.Equal(6m, (decimal)biscuits["FPrice"]);
+            Assert.Equal(18m, (decimal)biscuits["RealMoney"]);
+            Assert.Equal("/g/1.png", (string)biscuits["FThumbImage"]);
+
+            Call("Mall/UpCart", token, Form("goods_id", "8301", "qty", "5"));
+            Assert.Equal(5.0, (double)Cart().Single(l => (long)l["FGoodsID"] == 8301)["FQty"]);
+            Call("Mall/DelCartGoods", token, Form("FEntryID", ((long)Cart().Single(l => (long)l["FGoodsID"] == 8302)["FEntryID"]).ToString()));
+            Assert.Single(Cart());
+            Assert.True((bool)Call("Mall/DelCart", token)["Data"]);
+            Assert.Empty(Cart());
+            Assert.Equal(1, (int)Call("Mall/DelShoppingCart", token, body: "[]")["Status"]);
         }
     }
 }

@@ -275,7 +275,9 @@ class Rewriter
                     case "SCOPE_IDENTITY": sb.Append("last_insert_rowid()"); i = close; continue;
                     case "CONVERT":
                     {
-                        int comma = t.FindIndex(i + 2, x2 => x2.Kind == K.Comma);
+                        int comma = i + 2, level = 0;
+                        for (; comma < close && !(level == 0 && t[comma].Kind == K.Comma); comma++)
+                            level += t[comma].Kind == K.LP ? 1 : t[comma].Kind == K.RP ? -1 : 0;
                         sb.Append("tsql_convert('").Append(string.Join("", t.GetRange(i + 2, comma - i - 2).Select(y => y.Text))).Append("'");
                         depth++;
                         Emit(comma, close);
