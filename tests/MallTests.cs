@@ -12,7 +12,7 @@ namespace WelleNex.Tests
         static MallTests()
         {
             Sql(@"insert into t_MiniSetting values ('wxmall','secret3');
-                insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FEndTime) values (801,0,8010,'S801',N'商城店','2099-01-01');
+                insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FBusinessKey,FAdvUrl,FEndTime) values (801,0,8010,'S801',N'商城店','bk801','/adv/801.png','2099-01-01');
                 insert into t_Stock(FItemID,FCorpID,FName) values (8010,801,N'商城店')");
             Sql(@"insert into t_Advertise(FItemID,FCorpID,FDataType,FName,FImgUrl,FUrlType,FGoodsID,FOrder,FSendFlag) values
                     (8101,801,0,N'轮播','/ad/a.png',0,8301,1,1),(8102,801,2,N'位置','/ad/b.png',0,8301,1,1),(8103,801,1,N'导航','/ad/c.png',1,0,1,1);
@@ -104,6 +104,41 @@ namespace WelleNex.Tests
             Assert.True((bool)Call("Mall/DelCart", token)["Data"]);
             Assert.Empty(Cart());
             Assert.Equal(1, (int)Call("Mall/DelShoppingCart", token, body: "[]")["Status"]);
+        }
+
+        [Fact]
+        public void AStoreQrCodeIsMadeAndItsSceneLeadsBackToTheStore()
+        {
+            Sql("insert into t_MiniSetting values ('YOUR_WECHAT_APP_ID','secret-mall')");
+            var made = Call("Mall/GenQRCode", null, body: "{\"CorpID\":\"801\"}");
+            Assert.Equal(1, (int)made["Status"]);
+            string url = (string)made["Data"]["url"];
+            Assert.Equal("/Upload/weChat/bk801.png", url);
+            var png = Client.GetByteArrayAsync(url.TrimStart('/')).Result;
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
+
+            var store = Call("Mall/GetStoreInfoByScene", null, Form("scene", "bk801"))["Data"];
+            Assert.Equal(801, (int)store["CorpId"]);
+            Assert.Equal("商城店", (string)store["StoreName"]);
+        }
+
+        [Fact]
+        public void AScannedStoreIsBoundToTheShoppersWeChat()
+        {
+            var bound = Call("Mall/BindStore", null, Form("CorpId", "801", "appId", "wxmall", "code", StubCode("stub/wx/code?appid=wxmall&user=scanner")));
+            Assert.Equal(1, (int)bound["Status"]);
+            Assert.Equal(1L, System.Convert.ToInt64(Scalar("select count(*) from t_UserWeixin where FCorpID = 801 and FOpenID like 'o%' and FUnionID is null")));
+            Assert.Equal("openId获取失败", (string)Call("Mall/BindStore", null, Form("CorpId", "801", "appId", "wxmall", "code", "used"))["Message"]);
+        }
+
+        [Fact]
+        public void TheThirdPartyCallbacksAndAuthorisationLinkAnswer()
+        {
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/7/CallBack")
+            { Content = new System.Net.Http.StringContent("{\"AppId\":\"wx1\",\"CreateTime\":1700000000,\"InfoType\":\"component_verify_ticket\",\"ComponentVerifyTicket\":\"t\"}", System.Text.Encoding.UTF8, "application/json") };
+            Assert.Equal("\"success\"", Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal("WXVerityCallBack获取成功", (string)Call("Mall/WXVerityCallBack", null)["Message"]);
+            Assert.StartsWith("https://open.weixin.qq.com/wxaopen/safe/bindcomponent?", (string)Call("Mall/GenAuthUrl", null)["Data"]);
         }
     }
 }
