@@ -76,3 +76,20 @@ BEGIN
            ISNULL((SELECT FPosPrice FROM t_Goods WHERE FItemID = @mGoodID), @OldPrice)) AS FPrice
 END
 GO
+
+-- Gives a new member the corp's coupons that are sent automatically (FAutoSendFlag 1), once each,
+-- valid from today for the coupon's days or within its dates. Returns no rows.
+CREATE PROCEDURE pr_bi_CouponGive
+    @FCorpID INT, @FMemberID BIGINT, @FBillNo VARCHAR(50)
+AS
+BEGIN
+    INSERT INTO y_CouponSend (FCorpID, FCouponID, FCouponType, FMemberID, FNumber, FBillNo, FAmount, FStatus, FSendUserID, FSendTime,
+        FStartTime, FEndTime, FCreateDate, FDeleted)
+    SELECT @FCorpID, c.FItemID, c.FClassID, @FMemberID, CAST(c.FItemID AS VARCHAR(20)) + '-' + CAST(@FMemberID AS VARCHAR(20)), @FBillNo, c.FValue, 0, 0,
+        GETDATE(), CASE WHEN c.FDateType = 1 THEN GETDATE() ELSE c.FStartDate END,
+        CASE WHEN c.FDateType = 1 THEN DATEADD(day, c.FDays, GETDATE()) ELSE c.FEndDate END, GETDATE(), 1
+    FROM t_Coupon c
+    WHERE c.FCorpID = @FCorpID AND c.FAutoSendFlag = 1 AND c.FDeleted = 1
+        AND NOT EXISTS (SELECT 1 FROM y_CouponSend s WHERE s.FCouponID = c.FItemID AND s.FMemberID = @FMemberID)
+END
+GO

@@ -140,5 +140,33 @@ namespace WelleNex.Tests
             Assert.Equal("WXVerityCallBack获取成功", (string)Call("Mall/WXVerityCallBack", null)["Message"]);
             Assert.StartsWith("https://open.weixin.qq.com/wxaopen/safe/bindcomponent?", (string)Call("Mall/GenAuthUrl", null)["Data"]);
         }
+
+        /// <summary>A shopper who logged in, then gave their phone number: now a member with a user id.</summary>
+        static string PhoneLogin(string user, string phone)
+        {
+            var login = Login(user)["Data"][0];
+            var phoneLogin = Call("Mall/LoginByPhoneOneKey", (string)login["systemAppId"], Form("code", StubCode("stub/wx/phonecode?appid=wxmall&phone=" + phone),
+                "unionId", (string)login["userInfo"]["unionid"], "appId", "wxmall", "CorpId", "801", "FStockID", "8010"));
+            Assert.Equal("登录成功！", (string)phoneLogin["Message"]);
+            return (string)phoneLogin["Data"][0]["systemAppId"];
+        }
+
+        [Fact]
+        public void AShopperGivingTheirPhoneBecomesAMemberWithWelcomeCoupons()
+        {
+            Sql(@"insert into t_CouponClass(FItemID,FName) values (1,N'满减券');
+                insert into t_Coupon(FItemID,FCorpID,FClassID,FName,FValue,FMinValue,FDateType,FDays,FAutoSendFlag,FDeleted) values
+                    (8401,801,1,N'新人券',10,50,1,30,1,1),(8402,801,1,N'手动券',5,20,1,30,0,1)");
+            string token = PhoneLogin("shopper-7", "13500000007");
+            int userId = SystemInfo.GetSystemAppID(token, SystemAppID.m_UserID);
+            Assert.NotEqual(0, userId);
+            Assert.Equal("13500000007", (string)Scalar($"select FTelephone from t_User where FItemID = {userId}"));
+            long memberId = System.Convert.ToInt64(Scalar("select FItemID from t_Member where FCorpID = 801 and FPhone = '13500000007'"));
+
+            var coupons = (JArray)Call("Mall/GetCouponList", token, Form("MemberId", memberId.ToString(), "type", "0"))["Data"];
+            Assert.Equal(8401L, (long)coupons.Single()["FCouponID"]);
+            Assert.Equal("新人券", (string)Call("Mall/GetCouponById", token, Form("MemberId", memberId.ToString(), "id", "8401"))["Data"]["FName"]);
+            Assert.Empty((JArray)Call("Mall/GetCouponList", token, Form("MemberId", memberId.ToString(), "type", "1"))["Data"]);
+        }
     }
 }
