@@ -93,3 +93,44 @@ BEGIN
         AND NOT EXISTS (SELECT 1 FROM y_CouponSend s WHERE s.FCouponID = c.FItemID AND s.FMemberID = @FMemberID)
 END
 GO
+
+-- What the shopper's cart of one import kind (0 domestic, 1 imported) comes to.
+CREATE PROCEDURE pr_wap_GetTotalAmount
+    @FWeixinID NVARCHAR(20), @FCorpID NVARCHAR(20), @FImportFlag NVARCHAR(5)
+AS
+BEGIN
+    SELECT CONVERT(NUMERIC(18,2), ISNULL(SUM(a.FQty * a.FPrice), 0)) AS FTotal
+    FROM y_Mall_Shopping a INNER JOIN t_Goods b ON a.FGoodsID = b.FItemID
+    WHERE a.FWeixinID = CAST(@FWeixinID AS BIGINT) AND a.FCorpID = CAST(@FCorpID AS BIGINT) AND b.FImportFlag = CAST(@FImportFlag AS INT)
+END
+GO
+
+-- Brings a new order's totals up to date from its lines: quantity and number of lines.
+CREATE PROCEDURE pr_wap_SetMallBillData
+    @KInterID BIGINT
+AS
+BEGIN
+    UPDATE y_Mall_Master SET FQty = (SELECT ISNULL(SUM(mFQty), 0) FROM y_Mall_Detail WHERE MInterID = @KInterID),
+        FPiece = (SELECT COUNT(*) FROM y_Mall_Detail WHERE MInterID = @KInterID)
+    WHERE KInterID = @KInterID
+END
+GO
+
+-- A shopper's orders (c, the order) with their payment (a); @mConditon is the caller's filter on
+-- them ("and c.FStateID = 1 ..."); paged, 0-based.
+CREATE PROCEDURE pr_wap_GetOrderList
+    @mPageSize INT, @mPageIndex INT, @mWeiXinID BIGINT, @mCorpID BIGINT, @mConditon NVARCHAR(2000)
+AS
+BEGIN
+    DECLARE @sql NVARCHAR(4000), @first INT, @last INT
+    SET @first = @mPageIndex * @mPageSize
+    SET @last = (@mPageIndex + 1) * @mPageSize
+    SET @sql = N'SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY c.FDate DESC, c.KInterID DESC) AS FRowId, COUNT(*) OVER () AS FRowCount,
+            a.MInterID, c.FBillNo, d.FName AS PayName, c.FPiece, a.FPayID, c.FPayType, a.FPayRealAmount, c.FStateID, bs.FName AS FStateName, c.FDate
+        FROM y_Mall_Master c INNER JOIN y_Mall_Payment a ON a.MInterID = c.KInterID
+            LEFT JOIN t_Payment_Mall d ON d.FItemID = a.FPayID LEFT JOIN t_BillState bs ON bs.FItemID = c.FStateID
+        WHERE c.FWeixinID = @w AND c.FCorpID = @c ' + @mConditon + N') t
+        WHERE t.FRowId > @first AND t.FRowId <= @last ORDER BY t.FRowId'
+    EXEC sp_executesql @sql, N'@w BIGINT, @c BIGINT, @first INT, @last INT', @mWeiXinID, @mCorpID, @first, @last
+END
+GO

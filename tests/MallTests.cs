@@ -168,5 +168,43 @@ namespace WelleNex.Tests
             Assert.Equal("新人券", (string)Call("Mall/GetCouponById", token, Form("MemberId", memberId.ToString(), "id", "8401"))["Data"]["FName"]);
             Assert.Empty((JArray)Call("Mall/GetCouponList", token, Form("MemberId", memberId.ToString(), "type", "1"))["Data"]);
         }
+
+        [Fact]
+        public void AnOrderIsCheckedOutFromTheCartListedShownAndReceived()
+        {
+            Sql(@"insert into t_Payment_Mall(FItemID,FName,FStatus) values (1,N'微信支付',1),(6,N'货到付款',1);
+                insert into t_Logistical(FItemID,FCorpID,FName,FCalculateType,FIsPinkage,FBaseQty,FFreight,FOthQty,FOthMoney,FMin,FMax,FDeleted) values (8501,801,N'快递',0,1,1,6,1,2,50,12,1)");
+            string token = PhoneLogin("shopper-8", "13500000008");
+            Assert.Contains((JArray)Call("Mall/GetPay", token)["Data"], p => (int)p["FItemID"] == 6);
+            Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "2", "price", "0"));
+            Assert.Equal(12m, (decimal)Call("Mall/AccExpMoney", token, Form("strJson", "{\"FCmpID\":8501,\"Pid\":31,\"Cid\":3101,\"ArID\":310115,\"ImportFlag\":0}"))["Data"]);
+
+            JObject Submit(string pay) => Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_CmpID", "8501", "J_PayID", pay,
+                "J_ExpMoney", "0", "J_FImportFlag", "0", "J_FConsignee", "丙", "J_FPrCityArea", "上海浦东", "J_FAddress", "世纪大道2号", "J_FPhone", "13500000008", "J_FMessage", "放门口", "id", "0"));
+            var order = Submit("6");
+            Assert.Equal(1, (int)order["Status"]);
+            long id = (long)order["Data"]["J_KInterID"];
+            Assert.Empty((JArray)Call("Mall/GetShopCart", token)["Data"]);
+            Assert.Equal("购物车商品无效，请重新下单！", (string)Submit("6")["Message"]);
+
+            var payment = Call("Mall/GetMallPayment", token, Form("KInterID", id.ToString()))["Data"][0];
+            Assert.Equal(8m, (decimal)payment["FPayRealAmount"]);
+            Assert.Equal("货到付款", (string)payment["PayName"]);
+
+            var orders = Call("Mall/GetOrderList", token, Form("strJson", "{\"StateID\":-1,\"PageIndex\":0,\"FBillType\":-1,\"GoodsID\":0}"));
+            Assert.Equal(1, (int)orders["Count"]);
+            var detail = Call("Mall/OrderDetail", token, Form("orderId", id.ToString()))["Data"];
+            Assert.Equal("货到付款", (string)detail["Order"][0]["FStateName"]);
+            Assert.Equal("面包", (string)detail["Goods"][0]["title"]);
+
+            Assert.Equal(1, (int)Call("Mall/ConfirmReceipt", token, Form("orderId", id.ToString()))["Status"]);
+            Assert.Equal("已完成", (string)Call("Mall/OrderDetail", token, Form("orderId", id.ToString()))["Data"]["Order"][0]["FStateName"]);
+
+            // An order not yet audited can be cancelled.
+            Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "1", "price", "0"));
+            long second = (long)Submit("1")["Data"]["J_KInterID"];
+            Assert.Equal(1, (int)Call("Mall/CancelOrder", token, Form("id", second.ToString()))["Status"]);
+            Assert.Equal(0L, System.Convert.ToInt64(Scalar($"select count(*) from y_Mall_Master where KInterID = {second}")));
+        }
     }
 }
