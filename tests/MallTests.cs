@@ -13,7 +13,10 @@ namespace WelleNex.Tests
         {
             Sql(@"insert into t_MiniSetting values ('wxmall','secret3');
                 insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FBusinessKey,FAdvUrl,FEndTime) values (801,0,8010,'S801',N'商城店','bk801','/adv/801.png','2099-01-01');
-                insert into t_Stock(FItemID,FCorpID,FName) values (8010,801,N'商城店')");
+                insert into t_Stock(FItemID,FCorpID,FName) values (8010,801,N'商城店');
+                insert into t_Payment_Mall(FItemID,FName,FStatus) values (1,N'微信支付',1),(6,N'货到付款',1);
+                insert into t_ShouKuanElfin(FCorpID,FProvider,FMerchantCode) values (801,3,'MNO801');
+                insert into t_Logistical(FItemID,FCorpID,FName,FCalculateType,FIsPinkage,FBaseQty,FFreight,FOthQty,FOthMoney,FMin,FMax,FDeleted) values (8501,801,N'快递',0,1,1,6,1,2,50,12,1)");
             Sql(@"insert into t_Advertise(FItemID,FCorpID,FDataType,FName,FImgUrl,FUrlType,FGoodsID,FOrder,FSendFlag) values
                     (8101,801,0,N'轮播','/ad/a.png',0,8301,1,1),(8102,801,2,N'位置','/ad/b.png',0,8301,1,1),(8103,801,1,N'导航','/ad/c.png',1,0,1,1);
                 insert into t_GoodsClass(FItemID,FCorpID,FParentID,FName,FDeleted) values (8201,801,0,N'食品',1),(8202,801,8201,N'饼干',1),(8203,801,8202,N'夹心',1);
@@ -172,8 +175,6 @@ namespace WelleNex.Tests
         [Fact]
         public void AnOrderIsCheckedOutFromTheCartListedShownAndReceived()
         {
-            Sql(@"insert into t_Payment_Mall(FItemID,FName,FStatus) values (1,N'微信支付',1),(6,N'货到付款',1);
-                insert into t_Logistical(FItemID,FCorpID,FName,FCalculateType,FIsPinkage,FBaseQty,FFreight,FOthQty,FOthMoney,FMin,FMax,FDeleted) values (8501,801,N'快递',0,1,1,6,1,2,50,12,1)");
             string token = PhoneLogin("shopper-8", "13500000008");
             Assert.Contains((JArray)Call("Mall/GetPay", token)["Data"], p => (int)p["FItemID"] == 6);
             Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "2", "price", "0"));
@@ -205,6 +206,43 @@ namespace WelleNex.Tests
             long second = (long)Submit("1")["Data"]["J_KInterID"];
             Assert.Equal(1, (int)Call("Mall/CancelOrder", token, Form("id", second.ToString()))["Status"]);
             Assert.Equal(0L, System.Convert.ToInt64(Scalar($"select count(*) from y_Mall_Master where KInterID = {second}")));
+        }
+
+        /// <summary>An order from the cart paid by WeChat (pay method 1), and its SxfPay payment order started.</summary>
+        static (long order, string payOrder) OrderToPay(string token, string phone)
+        {
+            Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "1", "price", "0"));
+            long id = (long)Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_PayID", "1", "J_FImportFlag", "0",
+                "J_FConsignee", "丁", "J_FPhone", phone, "id", "0"))["Data"]["J_KInterID"];
+            string billNo = (string)Scalar($"select FBillNo from y_Mall_Master where KInterID = {id}");
+            var pay = Call("Mall/SetRenewalsPay", token, Form("openid", "o-shopper", "total_fee", "6", "years", "1", "detaileds", "[{\"FItemID\":" + id + ",\"number\":\"" + billNo + "\"}]"));
+            Assert.Equal("0000", (string)pay["Data"]["code"]);
+            return (id, (string)Scalar($"select FBillNo from y_Mall_PayOrder where MInterID = {id}"));
+        }
+
+        [Fact]
+        public void AnOrderPaidThroughSxfPayIsMarkedPaidByThePoll()
+        {
+            var (id, payOrder) = OrderToPay(PhoneLogin("shopper-9", "13500000009"), "13500000009");
+            Assert.Equal(0, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
+            Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + payOrder).Wait();
+            for (int i = 0; i < 60 && System.Convert.ToInt32(Scalar($"select FPayFlag from y_Mall_Master where KInterID = {id}")) == 0; i++) System.Threading.Thread.Sleep(500);
+            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
+            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FPayState from y_Mall_PayOrder where FBillNo = '{payOrder}'")));
+        }
+
+        [Fact]
+        public void SxfPaysNoticeMarksTheOrderPaid()
+        {
+            var (id, payOrder) = OrderToPay(PhoneLogin("shopper-10", "13500000010"), "13500000010");
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPayNotify")
+            { Content = new System.Net.Http.StringContent("{\"ordNo\":\"" + payOrder + "\",\"payTime\":\"20261213120000\"}", System.Text.Encoding.UTF8, "application/json") };
+            Assert.Equal("success", (string)JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result)["code"]);
+            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
+
+            var other = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPay_Notify")
+            { Content = new System.Net.Http.StringContent("{\"code\":\"0000\",\"respData\":\"{\\\"bizCode\\\":\\\"0000\\\"}\"}", System.Text.Encoding.UTF8, "application/json") };
+            Assert.Contains("success", Client.SendAsync(other).Result.Content.ReadAsStringAsync().Result);
         }
     }
 }
