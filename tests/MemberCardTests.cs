@@ -7,22 +7,22 @@ using static WelleNex.Tests.Api;
 
 namespace WelleNex.Tests
 {
-    /// <summary>The member-card mini-program (MemberCard and MemberShop controllers), on the mall's store 801.</summary>
+    /// <summary>The member-card mini-program (MemberCard and MemberShop controllers), on store 811 (bk811).</summary>
     public class MemberCardTests
     {
         static MemberCardTests()
         {
-            Sql(@"insert into t_MiniSetting select 'wxmall','secret3' where not exists (select 1 from t_MiniSetting where FAppID = 'wxmall');
-                insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FBusinessKey,FEndTime) select 801,0,8010,'S801',N'商城店','bk801','2099-01-01' where not exists (select 1 from t_Corpration where FItemID = 801);
-                insert into t_Stock(FItemID,FCorpID,FName) select 8010,801,N'商城店' where not exists (select 1 from t_Stock where FItemID = 8010);
-                insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (801,N'商城会员','/bg/801.png')");
+            Sql(@"insert into t_MiniSetting values ('wxcard','secret4');
+                insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FBusinessKey,FEndTime) values (811,0,8110,'S811',N'会员店','bk811','2099-01-01');
+                insert into t_Stock(FItemID,FCorpID,FName) values (8110,811,N'会员店');
+                insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (811,N'会员小程序','/bg/811.png')");
         }
 
-        /// <summary>A shopper who came through the mall, then opened the member card at store bk801.</summary>
+        /// <summary>A shopper who came through the mall, then opened the member card at store bk811.</summary>
         static string CardLogin(string user)
         {
-            Call("Mall/OnUserLogin", null, Form("appid", "wxmall", "code", StubCode("stub/wx/code?appid=wxmall&user=" + user), "CorpId", "801", "FStockID", "8010"));
-            var login = Call("MemberCard/OnLogin", null, Form("appid", "wxmall", "code", StubCode("stub/wx/code?appid=wxmall&user=" + user), "scene", "bk801"));
+            Call("Mall/OnUserLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=" + user), "CorpId", "811", "FStockID", "8110"));
+            var login = Call("MemberCard/OnLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=" + user), "scene", "bk811"));
             Assert.Equal("登录成功", (string)login["Message"]);
             return (string)login["Data"]["mSystemAppID"];
         }
@@ -40,7 +40,7 @@ namespace WelleNex.Tests
             string token = CardLogin("member-1");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
             Assert.NotEqual(0, memberId);
-            Assert.Equal(801, token.GetSystemAppID(WxSystemAppID.CorpID));
+            Assert.Equal(811, token.GetSystemAppID(WxSystemAppID.CorpID));
             // The next login finds the same member.
             Assert.Equal(memberId, CardLogin("member-1").GetSystemAppID(WxSystemAppID.MemberID));
 
@@ -51,11 +51,11 @@ namespace WelleNex.Tests
             var edited = Card("EditDetail", token, "Name", "会员乙", "Sex", "2", "Birthday", "1995-03-04", "Email", "b@example.com", "Address", "南路3号");
             Assert.Equal("会员乙", (string)edited["Data"][0]["NiName"]);
             Assert.Equal("1995-03-04", (string)edited["Data"][0]["FBirthday"]);
-            Assert.Equal("商城会员", (string)Card("SystemParam", token)["Data"]["FMiniProgramName"]);
+            Assert.Equal("会员小程序", (string)Card("SystemParam", token)["Data"]["FMiniProgramName"]);
 
             // The shop program reads a member by the shop token's user slot.
             var shop = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "MemberShop/GetMemberData");
-            shop.Headers.Add("mSystemAppID", ShopToken(801, memberId));
+            shop.Headers.Add("mSystemAppID", ShopToken(811, memberId));
             Assert.Equal("会员乙", (string)JObject.Parse(Client.SendAsync(shop).Result.Content.ReadAsStringAsync().Result)["data"][0]["NiName"]);
         }
 
@@ -64,8 +64,8 @@ namespace WelleNex.Tests
         {
             string token = CardLogin("member-2");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
-            Sql($@"insert into t_Coupon(FItemID,FCorpID,FClassID,FName,FValue,FDeleted) values (8601,801,1,N'会员券',8,1);
-                insert into y_CouponSend(FCorpID,FCouponID,FMemberID,FStatus,FEndTime,FDeleted) values (801,8601,{memberId},0,'2099-01-01',1)");
+            Sql($@"insert into t_Coupon(FItemID,FCorpID,FClassID,FName,FValue,FDeleted) values (8601,811,1,N'会员券',8,1);
+                insert into y_CouponSend(FCorpID,FCouponID,FMemberID,FStatus,FEndTime,FDeleted) values (811,8601,{memberId},0,'2099-01-01',1)");
             Assert.Equal(8601L, (long)Card("CouponList", token, "type", "0")["Data"].Single()["FCouponID"]);
             Assert.Equal("会员券", (string)Card("GetCouponById", token, "id", "8601")["Data"]["FName"]);
 
