@@ -15,7 +15,10 @@ namespace WelleNex.Tests
             Sql(@"insert into t_MiniSetting values ('wxcard','secret4');
                 insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FBusinessKey,FEndTime) values (811,0,8110,'S811',N'会员店','bk811','2099-01-01');
                 insert into t_Stock(FItemID,FCorpID,FName) values (8110,811,N'会员店');
-                insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (811,N'会员小程序','/bg/811.png')");
+                insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (811,N'会员小程序','/bg/811.png');
+                insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FDeleted) values (8701,811,0,N'积分杯',100,1),(8702,811,0,N'积分伞',200,1);
+                insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (8701,'/g/cup.png','/g/cup.png'),(8702,'/g/umb.png','');
+                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8701,811,1),(8702,811,1)");
         }
 
         /// <summary>A shopper who came through the mall, then opened the member card at store bk811.</summary>
@@ -74,6 +77,18 @@ namespace WelleNex.Tests
             long id = (long)addresses.Single()["FItemID"];
             Assert.True((bool)Card("SetDefaultAddress", token, "id", id.ToString())["Data"]);
             Assert.Equal("1", (string)((JArray)Card("GetAddressList", token)["Data"]).Single()["FDefault"]);
+        }
+
+        [Fact]
+        public void PointsGoodsAreListedCountedAndShown()
+        {
+            string token = CardLogin("member-3");
+            var list = Card("GetGoodsList", token, "page_index", "1", "page_size", "1", "order_type", "2");
+            Assert.Equal(2, (int)list["Count"]);
+            Assert.Equal(8702L, (long)list["Data"].Single()["FItemID"]);
+            var cup = Card("GetGoodsDetails", token, "goods_id", "8701")["Data"];
+            Assert.Equal("积分杯", (string)cup["FName"]);
+            Assert.Equal("/g/cup.png", (string)cup["FProImage"][0]["FGoodImg"]);
         }
     }
 }
