@@ -90,5 +90,18 @@ namespace WelleNex.Tests
             Assert.Equal("积分杯", (string)cup["FName"]);
             Assert.Equal("/g/cup.png", (string)cup["FProImage"][0]["FGoodImg"]);
         }
+
+        [Fact]
+        public void PointsHistoryIsPagedNewestFirst()
+        {
+            string token = CardLogin("member-4");
+            int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
+            Sql($@"insert into t_MemberDpPoint(FCorpID,FMemberID,FStockID,FUserID,FBillNo,FDate,FDataType,FPoint,FSetPoint,FRemark) values
+                (811,{memberId},8110,1,'X1','2026-12-01',1,10,10,N'消费'),(811,{memberId},8110,1,'X2','2026-12-02',1,5,15,N'消费'),(811,{memberId},8110,1,'X3','2026-12-03',2,-3,12,N'兑换')");
+            var page = (JArray)Card("GetMemberPoint", token, "PageIndex", "1", "PageSize", "2")["Data"];
+            Assert.Equal("X3", (string)page[0]["FBillNo"]);
+            Assert.Equal(3, (int)page[0]["FRowCount"]);
+            Assert.Equal("会员店", (string)page[0]["StockName"]);
+        }
     }
 }
