@@ -103,5 +103,21 @@ namespace WelleNex.Tests
             Assert.Equal(3, (int)page[0]["FRowCount"]);
             Assert.Equal("会员店", (string)page[0]["StockName"]);
         }
+
+        [Fact]
+        public void AnOrderPaidFromTheMemberCardIsMarkedPaid()
+        {
+            Sql(@"insert into t_ShouKuanElfin(FCorpID,FProvider,FMerchantCode) values (811,3,'MNO811');
+                insert into y_Mall_Master(KInterID,FBillNo,FCorpID,FWeixinID,FRealAmount,FStateID) values (8801,'MC8801',811,0,30,0)");
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "MemberCard/SetRenewalsPay")
+            { Content = new System.Net.Http.FormUrlEncodedContent(Form("openid", "o-member", "total_fee", "30", "detaileds", "[{\"FItemID\":8801,\"number\":\"MC8801\"}]")) };
+            request.Headers.Add("shop_appid", ShopToken(811, 1));
+            Assert.Equal("0000", (string)JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result)["Data"]["code"]);
+
+            string payOrder = (string)Scalar("select FBillNo from y_Mall_PayOrder where MInterID = 8801");
+            Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + payOrder).Wait();
+            for (int i = 0; i < 60 && System.Convert.ToInt32(Scalar("select FPayFlag from y_Mall_Master where KInterID = 8801")) == 0; i++) System.Threading.Thread.Sleep(500);
+            Assert.Equal(1, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = 8801")));
+        }
     }
 }
