@@ -110,7 +110,7 @@ CREATE VIEW v_BaseItem AS
     UNION ALL SELECT 8, FItemID, FNumber, FName, 0, FCorpID, FDeleted FROM t_Employee
     UNION ALL SELECT 9, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_User
     UNION ALL SELECT 10, FItemID, FNumber, FName, FParentID, CASE WHEN FParentID > 0 THEN FParentID ELSE FItemID END, 1 FROM t_Corpration
-    UNION ALL SELECT 11, FItemID, FNumber, FName, FTimeClassID, FCorpID, FDeleted FROM t_MemberTime
+    UNION ALL SELECT 11, FItemID, FNumber, FName, FClassID, FCorpID, FDeleted FROM t_MemberTime
 GO
 
 -- A corp's base items of a type, by name or number and class (0 for all); paged, 0-based.

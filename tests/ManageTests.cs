@@ -144,7 +144,7 @@ namespace WelleNex.Tests
             var cards = (JArray)Call("MiniManage/SelectItems", Owner, Form("type", "11", "parent_id", timeClass.ToString(), "page_index", "1", "page_size", "10"))["Data"];
             long cardId = (long)cards.Single()["FItemID"];
             var shown = Call("MiniManage/GetBaseItemInfo", Owner, Form("item_id", cardId.ToString(), "type", "11"))["Data"];
-            Assert.Equal(10m, (decimal)shown["FSetQty"]);
+            Assert.Equal(10, (int)shown["FTime"]);
             Assert.Equal(7010L, (long)shown["FStockID"]);
             // A pick-list with nothing in it gives no list.
             Assert.Equal(JTokenType.Null, Call("MiniManage/SelectItems", Owner, Form("type", "11", "parent_id", "999", "page_index", "1", "page_size", "10"))["Data"].Type);

@@ -119,5 +119,17 @@ namespace WelleNex.Tests
             for (int i = 0; i < 60 && System.Convert.ToInt32(Scalar("select FPayFlag from y_Mall_Master where KInterID = 8801")) == 0; i++) System.Threading.Thread.Sleep(500);
             Assert.Equal(1, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = 8801")));
         }
+
+        [Fact]
+        public void TimeCardsOnSaleAreListedWithTheirTerms()
+        {
+            string token = CardLogin("member-5");
+            Sql(@"insert into t_MemberTime(FItemID,FCorpID,FStockID,FName,FCardType,FEffectDays,FAmount,FTime,FStartDate,FEndDate,FState,FDeleted) values
+                (8901,811,8110,N'十次洗车',1,90,200,10,'2026-01-01','2099-12-31',0,1),(8902,811,8110,N'停售卡',0,0,100,5,'2026-01-01','2099-12-31',1,1),
+                (8903,811,8110,N'过期卡',2,0,50,3,'2020-01-01','2020-12-31',0,1)");
+            var onSale = (JArray)Card("GetMemberTime", token)["Data"];
+            Assert.Equal("自购买之日起90天内有效", (string)onSale.Single()["FCardTypeDesc"]);
+            Assert.Equal("会员店", (string)onSale[0]["StockName"]);
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace ServicesStandIn
         static readonly Dictionary<string, string> Details = new Dictionary<string, string> { ["t_Member"] = "t_MemberDetail", ["t_Goods"] = "t_GoodsDetail" };
         static readonly Dictionary<string, string> Renames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) 
         {
-            ["FMembersClassID"] = "FClassID", ["FCardTypeID"] = "FCardType", ["FDate1"] = "FStartDate", ["FDate2"] = "FEndDate", ["FTime"] = "FSetQty",
+            ["FMembersClassID"] = "FClassID", ["FCardTypeID"] = "FCardType", ["FDate1"] = "FStartDate", ["FDate2"] = "FEndDate", ["FTimeClassID"] = "FClassID",
         };
         /// <summary>Bill paths with their master and detail tables and bill number prefix.</summary>
         static readonly Dictionary<string, (string master, string detail, string prefix)> Bills = new Dictionary<string, (string, string, string)>(StringComparer.OrdinalIgnoreCase)
