@@ -131,5 +131,21 @@ namespace WelleNex.Tests
             Assert.Equal("自购买之日起90天内有效", (string)onSale.Single()["FCardTypeDesc"]);
             Assert.Equal("会员店", (string)onSale[0]["StockName"]);
         }
+
+        [Fact]
+        public void RechargeOffersAndTheMembersDepositsAreListed()
+        {
+            string token = CardLogin("member-6");
+            int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
+            string yesterday = System.DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
+            Sql($@"insert into t_MemberDepositGive(FItemID,FCorpID,FClassID,FDataType,FAmount,FGiveAmt,FGivePoint,FBeginTime,FEndTime,FState,FDeleted) values
+                    (8951,811,0,0,100,10,0,'2026-01-01','2099-12-31',1,1),(8952,811,0,0,200,30,0,'2020-01-01','2020-12-31',1,1),(8953,811,0,0,500,80,0,'2026-01-01','2099-12-31',0,1);
+                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FDate,FDataType,FAmount,FLastAmount) values ('R1',0,{memberId},'{yesterday}',2,100,110),('C1',0,{memberId},'{yesterday}',1,-20,90)");
+            var offers = (JArray)Card("DepositGiveData", token)["Data"];
+            Assert.Equal(10m, (decimal)offers.Single()["FGiveAmt"]);
+            var recharges = (JArray)Card("GetMemberDeposit", token, "PageIndex", "1", "PageSize", "10", "DataType", "2")["Data"];
+            Assert.Equal("R1", (string)recharges.Single()["FBillNo"]);
+            Assert.Equal(110m, (decimal)recharges[0]["FLastAmount"]);
+        }
     }
 }
