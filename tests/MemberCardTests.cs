@@ -147,5 +147,31 @@ namespace WelleNex.Tests
             Assert.Equal("R1", (string)recharges.Single()["FBillNo"]);
             Assert.Equal(110m, (decimal)recharges[0]["FLastAmount"]);
         }
+
+        [Fact]
+        public void PointsGoodsAreExchangedForAnOrderThatIsListedAndShown()
+        {
+            string token = CardLogin("member-7");
+            int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
+            Sql($@"insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FPoint,FDeleted) values (8703,811,0,N'积分壶',50,120,1);
+                update t_Member set FPoint = 100 where FItemID = {memberId}");
+            string[] order = { "GoodsID", "8703", "J_Pid", "31", "J_Cid", "3101", "J_PayID", "1", "J_FConsignee", "己", "J_FPrCityArea", "上海", "J_FAddress", "东路7号", "J_FPhone", "13400000007", "J_FCutIntegral", "120", "J_FMessage", "" };
+            Assert.Equal("积分不足!", (string)Card("OrderSubmit", token, order)["Message"]);
+            Assert.Equal("收货地址无效", (string)Card("OrderSubmit", token, "GoodsID", "8703", "J_PayID", "1")["Message"]);
+
+            Sql($"update t_Member set FPoint = 150 where FItemID = {memberId}");
+            var submitted = Card("OrderSubmit", token, order);
+            Assert.Equal("兑换成功!", (string)submitted["Message"]);
+            long id = (long)submitted["Data"]["id"];
+
+            var list = Card("GetOrderList", token, "strJson", "{\"StateID\":-1,\"FBillType\":-1,\"PageIndex\":0}");
+            Assert.Equal(1, (int)list["Count"]);
+            Assert.Equal(id.ToString(), (string)list["Data"].Single()["entryid"]);
+            Assert.Equal("积分壶", (string)list["Data"][0]["data"].Single()["title"]);
+
+            var detail = Card("OrderDetail", token, "orderId", id.ToString())["Data"];
+            Assert.Equal("上海东路7号", (string)detail["Order"].Single()["FAddress"]);
+            Assert.Equal("积分壶", (string)detail["Goods"].Single()["title"]);
+        }
     }
 }

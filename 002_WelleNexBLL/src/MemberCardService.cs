@@ -941,7 +941,7 @@ namespace WelleNex.BLL
             string datetime = Convert.ToDateTime(DBHelper.GetValue("SELECT GETDATE();", DBHelper.ConnMaster)).ToString("yyyy-MM-dd HH:mm:ss");
             sbuilder.Append(@"INSERT INTO y_Mall_Master (KInterID,FBillNo,FDate,FWeixinID,FCorpID,FAmount,FRealAmount,FTelephone,FAddress,FConsignee,FMessage,FStateID,FShippingID,FShippingAmt,FDataType,FValidFlag,FBillFlag,FBillType,FPiece,FPayType,FOrderCorpID,FStockID,FPrvID,FCityID,FAreaID,FCouponAmt,FPayDate,FPayFlag,FPaymentID,FQty)
                   values (@KInterID,@FBillNo,@FDate,@FWeixinID,@FCorpID,@FAmount,@FRealAmount,@FTelephone,@FAddress,@FConsignee,
-                  @FMessage,1,@FShippingID,@FShippingAmt,5,1,@FBillFlag,@FBillType,@FPiece,1,@FOrderCorpID,@FStockID,@FPrvID,@FCityID,@FAreaID,@FCouponAmt,@FPayDate,1,1,1)");
+                  @FMessage,1,@FShippingID,@FShippingAmt,5,1,@FBillFlag,@FBillType,@FPiece,1,@FOrderCorpID,@FStockID,@FPrvID,@FCityID,@FAreaID,@FCouponAmt,@FPayDate,1,7,1)");
 
             DateTime DtTimeUL = DateTime.Now;
             paralist.Add(new SqlParameter("@KInterID", KInterID));
