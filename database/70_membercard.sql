@@ -41,3 +41,17 @@ BEGIN
     EXEC pr_min_GetMemberData @FMemberID, @FCorpID
 END
 GO
+
+-- A member's time cards bought at a store, with what is left on each (TotalId is the
+-- t_MemberTimeTotal row); @FFlag 1 gives those valid today, -1 those past their end date.
+CREATE PROCEDURE pr_bi_GetMemberTimeInv
+    @FStockID INT, @FMemberID BIGINT, @FFlag INT
+AS
+BEGIN
+    SELECT a.FMemberTimeID, a.FEntryID AS TotalId, a.FQty, c.FStartDate, c.FEndDate, c.FDate
+    FROM t_MemberTimeTotal a INNER JOIN t_MemberTimeDetail c ON a.FDetailID = c.FDetailID
+    WHERE a.FStockID = @FStockID AND c.FMemberID = @FMemberID
+        AND ((@FFlag = 1 AND c.FEndDate >= CONVERT(varchar(10), GETDATE(), 120)) OR (@FFlag = -1 AND c.FEndDate < CONVERT(varchar(10), GETDATE(), 120)))
+    ORDER BY c.FDate DESC
+END
+GO

@@ -173,5 +173,21 @@ namespace WelleNex.Tests
             Assert.Equal("上海东路7号", (string)detail["Order"].Single()["FAddress"]);
             Assert.Equal("积分壶", (string)detail["Goods"].Single()["title"]);
         }
+
+        [Fact]
+        public void AMembersTimeCardsAreListedUsableThenExpiredWithTheirDetail()
+        {
+            string token = CardLogin("member-8");
+            int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
+            Sql($@"insert into t_MemberTime(FItemID,FCorpID,FStockID,FNumber,FName,FCardType,FEffectDays,FTime,FStartDate,FEndDate,FDeleted) values (8904,811,8110,'T8904',N'五次护理',1,30,5,'2026-01-01','2099-12-31',1);
+                insert into t_MemberTimeDetail(FDetailID,FMemberID,FDate,FStartDate,FEndDate) values (8911,{memberId},'2026-02-01','2026-02-01','2099-03-03'),(8912,{memberId},'2020-01-01','2020-01-01','2020-01-31');
+                insert into t_MemberTimeTotal(FMemberTimeID,FDetailID,FStockID,FQty,FPrice) values (8904,8912,8110,1,40),(8904,8911,8110,3,40)");
+            var cards = (JArray)Card("MemberTimeList", token)["Data"];
+            Assert.Equal(new[] { "可使用", "已过期" }, cards.Select(c => (string)c["StatusDesc"]));
+            Assert.Equal(3m, (decimal)cards[0]["LiveTime"]);
+            var detail = Card("MemberTimeDtl", token, "id", (string)cards[0]["TotalId"])["Data"].Single();
+            Assert.Equal("2099-03-03", (string)detail["FEndDate"]);
+            Assert.Equal("会员店", (string)detail["FStockName"]);
+        }
     }
 }

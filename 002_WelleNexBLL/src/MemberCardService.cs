@@ -650,7 +650,7 @@ namespace WelleNex.BLL
             {
                 memberLiveTimeList.ForEach(r =>
                 {
-                    MemberTimeResponse groupCurrent = memberTimeList.Where(d => d.FItemID == r.FMemberTimeID).FirstOrDefault();
+                    MemberTimeResponse groupCurrent = memberTimeList.Where(d => d.FItemID == (long)r.FMemberTimeID).FirstOrDefault();
                     MemberTimeResponse group = new MemberTimeResponse();
                     if (groupCurrent != null)
                     {
@@ -677,7 +677,7 @@ namespace WelleNex.BLL
             {
                 lTimeList.ForEach(r =>
                 {
-                    MemberTimeResponse groupCurrent = memberTimeList.Where(d => d.FItemID == r.FMemberTimeID).FirstOrDefault();
+                    MemberTimeResponse groupCurrent = memberTimeList.Where(d => d.FItemID == (long)r.FMemberTimeID).FirstOrDefault();
                     MemberTimeResponse group = new MemberTimeResponse();
                     if (groupCurrent != null)
                     {
