@@ -269,3 +269,47 @@ BEGIN
     ORDER BY t.FRow
 END
 GO
+
+-- Member account records of a corp (recharges, spending, ...; @FDataType 0 gives every kind) in a
+-- time range, optionally of one store, pay item, bill, member, clerk or time card; paged, 0-based.
+CREATE PROCEDURE pr_Rpt_GetMemberAccAmt
+    @mPageSize INT, @mPageIndex INT, @mCorpID INT, @FStockID BIGINT, @FPayID INT, @FBillNo VARCHAR(50), @FMemberItemID BIGINT,
+    @FUserID BIGINT, @FMemberTimeID BIGINT, @FDate1 VARCHAR(20), @FDate2 VARCHAR(20), @FDataType INT, @FClassType INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY d.FDate DESC, d.FEntryID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            d.FBillNo, d.FDate, d.FDataType, d.FAmount, d.FSetAmount, d.FLastAmount, d.FPoint, d.FMemberID, m.FNumber AS FMemberNumber,
+            m.FName AS FMemberName, m.FPhone, s.FName AS FStockName
+        FROM t_MemberDeposit d LEFT JOIN t_Member m ON m.FItemID = d.FMemberID LEFT JOIN t_Stock s ON s.FItemID = d.FStockID
+        WHERE d.FCorpID = @mCorpID AND d.FDate >= LEFT(@FDate1, 10) AND d.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
+            AND (@FStockID = 0 OR d.FStockID = @FStockID) AND (@FPayID = -1 OR d.FPayItemID = @FPayID)
+            AND (@FBillNo = '' OR d.FBillNo = @FBillNo) AND (@FMemberItemID = 0 OR d.FMemberID = @FMemberItemID)
+            AND (@FUserID = 0 OR d.FUserID = @FUserID) AND (@FMemberTimeID = 0 OR d.FMemberTimeID = @FMemberTimeID)
+            AND (@FDataType = 0 OR d.FDataType = @FDataType)
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO
+
+-- Members' time cards of a corp with what is left on each, optionally of one store, member or
+-- card; paged, 0-based.
+CREATE PROCEDURE pr_Rpt_GetMemberTimeTotal
+    @mPageSize INT, @mPageIndex INT, @mCorpID BIGINT, @mStockID BIGINT, @mMemberID BIGINT, @mMemberTimeID BIGINT, @mDataType VARCHAR(10)
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY c.FDate DESC, a.FEntryID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            a.FEntryID, a.FMemberTimeID, b.FNumber, b.FName, a.FQty, a.FPrice, c.FMemberID, m.FName AS FMemberName, m.FPhone,
+            c.FDate, c.FStartDate, c.FEndDate, s.FName AS FStockName
+        FROM t_MemberTimeTotal a INNER JOIN t_MemberTime b ON a.FMemberTimeID = b.FItemID
+            INNER JOIN t_MemberTimeDetail c ON a.FDetailID = c.FDetailID
+            LEFT JOIN t_Member m ON m.FItemID = c.FMemberID LEFT JOIN t_Stock s ON s.FItemID = a.FStockID
+        WHERE b.FCorpID = @mCorpID AND (@mStockID = 0 OR a.FStockID = @mStockID)
+            AND (@mMemberID = 0 OR c.FMemberID = @mMemberID) AND (@mMemberTimeID = 0 OR a.FMemberTimeID = @mMemberTimeID)
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO

@@ -266,5 +266,24 @@ namespace WelleNex.Tests
             Assert.Equal(1, (int)Counts().Single()["FCheckFlag"]);
             Assert.Equal("没有可完成的盘点数据。", (string)Call("MiniManage/SetInventoryAudit", Owner, Form("type", "false"))["Message"]);
         }
+
+        [Fact]
+        public void MemberReportsListRechargesAndTimeCardBalances()
+        {
+            Sql(@"insert into t_Member(FItemID,FCorpID,FClassID,FPhone,FNumber,FName) values (7501,701,0,'13500000001','M7501',N'会员丙');
+                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FStockID,FDate,FDataType,FAmount,FLastAmount) values
+                    ('R7501',701,7501,7010,'2026-05-02 10:00:00',2,100,100),('C7501',701,7501,7010,'2026-05-03 10:00:00',1,-30,70),('R7502',701,7501,7010,'2026-06-01 10:00:00',2,50,120);
+                insert into t_MemberTime(FItemID,FCorpID,FStockID,FNumber,FName,FDeleted) values (7601,701,7010,'T7601',N'十次卡',1),(7602,701,7010,'T7602',N'五次卡',1);
+                insert into t_MemberTimeDetail(FDetailID,FMemberID,FDate,FStartDate,FEndDate) values (7611,7501,'2026-05-02','2026-05-02','2026-12-31');
+                insert into t_MemberTimeTotal(FMemberTimeID,FDetailID,FStockID,FQty,FPrice) values (7601,7611,7010,8,20),(7602,7611,7010,5,30)");
+            var recharges = Call("MiniManage/RptRechargeRecord", Owner, Form("page_index", "1", "page_size", "10", "shop_id", "7010", "type", "2", "star_date", "2026-05-01", "end_date", "2026-05-31"));
+            Assert.Equal("R7501", (string)((JArray)recharges["Data"]).Single()["FBillNo"]);
+            Assert.Equal("会员丙", (string)recharges["Data"][0]["FMemberName"]);
+
+            var cards = Call("MiniManage/RptTimeInventory", Owner, Form("page_index", "1", "page_size", "1", "member_id", "7501"));
+            Assert.Equal(2, (int)cards["Page_Count"]);
+            Assert.Equal("五次卡", (string)((JArray)cards["Data"]).Single()["FName"]);
+            Assert.Equal(8, (int)((JArray)Call("MiniManage/RptTimeInventory", Owner, Form("page_index", "1", "page_size", "10", "time_id", "7601"))["Data"]).Single()["FQty"]);
+        }
     }
 }
