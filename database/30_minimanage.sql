@@ -313,3 +313,51 @@ BEGIN
     ORDER BY t.FRow
 END
 GO
+
+-- Clerks' commission on POS goods sales in a date range (FPerType 0: FSalePer per piece, 1: FSalePer
+-- percent of the amount), of clerks who take part in the statistics (FState 1), optionally of one
+-- store or clerk; paged, 0-based, then every clerk's for the chart.
+CREATE PROCEDURE pr_Rpt_GetDawEmploy
+    @mPageSize INT, @mPageIndex INT, @FDate1 VARCHAR(20), @FDate2 VARCHAR(20), @FCorpID INT, @FStockID BIGINT, @FEmpID INT, @mChartFlag INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, e.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            e.FItemID AS FEmpID, e.FNumber, e.FName, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount,
+            SUM(CASE e.FPerType WHEN 1 THEN d.mFActualAmount * e.FSalePer / 100 ELSE d.mFQty * e.FSalePer END) AS FDawAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+        WHERE m.FCorpID = @FCorpID AND e.FState = 1 AND m.FDate >= LEFT(@FDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
+            AND (@FStockID = 0 OR m.FStockID = @FStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+        GROUP BY e.FItemID, e.FNumber, e.FName
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+    SELECT e.FName, SUM(d.mFActualAmount) AS FAmount
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+    WHERE @mChartFlag = 1 AND m.FCorpID = @FCorpID AND e.FState = 1 AND m.FDate >= LEFT(@FDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
+        AND (@FStockID = 0 OR m.FStockID = @FStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+    GROUP BY e.FItemID, e.FName
+    ORDER BY SUM(d.mFActualAmount) DESC, e.FItemID
+END
+GO
+
+-- The POS sale lines behind pr_Rpt_GetDawEmploy, each with its clerk's commission, newest first;
+-- paged, 0-based. The last two arguments are not used.
+CREATE PROCEDURE pr_Rpt_GetDawEmpDetail
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mDataType INT, @mCorpID INT, @mStockID BIGINT,
+    @FEmpID INT, @mFlag1 INT, @mFlag2 INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC, d.FGoodsID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.FBillNo, m.FDate, e.FItemID AS FEmpID, e.FName AS FEmpName, g.FName, d.mFQty, d.mFActualAmount,
+            CASE e.FPerType WHEN 1 THEN d.mFActualAmount * e.FSalePer / 100 ELSE d.mFQty * e.FSalePer END AS FDawAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+            LEFT JOIN t_Goods g ON g.FItemID = d.FGoodsID
+        WHERE m.FCorpID = @mCorpID AND e.FState = 1 AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+            AND (@mStockID = 0 OR m.FStockID = @mStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO
