@@ -361,3 +361,123 @@ BEGIN
     ORDER BY t.FRow
 END
 GO
+
+-- Goods a corp stocks or sells: stock on hand and POS sales in a date range, optionally of one
+-- store; best sellers first, paged, 0-based.
+CREATE PROCEDURE pr_Rpt_StockAnalysis
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mCorpID INT, @mStockID BIGINT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY x.FSaleQty DESC, x.FGoodsID) AS FRow, COUNT(*) OVER () AS FRowCount, x.* FROM (
+            SELECT g.FItemID AS FGoodsID, g.FNumber, g.FName,
+                (SELECT ISNULL(SUM(q.FQty), 0) FROM t_StockQty q WHERE q.FGoodsID = g.FItemID AND q.FCorpID = @mCorpID AND (@mStockID = 0 OR q.FStockID = @mStockID)) AS FStockQty,
+                (SELECT ISNULL(SUM(d.mFQty), 0) FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+                    WHERE d.FGoodsID = g.FItemID AND m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+                        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))) AS FSaleQty,
+                (SELECT ISNULL(SUM(d.mFActualAmount), 0) FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+                    WHERE d.FGoodsID = g.FItemID AND m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+                        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))) AS FSaleAmount
+            FROM t_Goods g
+            WHERE g.FItemID IN (SELECT FGoodsID FROM t_StockQty WHERE FCorpID = @mCorpID
+                UNION SELECT d.FGoodsID FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID WHERE m.FCorpID = @mCorpID)
+        ) x
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO
+
+-- What shoppers bought at a corp's POS in a date range, optionally at one store: by goods class
+-- (paged, 0-based), by day for the chart, and the totals with the average bill.
+CREATE PROCEDURE pr_Rpt_min_GetBuyingAnalysis
+    @mPageSize INT, @mPageIndex INT, @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mCorpID INT, @mStockID BIGINT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, ISNULL(g.FClassID, 0)) AS FRow, COUNT(*) OVER () AS FRowCount,
+            ISNULL(g.FClassID, 0) AS FClassID, MAX(c.FName) AS FClassName, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
+            SUM(d.mFActualAmount) AS FAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+            LEFT JOIN t_Goods g ON g.FItemID = d.FGoodsID LEFT JOIN t_GoodsClass c ON c.FItemID = g.FClassID
+        WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+            AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+        GROUP BY ISNULL(g.FClassID, 0)
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+    SELECT CONVERT(varchar(10), m.FDate, 120) AS FDate, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+    GROUP BY CONVERT(varchar(10), m.FDate, 120)
+    ORDER BY CONVERT(varchar(10), m.FDate, 120)
+    SELECT COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount,
+        SUM(d.mFActualAmount) * 1.0 / COUNT(DISTINCT m.KInterID) AS FAvgAmount
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+    HAVING COUNT(*) > 0
+END
+GO
+
+-- A corp's POS takings in a date range, optionally of one store, per day (@DayOrMonth 10, the
+-- length of 'yyyy-MM-dd') or per month (7); newest first, paged, 0-based.
+CREATE PROCEDURE pr_Rpt_Flow
+    @PageSize INT, @PageIndex INT, @FCorpID INT, @FStockID INT, @StartDate VARCHAR(20), @EndDate VARCHAR(20), @DayOrMonth INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth) DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth) AS FDate, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
+            SUM(d.mFActualAmount) AS FAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+        WHERE m.FCorpID = @FCorpID AND (@FStockID = 0 OR m.FStockID = @FStockID)
+            AND m.FDate >= LEFT(@StartDate, 10) AND m.FDate < DATEADD(day, 1, LEFT(@EndDate, 10))
+        GROUP BY LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth)
+    ) t
+    WHERE t.FRow > @PageIndex * @PageSize AND t.FRow <= (@PageIndex + 1) * @PageSize
+    ORDER BY t.FRow
+END
+GO
+
+-- A corp's POS bills and takings in a date range by hour of the day, optionally of one store.
+CREATE PROCEDURE pr_Rpt_Pos_GetAnalysisTime
+    @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID INT, @mStockID INT
+AS
+BEGIN
+    SELECT DATEPART(hour, m.FDate) AS FHour, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
+    GROUP BY DATEPART(hour, m.FDate)
+    ORDER BY DATEPART(hour, m.FDate)
+END
+GO
+
+-- The stores of a corp and its branches ranked by POS takings in a date range (one store when
+-- @mStockID is set): paged, 0-based, then every store's for the chart.
+CREATE PROCEDURE pr_Rpt_Pos_GetStockSort
+    @mPageSize INT, @mPageIndex INT, @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID INT, @mStockID BIGINT, @mChartFlag INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, m.FStockID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.FStockID, MAX(s.FName) AS FStockName, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+            INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID LEFT JOIN t_Stock s ON s.FItemID = m.FStockID
+        WHERE (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
+            AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
+        GROUP BY m.FStockID
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+    SELECT MAX(s.FName) AS FStockName, SUM(d.mFActualAmount) AS FAmount
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+        INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID LEFT JOIN t_Stock s ON s.FItemID = m.FStockID
+    WHERE @mChartFlag = 1 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
+    GROUP BY m.FStockID
+    ORDER BY SUM(d.mFActualAmount) DESC, m.FStockID
+END
+GO

@@ -303,5 +303,39 @@ namespace WelleNex.Tests
             Assert.Equal("P7801", (string)((JArray)mine).Single()["FBillNo"]);
             Assert.Equal(20m, (decimal)mine[0]["FDawAmount"]);
         }
+
+        [Fact]
+        public void AnalysisReportsSumPosSalesByGoodsClassDayHourAndStore()
+        {
+            Sql(@"insert into t_GoodsClass(FItemID,FCorpID,FName) values (7901,701,N'饮品'),(7902,701,N'零食');
+                insert into t_Goods(FItemID,FCorpID,FClassID,FNumber,FName) values (7911,701,7901,'G7911',N'咖啡'),(7912,701,7902,'G7912',N'饼干');
+                insert into t_StockQty(FCorpID,FStockID,FGoodsID,FQty) values (701,7010,7912,40);
+                insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FDate) values
+                    (7821,'P7821',701,7010,'2026-02-03 09:15:00'),(7822,'P7822',701,7010,'2026-02-03 18:40:00'),(7823,'P7823',701,7010,'2026-02-05 09:30:00'),(7824,'P7824',702,7020,'2026-02-05 12:00:00');
+                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFActualAmount) values
+                    (7821,7911,2,30),(7821,7912,1,10),(7822,7911,1,15),(7823,7912,3,30),(7824,7911,4,60)");
+            var february = Form("page_index", "1", "page_size", "10", "shop_id", "0", "star_date", "2026-02-01", "end_date", "2026-02-28");
+
+            var stock = (JArray)Call("MiniManage/RptStockAnalysis", Owner, february)["Data"];
+            Assert.Equal(new[] { "饼干", "咖啡" }, stock.Select(r => (string)r["FName"]));
+            Assert.Equal(40m, (decimal)stock[0]["FStockQty"]);
+            Assert.Equal(4m, (decimal)stock[0]["FSaleQty"]);
+
+            var buying = Call("MiniManage/RptBuyingAnalysis", Owner, february)["Data"];
+            Assert.Equal(new[] { "饮品", "零食" }, buying["detail"].Select(r => (string)r["FClassName"]));
+            Assert.Equal(new[] { "2026-02-03", "2026-02-05" }, buying["dchart"].Select(r => (string)r["FDate"]));
+            Assert.Equal(3, (int)buying["total"]["FBillCount"]);
+            Assert.Equal(85m / 3, (decimal)buying["total"]["FAvgAmount"], 2);
+
+            var flow = (JArray)Call("MiniManage/RptBuyingFlow", Owner, february)["Data"];
+            Assert.Equal(new[] { 30m, 55m }, flow.Select(r => (decimal)r["FAmount"]));
+            var hours = (JArray)Call("MiniManage/RptAnalysisTime", Owner, february)["Data"];
+            Assert.Equal(new[] { 9, 18 }, hours.Select(r => (int)r["FHour"]));
+            Assert.Equal(2, (int)hours[0]["FBillCount"]);
+
+            var market = Call("MiniManage/RptMarketAnalysis", Owner, february)["Data"];
+            Assert.Equal(new long[] { 7010, 7020 }, market["detail"].Select(r => (long)r["FStockID"]));
+            Assert.Equal("分店", (string)market["dchart"][1]["FStockName"]);
+        }
     }
 }
