@@ -372,13 +372,14 @@ BEGIN
         SELECT ROW_NUMBER() OVER (ORDER BY x.FSaleQty DESC, x.FGoodsID) AS FRow, COUNT(*) OVER () AS FRowCount, x.* FROM (
             SELECT g.FItemID AS FGoodsID, g.FNumber, g.FName,
                 (SELECT ISNULL(SUM(q.FQty), 0) FROM t_StockQty q WHERE q.FGoodsID = g.FItemID AND q.FCorpID = @mCorpID AND (@mStockID = 0 OR q.FStockID = @mStockID)) AS FStockQty,
-                (SELECT ISNULL(SUM(d.mFQty), 0) FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-                    WHERE d.FGoodsID = g.FItemID AND m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-                        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))) AS FSaleQty,
-                (SELECT ISNULL(SUM(d.mFActualAmount), 0) FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-                    WHERE d.FGoodsID = g.FItemID AND m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-                        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))) AS FSaleAmount
-            FROM t_Goods g
+                ISNULL(s.FSaleQty, 0) AS FSaleQty, ISNULL(s.FSaleAmount, 0) AS FSaleAmount
+            FROM t_Goods g LEFT JOIN (
+                SELECT d.FGoodsID, SUM(d.mFQty) AS FSaleQty, SUM(d.mFActualAmount) AS FSaleAmount
+                FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+                WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+                    AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+                GROUP BY d.FGoodsID
+            ) s ON s.FGoodsID = g.FItemID
             WHERE g.FItemID IN (SELECT FGoodsID FROM t_StockQty WHERE FCorpID = @mCorpID
                 UNION SELECT d.FGoodsID FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID WHERE m.FCorpID = @mCorpID)
         ) x
