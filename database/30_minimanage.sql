@@ -482,3 +482,80 @@ BEGIN
     ORDER BY SUM(d.mFActualAmount) DESC, m.FStockID
 END
 GO
+
+-- A corp's POS sales in a time range, optionally of one store and of goods whose number or name
+-- holds @mNumber: per goods (@mSort 0) or per goods class (1), best sellers first; paged, 0-based.
+-- Arguments 7 to 12 are not used.
+CREATE PROCEDURE pr_Rpt_Pos_GetGoodsSum_Ex
+    @mPageSize INT, @mPageIndex INT, @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID BIGINT, @mStockID INT,
+    @mFlag1 INT, @mFlag2 INT, @mFlag3 INT, @mFlag4 INT, @mFlag5 INT, @mFlag6 INT, @mNumber VARCHAR(100), @mSort INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, MIN(g.FItemID)) AS FRow, COUNT(*) OVER () AS FRowCount,
+            CASE @mSort WHEN 1 THEN MAX(c.FNumber) ELSE MAX(g.FNumber) END AS FNumber,
+            CASE @mSort WHEN 1 THEN MAX(c.FName) ELSE MAX(g.FName) END AS FName, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount
+        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+            INNER JOIN t_Goods g ON g.FItemID = d.FGoodsID LEFT JOIN t_GoodsClass c ON c.FItemID = g.FClassID
+        WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID) AND m.FDate BETWEEN @mDateTime1 AND @mDateTime2
+            AND (@mNumber = '' OR g.FNumber LIKE '%' + @mNumber + '%' OR g.FName LIKE '%' + @mNumber + '%')
+        GROUP BY CASE @mSort WHEN 1 THEN g.FClassID ELSE g.FItemID END
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO
+
+-- A corp's POS bills in a time range with their goods and paid amounts, optionally those whose
+-- number holds @mBillNo; newest first, paged, 0-based. Only the first five and the thirteenth
+-- arguments are used.
+CREATE PROCEDURE pr_Rpt_GetBllDetail_Pos
+    @mPageSize INT, @mPageIndex INT, @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID BIGINT,
+    @mFlag1 INT, @mFlag2 INT, @mFlag3 INT, @mFlag4 INT, @mFlag5 INT, @mFlag6 INT, @mText VARCHAR(50), @mBillNo VARCHAR(50), @mFlag7 INT
+AS
+BEGIN
+    SELECT * FROM (
+        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            m.KInterID, m.FBillNo, m.FDate, s.FName AS FStockName,
+            (SELECT ISNULL(SUM(d.mFQty), 0) FROM t_CloudPos_Detail d WHERE d.MInterID = m.KInterID) AS FQty,
+            (SELECT ISNULL(SUM(d.mFActualAmount), 0) FROM t_CloudPos_Detail d WHERE d.MInterID = m.KInterID) AS FAmount,
+            (SELECT ISNULL(SUM(p.mFPayAmount), 0) FROM t_CloudPos_Pay p WHERE p.MInterID = m.KInterID) AS FPayAmount
+        FROM t_CloudPos_Master m LEFT JOIN t_Stock s ON s.FItemID = m.FStockID
+        WHERE m.FCorpID = @mCorpID AND m.FDate BETWEEN @mDateTime1 AND @mDateTime2 AND (@mBillNo = '' OR m.FBillNo LIKE '%' + @mBillNo + '%')
+    ) t
+    WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
+    ORDER BY t.FRow
+END
+GO
+
+-- A corp's POS payments in a time range by pay method, optionally of one store.
+CREATE PROCEDURE pr_Rpt_GetPayAnalysis
+    @mDate1 VARCHAR(20), @mDate2 VARCHAR(20), @mStockID BIGINT, @mCorpID INT
+AS
+BEGIN
+    SELECT p.FPayID, MAX(y.FName) AS FPayName, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(p.mFPayAmount) AS FAmount
+    FROM t_CloudPos_Pay p INNER JOIN t_CloudPos_Master m ON m.KInterID = p.MInterID
+        LEFT JOIN t_Payment y ON y.FItemID = p.FPayID AND y.FCorpID = m.FCorpID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID) AND m.FDate BETWEEN @mDate1 AND @mDate2
+    GROUP BY p.FPayID
+    ORDER BY SUM(p.mFPayAmount) DESC, p.FPayID
+END
+GO
+
+-- Today's POS bills and takings of a corp, optionally of one store, then the takings of each of
+-- the last seven days.
+CREATE PROCEDURE pr_min_GetBusinessDaily
+    @mCorpID INT, @mStockID BIGINT
+AS
+BEGIN
+    SELECT COUNT(DISTINCT m.KInterID) AS FBillCount, ISNULL(SUM(d.mFQty), 0) AS FQty, ISNULL(SUM(d.mFActualAmount), 0) AS FAmount
+    FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID) AND CONVERT(varchar(10), m.FDate, 120) = CONVERT(varchar(10), GETDATE(), 120)
+    SELECT CONVERT(varchar(10), m.FDate, 120) AS FDate, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
+    FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID
+    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        AND m.FDate >= CONVERT(varchar(10), DATEADD(day, -6, GETDATE()), 120)
+    GROUP BY CONVERT(varchar(10), m.FDate, 120)
+    ORDER BY CONVERT(varchar(10), m.FDate, 120)
+END
+GO

@@ -337,5 +337,32 @@ namespace WelleNex.Tests
             Assert.Equal(new long[] { 7010, 7020 }, market["detail"].Select(r => (long)r["FStockID"]));
             Assert.Equal("分店", (string)market["dchart"][1]["FStockName"]);
         }
+
+        [Fact]
+        public void SalesReportsSumPosBillsByGoodsBillPayMethodAndDay()
+        {
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            Sql($@"insert into t_GoodsClass(FItemID,FCorpID,FNumber,FName) values (7931,701,'C1',N'茶饮'),(7932,701,'C2',N'膨化');
+                insert into t_Goods(FItemID,FCorpID,FClassID,FNumber,FName) values (7921,701,7931,'G7921',N'红茶'),(7922,701,7932,'G7922',N'薯片');
+                insert into t_Payment(FItemID,FCorpID,FClassID,FName) values (1,701,1,N'现金'),(2,701,2,N'微信');
+                insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FDate) values
+                    (7831,'P7831',701,7010,'2026-01-10 10:00:00'),(7832,'P7832',701,7010,'2026-01-11 15:00:00'),(7833,'P7833',701,7010,'{today} 08:00:00');
+                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFActualAmount) values (7831,7921,2,20),(7831,7922,1,8),(7832,7921,1,10),(7833,7922,5,40);
+                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7831,1,28),(7832,2,10),(7833,1,40)");
+            string[] january = { "page_index", "1", "page_size", "10", "shop_id", "7010", "star_date", "2026-01-01", "end_date", "2026-01-31" };
+            JToken Report(string route, params string[] more) => Call("MiniManage/" + route, Owner, Form(january.Concat(more).ToArray()))["Data"];
+
+            Assert.Equal(new[] { "红茶", "薯片" }, Report("RptGoodsSort", "type", "0", "name", "").Select(r => (string)r["FName"]));
+            Assert.Equal(8m, (decimal)Report("RptGoodsSort", "type", "0", "name", "薯").Single()["FAmount"]);
+            Assert.Equal(new[] { "茶饮", "膨化" }, Report("RptGoodsSort", "type", "1", "name", "").Select(r => (string)r["FName"]));
+
+            Assert.Equal(new[] { "P7832", "P7831" }, Report("RptCashDetail", "bill_no", "").Select(r => (string)r["FBillNo"]));
+            Assert.Equal(28m, (decimal)Report("RptCashDetail", "bill_no", "7831").Single()["FPayAmount"]);
+            Assert.Equal(new[] { "现金", "微信" }, Report("RptPayAnalysis").Select(r => (string)r["FPayName"]));
+
+            var daily = Call("MiniManage/RptBusinessDaily", Owner, Form("shop_id", "7010"))["Data"];
+            Assert.Equal(40m, (decimal)daily["data_today"]["FAmount"]);
+            Assert.Equal(today, (string)daily["data_week"].Last()["FDate"]);
+        }
     }
 }
