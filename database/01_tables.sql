@@ -312,5 +312,9 @@ CREATE TABLE t_CloudPos_Detail (
     mFDataType INT, mFTransferFlag INT DEFAULT 0
 )
 GO
+CREATE TABLE t_CloudPos_Class (
+    KInterID BIGINT PRIMARY KEY, FBillNo VARCHAR(50), FCorpID INT, FStockID BIGINT, FUserID BIGINT, FBeginTime DATETIME, FEndTime DATETIME
+)
+GO
 CREATE TABLE t_CloudPos_Pay (MInterID BIGINT, FPayID INT, mFAmount DECIMAL(18,2), mFPayAmount DECIMAL(18,2), mFBatchID BIGINT, mFTransferFlag INT DEFAULT 0)
 GO

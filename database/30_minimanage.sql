@@ -559,3 +559,30 @@ BEGIN
     ORDER BY CONVERT(varchar(10), m.FDate, 120)
 END
 GO
+
+-- The POS shifts of a corp that began in a time range (optionally of one store, or whose number
+-- holds @mBillNo), each with its takings per payment class in the column that the class names
+-- (t_PaymentClass.FieldName); newest first, paged, 0-based. The seventh argument is not used.
+CREATE PROCEDURE pr_Pos_GetClassDataSum
+    @mPageSize INT, @mPageIndex INT, @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID BIGINT, @mStockID INT, @mFlag INT, @mBillNo VARCHAR(50)
+AS
+BEGIN
+    DECLARE @cols NVARCHAR(4000), @id INT, @sql NVARCHAR(4000)
+    SET @cols = N''
+    SELECT @id = MIN(FItemID) FROM t_PaymentClass
+    WHILE @id IS NOT NULL
+    BEGIN
+        SELECT @cols = @cols + N', (SELECT ISNULL(SUM(p.mFPayAmount), 0) FROM t_CloudPos_Pay p INNER JOIN t_CloudPos_Master m ON m.KInterID = p.MInterID
+            INNER JOIN t_Payment y ON y.FItemID = p.FPayID AND y.FCorpID = m.FCorpID WHERE m.FClassID = c.KInterID AND y.FClassID = '
+            + CAST(FItemID AS NVARCHAR(10)) + N') AS ' + FieldName FROM t_PaymentClass WHERE FItemID = @id
+        SELECT @id = MIN(FItemID) FROM t_PaymentClass WHERE FItemID > @id
+    END
+    SET @sql = N'SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY c.FBeginTime DESC, c.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            c.KInterID, c.FBillNo AS FClassNo, c.FBeginTime, c.FEndTime' + @cols + N'
+        FROM t_CloudPos_Class c
+        WHERE c.FCorpID = @c AND (@s = 0 OR c.FStockID = @s) AND c.FBeginTime BETWEEN @d1 AND @d2 AND (@b = '''' OR c.FBillNo LIKE ''%'' + @b + ''%'')) t
+        WHERE t.FRow > @i * @n AND t.FRow <= (@i + 1) * @n ORDER BY t.FRow'
+    EXEC sp_executesql @sql, N'@c BIGINT, @s INT, @d1 VARCHAR(20), @d2 VARCHAR(20), @b VARCHAR(50), @i INT, @n INT',
+        @mCorpID, @mStockID, @mDateTime1, @mDateTime2, @mBillNo, @mPageIndex, @mPageSize
+END
+GO

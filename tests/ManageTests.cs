@@ -364,5 +364,20 @@ namespace WelleNex.Tests
             Assert.Equal(40m, (decimal)daily["data_today"]["FAmount"]);
             Assert.Equal(today, (string)daily["data_week"].Last()["FDate"]);
         }
+
+        [Fact]
+        public void TheCashSummaryListsEachShiftsTakingsPerPaymentClass()
+        {
+            Sql(@"insert into t_PaymentClass(FItemID,FName,FieldName) values (1,N'现金','FPayAmount1'),(2,N'移动支付','FPayAmount2'),(20,N'其它','FPayAmount20');
+                insert into t_Payment(FItemID,FCorpID,FClassID,FName) values (11,701,1,N'现金'),(12,701,20,N'团购券');
+                insert into t_CloudPos_Class(KInterID,FBillNo,FCorpID,FStockID,FUserID,FBeginTime,FEndTime) values
+                    (7841,'B7841',701,7010,71,'2025-12-01 08:00:00','2025-12-01 20:00:00'),(7842,'B7842',701,7010,71,'2025-12-02 08:00:00','2025-12-02 20:00:00');
+                insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FClassID,FDate) values (7851,'P7851',701,7010,7841,'2025-12-01 09:00:00'),(7852,'P7852',701,7010,7841,'2025-12-01 10:00:00');
+                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7851,11,30),(7851,12,12.5),(7852,11,10)");
+            var shifts = (JArray)Call("MiniManage/RptCashSummary", Owner, Form("page_index", "1", "page_size", "10", "shop_id", "7010", "bill_no", "", "star_date", "2025-12-01", "end_date", "2025-12-31"))["Data"];
+            // The shift without takings is left out.
+            Assert.Equal("B7841", (string)shifts.Single()["FClassNo"]);
+            Assert.Equal(new[] { "现金 40.00", "团购券 12.50" }, shifts[0]["FPayList"].Select(p => p["FPayName"] + " " + p["FAmount"]));
+        }
     }
 }

@@ -497,7 +497,7 @@ namespace WelleNex.BLL
         public static ArrayList GetCashSummaryPay(Hashtable row, int mCorpID, ref bool bAmountFlag, string shop_appid)
         {
             ArrayList dataList = new ArrayList();
-            string clusterConn = SystemInfo.GetClusterConn(shop_appid);
+            string clusterConn = shop_appid;
             // The payment classes are read with the corp's own name for class 20. FPayAmount6
             // appears only under item 6.
             string sqlstr = @"Declare @FName20 varchar(50)
