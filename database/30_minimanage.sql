@@ -270,8 +270,9 @@ BEGIN
 END
 GO
 
--- Member account records of a corp (recharges, spending, ...; @FDataType 0 gives every kind) in a
--- time range, optionally of one store, pay item, bill, member, clerk or time card; paged, 0-based.
+-- Member account records of a corp or of its stores (the member card reads them under corp 0):
+-- recharges, spending, ... (@FDataType 0 gives every kind) in a time range, optionally of one
+-- store, pay item, bill, member, clerk or time card; paged, 0-based.
 CREATE PROCEDURE pr_Rpt_GetMemberAccAmt
     @mPageSize INT, @mPageIndex INT, @mCorpID INT, @FStockID BIGINT, @FPayID INT, @FBillNo VARCHAR(50), @FMemberItemID BIGINT,
     @FUserID BIGINT, @FMemberTimeID BIGINT, @FDate1 VARCHAR(20), @FDate2 VARCHAR(20), @FDataType INT, @FClassType INT
@@ -282,7 +283,7 @@ BEGIN
             d.FBillNo, d.FDate, d.FDataType, d.FAmount, d.FSetAmount, d.FLastAmount, d.FPoint, d.FMemberID, m.FNumber AS FMemberNumber,
             m.FName AS FMemberName, m.FPhone, s.FName AS FStockName
         FROM t_MemberDeposit d LEFT JOIN t_Member m ON m.FItemID = d.FMemberID LEFT JOIN t_Stock s ON s.FItemID = d.FStockID
-        WHERE d.FCorpID = @mCorpID AND d.FDate >= LEFT(@FDate1, 10) AND d.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
+        WHERE (d.FCorpID = @mCorpID OR s.FCorpID = @mCorpID) AND d.FDate >= LEFT(@FDate1, 10) AND d.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
             AND (@FStockID = 0 OR d.FStockID = @FStockID) AND (@FPayID = -1 OR d.FPayItemID = @FPayID)
             AND (@FBillNo = '' OR d.FBillNo = @FBillNo) AND (@FMemberItemID = 0 OR d.FMemberID = @FMemberItemID)
             AND (@FUserID = 0 OR d.FUserID = @FUserID) AND (@FMemberTimeID = 0 OR d.FMemberTimeID = @FMemberTimeID)

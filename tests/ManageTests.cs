@@ -272,7 +272,7 @@ namespace WelleNex.Tests
         {
             Sql(@"insert into t_Member(FItemID,FCorpID,FClassID,FPhone,FNumber,FName) values (7501,701,0,'13500000001','M7501',N'会员丙');
                 insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FStockID,FDate,FDataType,FAmount,FLastAmount) values
-                    ('R7501',701,7501,7010,'2026-05-02 10:00:00',2,100,100),('C7501',701,7501,7010,'2026-05-03 10:00:00',1,-30,70),('R7502',701,7501,7010,'2026-06-01 10:00:00',2,50,120);
+                    ('R7501',0,7501,7010,'2026-05-02 10:00:00',2,100,100),('C7501',701,7501,7010,'2026-05-03 10:00:00',1,-30,70),('R7502',701,7501,7010,'2026-06-01 10:00:00',2,50,120);
                 insert into t_MemberTime(FItemID,FCorpID,FStockID,FNumber,FName,FDeleted) values (7601,701,7010,'T7601',N'十次卡',1),(7602,701,7010,'T7602',N'五次卡',1);
                 insert into t_MemberTimeDetail(FDetailID,FMemberID,FDate,FStartDate,FEndDate) values (7611,7501,'2026-05-02','2026-05-02','2026-12-31');
                 insert into t_MemberTimeTotal(FMemberTimeID,FDetailID,FStockID,FQty,FPrice) values (7601,7611,7010,8,20),(7602,7611,7010,5,30)");
