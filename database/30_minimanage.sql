@@ -315,6 +315,16 @@ BEGIN
 END
 GO
 
+-- The POS sale lines of a corp in a date range (whole days, from the first ten characters of @Date1
+-- and @Date2), optionally of one store (@StockID 0 for all), each with its bill; the reports below
+-- read their sales through it.
+CREATE FUNCTION f_PosSaleLines(@CorpID INT, @StockID BIGINT, @Date1 VARCHAR(20), @Date2 VARCHAR(20)) RETURNS TABLE AS RETURN (
+    SELECT m.KInterID, m.FBillNo, m.FStockID, m.FDate, d.FGoodsID, d.mFQty, d.mFActualAmount, d.mFEmpID
+    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+    WHERE m.FCorpID = @CorpID AND (@StockID = 0 OR m.FStockID = @StockID)
+        AND m.FDate >= LEFT(@Date1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@Date2, 10)))
+GO
+
 -- Clerks' commission on POS goods sales in a date range (FPerType 0: FSalePer per piece, 1: FSalePer
 -- percent of the amount), of clerks who take part in the statistics (FState 1), optionally of one
 -- store or clerk; paged, 0-based, then every clerk's for the chart.
@@ -326,17 +336,15 @@ BEGIN
         SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, e.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
             e.FItemID AS FEmpID, e.FNumber, e.FName, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount,
             SUM(CASE e.FPerType WHEN 1 THEN d.mFActualAmount * e.FSalePer / 100 ELSE d.mFQty * e.FSalePer END) AS FDawAmount
-        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
-        WHERE m.FCorpID = @FCorpID AND e.FState = 1 AND m.FDate >= LEFT(@FDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
-            AND (@FStockID = 0 OR m.FStockID = @FStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+        FROM dbo.f_PosSaleLines(@FCorpID, @FStockID, @FDate1, @FDate2) d INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+        WHERE e.FState = 1 AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
         GROUP BY e.FItemID, e.FNumber, e.FName
     ) t
     WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
     ORDER BY t.FRow
     SELECT e.FName, SUM(d.mFActualAmount) AS FAmount
-    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
-    WHERE @mChartFlag = 1 AND m.FCorpID = @FCorpID AND e.FState = 1 AND m.FDate >= LEFT(@FDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@FDate2, 10))
-        AND (@FStockID = 0 OR m.FStockID = @FStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+    FROM dbo.f_PosSaleLines(@FCorpID, @FStockID, @FDate1, @FDate2) d INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+    WHERE @mChartFlag = 1 AND e.FState = 1 AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
     GROUP BY e.FItemID, e.FName
     ORDER BY SUM(d.mFActualAmount) DESC, e.FItemID
 END
@@ -350,13 +358,12 @@ CREATE PROCEDURE pr_Rpt_GetDawEmpDetail
 AS
 BEGIN
     SELECT * FROM (
-        SELECT ROW_NUMBER() OVER (ORDER BY m.FDate DESC, m.KInterID DESC, d.FGoodsID) AS FRow, COUNT(*) OVER () AS FRowCount,
-            m.FBillNo, m.FDate, e.FItemID AS FEmpID, e.FName AS FEmpName, g.FName, d.mFQty, d.mFActualAmount,
+        SELECT ROW_NUMBER() OVER (ORDER BY d.FDate DESC, d.KInterID DESC, d.FGoodsID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            d.FBillNo, d.FDate, e.FItemID AS FEmpID, e.FName AS FEmpName, g.FName, d.mFQty, d.mFActualAmount,
             CASE e.FPerType WHEN 1 THEN d.mFActualAmount * e.FSalePer / 100 ELSE d.mFQty * e.FSalePer END AS FDawAmount
-        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
+        FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDate1, @mDate2) d INNER JOIN t_Employee e ON e.FItemID = d.mFEmpID
             LEFT JOIN t_Goods g ON g.FItemID = d.FGoodsID
-        WHERE m.FCorpID = @mCorpID AND e.FState = 1 AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
-            AND (@mStockID = 0 OR m.FStockID = @mStockID) AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
+        WHERE e.FState = 1 AND (@FEmpID = 0 OR e.FItemID = @FEmpID)
     ) t
     WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
     ORDER BY t.FRow
@@ -376,9 +383,7 @@ BEGIN
                 ISNULL(s.FSaleQty, 0) AS FSaleQty, ISNULL(s.FSaleAmount, 0) AS FSaleAmount
             FROM t_Goods g LEFT JOIN (
                 SELECT d.FGoodsID, SUM(d.mFQty) AS FSaleQty, SUM(d.mFActualAmount) AS FSaleAmount
-                FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-                WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-                    AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+                FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDate1, @mDate2) d
                 GROUP BY d.FGoodsID
             ) s ON s.FGoodsID = g.FItemID
             WHERE g.FItemID IN (SELECT FGoodsID FROM t_StockQty WHERE FCorpID = @mCorpID
@@ -398,27 +403,21 @@ AS
 BEGIN
     SELECT * FROM (
         SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, ISNULL(g.FClassID, 0)) AS FRow, COUNT(*) OVER () AS FRowCount,
-            ISNULL(g.FClassID, 0) AS FClassID, MAX(c.FName) AS FClassName, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
+            ISNULL(g.FClassID, 0) AS FClassID, MAX(c.FName) AS FClassName, COUNT(DISTINCT d.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
             SUM(d.mFActualAmount) AS FAmount
-        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
+        FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDate1, @mDate2) d
             LEFT JOIN t_Goods g ON g.FItemID = d.FGoodsID LEFT JOIN t_GoodsClass c ON c.FItemID = g.FClassID
-        WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-            AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
         GROUP BY ISNULL(g.FClassID, 0)
     ) t
     WHERE t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize
     ORDER BY t.FRow
-    SELECT CONVERT(varchar(10), m.FDate, 120) AS FDate, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
-    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
-    GROUP BY CONVERT(varchar(10), m.FDate, 120)
-    ORDER BY CONVERT(varchar(10), m.FDate, 120)
-    SELECT COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount,
-        SUM(d.mFActualAmount) * 1.0 / COUNT(DISTINCT m.KInterID) AS FAvgAmount
-    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-        AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
+    SELECT CONVERT(varchar(10), d.FDate, 120) AS FDate, COUNT(DISTINCT d.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
+    FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDate1, @mDate2) d
+    GROUP BY CONVERT(varchar(10), d.FDate, 120)
+    ORDER BY CONVERT(varchar(10), d.FDate, 120)
+    SELECT COUNT(DISTINCT d.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount,
+        SUM(d.mFActualAmount) * 1.0 / COUNT(DISTINCT d.KInterID) AS FAvgAmount
+    FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDate1, @mDate2) d
     HAVING COUNT(*) > 0
 END
 GO
@@ -430,13 +429,11 @@ CREATE PROCEDURE pr_Rpt_Flow
 AS
 BEGIN
     SELECT * FROM (
-        SELECT ROW_NUMBER() OVER (ORDER BY LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth) DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
-            LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth) AS FDate, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
+        SELECT ROW_NUMBER() OVER (ORDER BY LEFT(CONVERT(varchar(10), d.FDate, 120), @DayOrMonth) DESC) AS FRow, COUNT(*) OVER () AS FRowCount,
+            LEFT(CONVERT(varchar(10), d.FDate, 120), @DayOrMonth) AS FDate, COUNT(DISTINCT d.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty,
             SUM(d.mFActualAmount) AS FAmount
-        FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-        WHERE m.FCorpID = @FCorpID AND (@FStockID = 0 OR m.FStockID = @FStockID)
-            AND m.FDate >= LEFT(@StartDate, 10) AND m.FDate < DATEADD(day, 1, LEFT(@EndDate, 10))
-        GROUP BY LEFT(CONVERT(varchar(10), m.FDate, 120), @DayOrMonth)
+        FROM dbo.f_PosSaleLines(@FCorpID, @FStockID, @StartDate, @EndDate) d
+        GROUP BY LEFT(CONVERT(varchar(10), d.FDate, 120), @DayOrMonth)
     ) t
     WHERE t.FRow > @PageIndex * @PageSize AND t.FRow <= (@PageIndex + 1) * @PageSize
     ORDER BY t.FRow
@@ -448,12 +445,10 @@ CREATE PROCEDURE pr_Rpt_Pos_GetAnalysisTime
     @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID INT, @mStockID INT
 AS
 BEGIN
-    SELECT DATEPART(hour, m.FDate) AS FHour, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
-    FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
-    WHERE m.FCorpID = @mCorpID AND (@mStockID = 0 OR m.FStockID = @mStockID)
-        AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
-    GROUP BY DATEPART(hour, m.FDate)
-    ORDER BY DATEPART(hour, m.FDate)
+    SELECT DATEPART(hour, d.FDate) AS FHour, COUNT(DISTINCT d.KInterID) AS FBillCount, SUM(d.mFActualAmount) AS FAmount
+    FROM dbo.f_PosSaleLines(@mCorpID, @mStockID, @mDateTime1, @mDateTime2) d
+    GROUP BY DATEPART(hour, d.FDate)
+    ORDER BY DATEPART(hour, d.FDate)
 END
 GO
 
