@@ -93,6 +93,10 @@ CREATE TABLE t_UserWeixin (
     FCountry NVARCHAR(50), FAvatarUrl VARCHAR(500), FCreateTime DATETIME, FLoginTime DATETIME
 )
 GO
+-- A WeChat user first seen without a store (the member card's first login) takes its corp's store.
+CREATE TRIGGER tr_UserWeixin_Stock ON t_UserWeixin AFTER INSERT AS
+    UPDATE t_UserWeixin SET FStockID = (SELECT c.FStockID FROM t_Corpration c WHERE c.FItemID = t_UserWeixin.FCorpID) WHERE FStockID IS NULL
+GO
 CREATE TABLE t_UserWeixinLogin (FWeixinID BIGINT, FCorpID INT, FLoginTime DATETIME)
 GO
 CREATE TABLE t_MemberWeixin (FItemID BIGINT IDENTITY(1,1), FWeixinID BIGINT, FMemberID BIGINT, FCorpID INT)
@@ -317,4 +321,7 @@ CREATE TABLE t_CloudPos_Class (
 )
 GO
 CREATE TABLE t_CloudPos_Pay (MInterID BIGINT, FPayID INT, mFAmount DECIMAL(18,2), mFPayAmount DECIMAL(18,2), mFBatchID BIGINT, mFTransferFlag INT DEFAULT 0)
+GO
+-- The last id handed out of a table's key field (pr_bi_GetMaxAutoID)
+CREATE TABLE t_MaxAutoID (FTableName VARCHAR(50), FFieldName VARCHAR(50), FLastID BIGINT)
 GO

@@ -20,7 +20,8 @@ BEGIN
 END
 GO
 
--- One goods item with its images ('$'-separated FProImage) and the user's cart quantity.
+-- One goods item a shop can order (its own or its platform company's), with its images
+-- ('$'-separated FProImage) and the user's cart quantity.
 CREATE PROCEDURE pr_wap_dh_GetGoodsDetail
     @mCorpID BIGINT, @mUserID BIGINT, @mGoodsID BIGINT
 AS
@@ -30,6 +31,7 @@ BEGIN
     FROM t_Goods a LEFT JOIN t_GoodsDetail d ON d.FItemID = a.FItemID
         LEFT JOIN t_UserShopping s ON s.FGoodsID = a.FItemID AND s.FUserID = @mUserID
     WHERE a.FItemID = @mGoodsID AND a.FDeleted > 0
+        AND (a.FCorpID = @mCorpID OR a.FCorpID IN (SELECT FParentID FROM t_Corpration WHERE FItemID = @mCorpID AND FParentID > 0))
 END
 GO
 

@@ -10,7 +10,7 @@ BEGIN
             c.FItemID, c.FNumber, c.FName, c.FManager, c.FAddress, c.FStockID, c.FParentID, c.FEndTime,
             (SELECT MIN(u.FItemID) FROM t_User u WHERE u.FCorpID = c.FItemID AND u.FDeleted > 0) AS FUserID
         FROM t_Corpration c
-        WHERE (c.FItemID = @mOwnerID OR c.FParentID = @mOwnerID) AND (@mName = '' OR c.FName LIKE '%' + @mName + '%')
+        WHERE @mOwnerID > 0 AND (c.FItemID = @mOwnerID OR c.FParentID = @mOwnerID) AND (@mName = '' OR c.FName LIKE '%' + @mName + '%')
     ) t
     WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
     ORDER BY t.FRow
@@ -150,7 +150,7 @@ BEGIN
             m.KInterID, m.FBillNo, m.FDate, m.FCorpID, c.FName AS FCorpName, m.FRStockID, m.FAmount, m.FRemark, m.FCheckFlag,
             CASE m.FCheckFlag WHEN 0 THEN N'草稿' WHEN 1 THEN N'已审核' WHEN 2 THEN N'已完成' WHEN 98 THEN N'已驳回' ELSE N'已作废' END AS FStateName
         FROM y_Pra_Master m INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
-        WHERE (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND m.FDataType = @mBillType
+        WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND m.FDataType = @mBillType
             AND m.FDate >= LEFT(@mDate1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDate2, 10))
             AND (@mStockID = 0 OR m.FCorpID = @mStockID OR m.FRStockID = @mStockID)
             AND (@mBillNo = '' OR m.FBillNo LIKE '%' + @mBillNo + '%')
@@ -202,7 +202,7 @@ END
 GO
 
 -- Audits a warehouse bill once and books it on its stock: type 2 (stock out) takes the goods out,
--- every other type puts them in. Answers the bill's KInterID, or 0 with the reason in FStatus.
+-- every other type puts them in. Answers the bill's KInterID, or -1 with the reason in FStatus.
 CREATE PROCEDURE pr_ic_CheckBillData
     @mKInterID BIGINT, @mUserID BIGINT, @mCoprID INT, @mDataType VARCHAR(10)
 AS
@@ -211,12 +211,12 @@ BEGIN
     SELECT @FStockID = FStockID, @FDataType = FDataType, @FCheckFlag = FCheckFlag FROM y_Ins_Master WHERE KInterID = @mKInterID AND FCorpID = @mCoprID
     IF @FStockID IS NULL
     BEGIN
-        SELECT 0 AS KInterID, N'单据不存在' AS FStatus
+        SELECT -1 AS KInterID, N'单据不存在' AS FStatus
         RETURN
     END
     IF @FCheckFlag > 0
     BEGIN
-        SELECT 0 AS KInterID, N'单据已审核' AS FStatus
+        SELECT -1 AS KInterID, N'单据已审核' AS FStatus
         RETURN
     END
     SET @FSign = CASE WHEN @FDataType = 2 THEN -1 ELSE 1 END
@@ -463,7 +463,7 @@ BEGIN
             m.FStockID, MAX(s.FName) AS FStockName, COUNT(DISTINCT m.KInterID) AS FBillCount, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount
         FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
             INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID LEFT JOIN t_Stock s ON s.FItemID = m.FStockID
-        WHERE (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
+        WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
             AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
         GROUP BY m.FStockID
     ) t
@@ -472,7 +472,7 @@ BEGIN
     SELECT MAX(s.FName) AS FStockName, SUM(d.mFActualAmount) AS FAmount
     FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID
         INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID LEFT JOIN t_Stock s ON s.FItemID = m.FStockID
-    WHERE @mChartFlag = 1 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
+    WHERE @mChartFlag = 1 AND @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID) AND (@mStockID = 0 OR m.FStockID = @mStockID)
         AND m.FDate >= LEFT(@mDateTime1, 10) AND m.FDate < DATEADD(day, 1, LEFT(@mDateTime2, 10))
     GROUP BY m.FStockID
     ORDER BY SUM(d.mFActualAmount) DESC, m.FStockID
@@ -558,7 +558,8 @@ GO
 
 -- The POS shifts of a corp that began in a time range (optionally of one store, or whose number
 -- holds @mBillNo), each with its takings per payment class in the column that the class names
--- (t_PaymentClass.FieldName); newest first, paged, 0-based. The seventh argument is not used.
+-- (t_PaymentClass.FieldName); newest first, paged, 0-based. The seventh argument is not used. The
+-- dynamic SQL holds only the column names; each column finds its class by its name.
 CREATE PROCEDURE pr_Pos_GetClassDataSum
     @mPageSize INT, @mPageIndex INT, @mDateTime1 VARCHAR(20), @mDateTime2 VARCHAR(20), @mCorpID BIGINT, @mStockID INT, @mFlag INT, @mBillNo VARCHAR(50)
 AS
@@ -569,8 +570,8 @@ BEGIN
     WHILE @id IS NOT NULL
     BEGIN
         SELECT @cols = @cols + N', (SELECT ISNULL(SUM(p.mFPayAmount), 0) FROM t_CloudPos_Pay p INNER JOIN t_CloudPos_Master m ON m.KInterID = p.MInterID
-            INNER JOIN t_Payment y ON y.FItemID = p.FPayID AND y.FCorpID = m.FCorpID WHERE m.FClassID = c.KInterID AND y.FClassID = '
-            + CAST(FItemID AS NVARCHAR(10)) + N') AS ' + FieldName FROM t_PaymentClass WHERE FItemID = @id
+            INNER JOIN t_Payment y ON y.FItemID = p.FPayID AND y.FCorpID = m.FCorpID INNER JOIN t_PaymentClass k ON k.FItemID = y.FClassID
+            WHERE m.FClassID = c.KInterID AND k.FieldName = N''' + FieldName + N''') AS ' + FieldName FROM t_PaymentClass WHERE FItemID = @id
         SELECT @id = MIN(FItemID) FROM t_PaymentClass WHERE FItemID > @id
     END
     SET @sql = N'SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY c.FBeginTime DESC, c.KInterID DESC) AS FRow, COUNT(*) OVER () AS FRowCount,

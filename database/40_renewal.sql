@@ -1,14 +1,22 @@
 -- Orders, renewals and SMS credit of a corp: the corp's licence (t_Corpration.FEndTime) and its
 -- products' end dates are extended by SetSoftwareService once SxfPay reports the order paid.
 
--- The next free id of a table's key field (given by name), for keys that are not IDENTITY.
+-- The next free id of a table's key field (given by name), for keys that are not IDENTITY: past
+-- the table's largest and past every id handed out before, so an id is handed out once; @FCount
+-- ids are taken.
 CREATE PROCEDURE pr_bi_GetMaxAutoID
     @FTableName VARCHAR(50), @FFieldName VARCHAR(50), @FCount INT, @FMaxID BIGINT OUTPUT
 AS
 BEGIN
-    DECLARE @sql NVARCHAR(500)
+    DECLARE @sql NVARCHAR(500), @FLastID BIGINT
     SET @sql = N'SELECT @id = ISNULL(MAX(' + @FFieldName + N'), 0) + 1 FROM ' + @FTableName
     EXEC sp_executesql @sql, N'@id BIGINT OUTPUT', @FMaxID OUTPUT
+    SELECT @FLastID = FLastID FROM t_MaxAutoID WHERE FTableName = @FTableName AND FFieldName = @FFieldName
+    IF @FLastID IS NULL
+        INSERT INTO t_MaxAutoID (FTableName, FFieldName, FLastID) VALUES (@FTableName, @FFieldName, 0)
+    ELSE IF @FLastID >= @FMaxID
+        SET @FMaxID = @FLastID + 1
+    UPDATE t_MaxAutoID SET FLastID = @FMaxID + ISNULL(@FCount, 1) - 1 WHERE FTableName = @FTableName AND FFieldName = @FFieldName
 END
 GO
 

@@ -54,7 +54,7 @@ BEGIN
 END
 GO
 
--- One mall goods item with its images ('$'-separated FProImage).
+-- One goods item in the corp's mall (t_GoodsMall) with its images ('$'-separated FProImage).
 CREATE PROCEDURE pr_wap_GetGoodDetail
     @mCorpID BIGINT, @FItemID BIGINT
 AS
@@ -62,17 +62,19 @@ BEGIN
     SELECT a.FItemID, a.FName, a.FSpec, a.FUnitName, a.FPosPrice AS FPrice, a.FClassID, b.FGoodImg, b.FProImage, b.FWeight, b.FBulk
     FROM t_Goods a LEFT JOIN t_GoodsDetail b ON a.FItemID = b.FItemID
     WHERE a.FItemID = @FItemID AND a.FDeleted = 1
+        AND EXISTS (SELECT 1 FROM t_GoodsMall m WHERE m.FGoodsID = a.FItemID AND m.FCorpID = @mCorpID AND m.FMallFlag = 1)
 END
 GO
 
--- The price a goods item goes into the cart at: its seckill price while a seckill of the corp runs,
--- else its POS price, else the price the shopper saw.
+-- The price a goods item goes into the cart at: the price of the corp's newest live seckill
+-- (FDelete > 0) while it runs, as the order takes it, else its POS price, else the price the shopper saw.
 CREATE PROCEDURE pr_wap_GetGoodPrice
     @mGoodID BIGINT, @mCorpID BIGINT, @OldPrice DECIMAL(18,2)
 AS
 BEGIN
     SELECT ISNULL((SELECT TOP 1 d.FSeckillPrce FROM t_GoodsSeckillDetail d INNER JOIN t_GoodsSeckill s ON s.FItemID = d.FSeckillID
-                   WHERE d.FGoodsID = @mGoodID AND s.FCorpID = @mCorpID AND s.FDelete = 0 AND GETDATE() BETWEEN s.FStartDate AND s.FEndDate),
+                   WHERE d.FGoodsID = @mGoodID AND s.FCorpID = @mCorpID AND s.FDelete > 0 AND GETDATE() BETWEEN s.FStartDate AND s.FEndDate
+                   ORDER BY s.FCreateDate DESC),
            ISNULL((SELECT FPosPrice FROM t_Goods WHERE FItemID = @mGoodID), @OldPrice)) AS FPrice
 END
 GO
@@ -105,14 +107,25 @@ BEGIN
 END
 GO
 
--- Brings a new order's totals up to date from its lines: quantity and number of lines.
+-- Brings a new order's totals up to date from its lines: quantity and number of lines; the points
+-- its payment cuts (FCutIntegral) are taken from the member and written to the points history.
 CREATE PROCEDURE pr_wap_SetMallBillData
     @KInterID BIGINT
 AS
 BEGIN
+    DECLARE @FPoint DECIMAL(18,2), @FMemberID BIGINT
     UPDATE y_Mall_Master SET FQty = (SELECT ISNULL(SUM(mFQty), 0) FROM y_Mall_Detail WHERE MInterID = @KInterID),
         FPiece = (SELECT COUNT(*) FROM y_Mall_Detail WHERE MInterID = @KInterID)
     WHERE KInterID = @KInterID
+    SELECT @FPoint = ISNULL(SUM(FCutIntegral), 0) FROM y_Mall_Payment WHERE MInterID = @KInterID
+    SELECT @FMemberID = w.FMemberID FROM y_Mall_Master m INNER JOIN t_UserWeixin w ON w.FItemID = m.FWeixinID WHERE m.KInterID = @KInterID
+    IF @FPoint > 0 AND @FMemberID > 0
+    BEGIN
+        UPDATE t_Member SET FPoint = ISNULL(FPoint, 0) - @FPoint WHERE FItemID = @FMemberID
+        INSERT INTO t_MemberDpPoint (FCorpID, FMemberID, FStockID, FUserID, FBillNo, FDate, FDataType, FPoint, FSetPoint, FRemark)
+        SELECT m.FCorpID, @FMemberID, m.FStockID, 0, m.FBillNo, GETDATE(), 2, -@FPoint, (SELECT FPoint FROM t_Member WHERE FItemID = @FMemberID), N'积分兑换'
+        FROM y_Mall_Master m WHERE m.KInterID = @KInterID
+    END
 END
 GO
 

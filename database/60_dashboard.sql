@@ -11,7 +11,7 @@ BEGIN
             g.FItemID, g.FName, SUM(d.mFQty) AS FQty, SUM(d.mFAmount) AS FAmount
         FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Goods g ON g.FItemID = d.FGoodsID
             INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
-        WHERE m.FCorpID = @mCorpID OR c.FParentID = @mCorpID
+        WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
         GROUP BY g.FItemID, g.FName
     ) t
     WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
@@ -29,7 +29,7 @@ BEGIN
             (SELECT ISNULL(SUM(q.FQty), 0) FROM t_StockQty q WHERE q.FStockID = s.FItemID) AS FStockQty,
             (SELECT ISNULL(SUM(d.mFAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FStockID = s.FItemID) AS FSaleAmount
         FROM t_Stock s INNER JOIN t_Corpration c ON c.FItemID = s.FCorpID
-        WHERE s.FCorpID = @mCorpID OR c.FParentID = @mCorpID
+        WHERE @mCorpID > 0 AND (s.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
     ) t
     WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)
     ORDER BY t.FRow
@@ -44,7 +44,7 @@ BEGIN
     SELECT COUNT(*) OVER () AS FRowCount, t.FMonth, t.FAmount, t.FBillCount FROM (
         SELECT LEFT(CONVERT(VARCHAR(10), m.FDate, 120), 7) AS FMonth, SUM(d.mFAmount) AS FAmount, COUNT(DISTINCT m.KInterID) AS FBillCount
         FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
-        WHERE m.FCorpID = @mCorpID OR c.FParentID = @mCorpID
+        WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
         GROUP BY LEFT(CONVERT(VARCHAR(10), m.FDate, 120), 7)
     ) t
     ORDER BY t.FMonth
@@ -60,7 +60,7 @@ BEGIN
         SELECT g.FClassID, ISNULL(gc.FName, N'未分类') AS FClassName, SUM(q.FQty) AS FQty, SUM(q.FQty * g.FPurPrice) AS FAmount
         FROM t_StockQty q INNER JOIN t_Goods g ON g.FItemID = q.FGoodsID LEFT JOIN t_GoodsClass gc ON gc.FItemID = g.FClassID
             INNER JOIN t_Corpration c ON c.FItemID = q.FCorpID
-        WHERE q.FCorpID = @mCorpID OR c.FParentID = @mCorpID
+        WHERE @mCorpID > 0 AND (q.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
         GROUP BY g.FClassID, gc.FName
     ) t
     ORDER BY t.FClassID
@@ -75,7 +75,7 @@ BEGIN
     SELECT COUNT(*) OVER () AS FRowCount, c.FItemID, c.FName, c.FAddress,
         (SELECT ISNULL(SUM(d.mFAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FCorpID = c.FItemID) AS FSaleAmount
     FROM t_Corpration c
-    WHERE c.FItemID = @mCorpID OR c.FParentID = @mCorpID
+    WHERE @mCorpID > 0 AND (c.FItemID = @mCorpID OR c.FParentID = @mCorpID)
     ORDER BY c.FItemID
 END
 GO

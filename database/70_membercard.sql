@@ -17,7 +17,7 @@ END
 GO
 
 -- Member-card login of a WeChat user (by openid) at a store: the user (0), the store (1) and the
--- member (2), making the user a member of the store's corp on first login.
+-- member (2), making the user (when first seen by openid) a member of the store's corp on first login.
 CREATE PROCEDURE pr_min_GetMemberLogin
     @FWxAppID VARCHAR(50), @FUnionID VARCHAR(64), @FOpenID VARCHAR(64), @FPhone VARCHAR(20), @FAvatarUrl VARCHAR(500),
     @FNickName NVARCHAR(100), @FStockID BIGINT
@@ -26,6 +26,11 @@ BEGIN
     DECLARE @FWeixinID BIGINT, @FCorpID INT, @FMemberID BIGINT, @FClassID BIGINT
     SELECT @FCorpID = FCorpID FROM t_Stock WHERE FItemID = @FStockID
     SELECT @FWeixinID = FItemID, @FMemberID = FMemberID FROM t_UserWeixin WHERE FOpenID = @FOpenID AND FCorpID = @FCorpID
+    IF @FWeixinID IS NULL AND @FCorpID IS NOT NULL
+    BEGIN
+        INSERT INTO t_UserWeixin (FOpenID, FCorpID, FStockID, FPhone, FCreateTime, FLoginTime) VALUES (@FOpenID, @FCorpID, @FStockID, @FPhone, GETDATE(), GETDATE())
+        SELECT @FWeixinID = FItemID FROM t_UserWeixin WHERE FOpenID = @FOpenID AND FCorpID = @FCorpID
+    END
     IF @FWeixinID IS NOT NULL AND ISNULL(@FMemberID, 0) = 0
     BEGIN
         EXEC pr_bi_GetMaxAutoID 't_Member', 'FItemID', 1, @FMemberID OUTPUT

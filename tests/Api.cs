@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using WelleNex.BLL;
-using WelleNex.Model;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -19,27 +17,36 @@ namespace WelleNex.Tests
         /// <summary>The SQL Server stand-in the program uses.</summary>
         public const string Db = "Data Source=127.0.0.1,14330;Initial Catalog=KingCloudShop;User ID=sa;Password=WelleNex;Encrypt=false";
 
-        /// <summary>A shop_appid as the login job makes it, for a corp on this machine's cluster.</summary>
-        public static string ShopToken(int corpId, int userId, int parentId = 0, long stockId = 0) =>
-            SystemInfo.SetSystemAppID(new SystemAppModel { FUserID = userId, FCorpID = corpId, FParentID = parentId, FHostIP = "127.0.0.1", FDbSplit = "", FStockID = stockId });
-
-        public static void Sql(string sql)
+        /// <summary>Runs SQL with its values as parameters @p0, @p1, ...</summary>
+        public static void Sql(string sql, params object[] values)
         {
             using (var conn = new SqlConnection(Db))
             {
                 conn.Open();
-                new SqlCommand(sql, conn).ExecuteNonQuery();
+                Command(sql, conn, values).ExecuteNonQuery();
             }
         }
 
-        public static object Scalar(string sql)
+        public static object Scalar(string sql, params object[] values)
         {
             using (var conn = new SqlConnection(Db))
             {
                 conn.Open();
-                return new SqlCommand(sql, conn).ExecuteScalar();
+                return Command(sql, conn, values).ExecuteScalar();
             }
         }
+
+        static SqlCommand Command(string sql, SqlConnection conn, object[] values)
+        {
+            var command = new SqlCommand(sql, conn);
+            for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+            return command;
+        }
+
+        /// <summary>A staff member's shop_appid from a login job (MiniManage or Business/OnUserLogin), signed in through wx.login on the stand-in.</summary>
+        public static string StaffLogin(string appid, string usercode, string password, string controller = "MiniManage") =>
+            (string)Call(controller + "/OnUserLogin", null, Form("usercode", usercode, "password", password, "appid", appid,
+                "code", StubCode("stub/wx/code?appid=" + appid + "&user=" + usercode)))["Data"][0]["shop_appid"];
 
         /// <summary>Calls a route with the shop_appid header and form fields; the JSON envelope it answers.</summary>
         public static JObject Call(string route, string token, Dictionary<string, string> form = null, string body = null)

@@ -163,7 +163,7 @@ namespace WelleNex.Tests
             string token = PhoneLogin("shopper-7", "13500000007");
             int userId = SystemInfo.GetSystemAppID(token, SystemAppID.m_UserID);
             Assert.NotEqual(0, userId);
-            Assert.Equal("13500000007", (string)Scalar($"select FTelephone from t_User where FItemID = {userId}"));
+            Assert.Equal("13500000007", (string)Scalar("select FTelephone from t_User where FItemID = @p0", userId));
             long memberId = System.Convert.ToInt64(Scalar("select FItemID from t_Member where FCorpID = 801 and FPhone = '13500000007'"));
 
             var coupons = (JArray)Call("Mall/GetCouponList", token, Form("MemberId", memberId.ToString(), "type", "0"))["Data"];
@@ -205,7 +205,28 @@ namespace WelleNex.Tests
             Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "1", "price", "0"));
             long second = (long)Submit("1")["Data"]["J_KInterID"];
             Assert.Equal(1, (int)Call("Mall/CancelOrder", token, Form("id", second.ToString()))["Status"]);
-            Assert.Equal(0L, System.Convert.ToInt64(Scalar($"select count(*) from y_Mall_Master where KInterID = {second}")));
+            Assert.Equal(0L, System.Convert.ToInt64(Scalar("select count(*) from y_Mall_Master where KInterID = @p0", second)));
+            // The next order takes a new id and shows only its own lines.
+            Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "1", "price", "0"));
+            long third = (long)Submit("6")["Data"]["J_KInterID"];
+            Assert.NotEqual(second, third);
+            Assert.Equal("夹心饼干", (string)Call("Mall/OrderDetail", token, Form("orderId", third.ToString()))["Data"]["Goods"].Single()["title"]);
+        }
+
+        [Fact]
+        public void ALiveSeckillPricesTheCartAndTheOrderAlike()
+        {
+            Sql(@"insert into t_GoodsSeckill(FItemID,FCorpID,FStartDate,FEndDate,FCreateDate,FDelete) values (8901,801,'2020-01-01','2099-01-01','2026-01-01',1);
+                insert into t_GoodsSeckillDetail(FItemID,FSeckillID,FGoodsID,FQty,FSeckillPrce) values (8911,8901,8303,10,2.25)");
+            string token = PhoneLogin("shopper-11", "13500000011");
+            Call("Mall/AddCart", token, Form("goods_id", "8303", "qty", "2", "price", "9"));
+            Assert.Equal(2.25m, (decimal)((JArray)Call("Mall/GetShopCart", token)["Data"]).Single()["FPrice"]);
+            long id = (long)Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_PayID", "6", "J_FImportFlag", "0",
+                "J_FConsignee", "戊", "J_FPhone", "13500000011", "J_FMessage", "", "id", "0"))["Data"]["J_KInterID"];
+            var line = Call("Mall/OrderDetail", token, Form("orderId", id.ToString()))["Data"]["Goods"].Single();
+            Assert.Equal(2.25m, (decimal)line["price"]);
+            Assert.Equal(4.5m, (decimal)line["total"]);
+            Assert.Equal(8m, System.Convert.ToDecimal(Scalar("select FQty from t_GoodsSeckillDetail where FItemID = 8911")));
         }
 
         /// <summary>An order from the cart paid by WeChat (pay method 1), and its SxfPay payment order started.</summary>
@@ -214,21 +235,21 @@ namespace WelleNex.Tests
             Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "1", "price", "0"));
             long id = (long)Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_PayID", "1", "J_FImportFlag", "0",
                 "J_FConsignee", "丁", "J_FPhone", phone, "id", "0"))["Data"]["J_KInterID"];
-            string billNo = (string)Scalar($"select FBillNo from y_Mall_Master where KInterID = {id}");
+            string billNo = (string)Scalar("select FBillNo from y_Mall_Master where KInterID = @p0", id);
             var pay = Call("Mall/SetRenewalsPay", token, Form("openid", "o-shopper", "total_fee", "6", "years", "1", "detaileds", "[{\"FItemID\":" + id + ",\"number\":\"" + billNo + "\"}]"));
             Assert.Equal("0000", (string)pay["Data"]["code"]);
-            return (id, (string)Scalar($"select FBillNo from y_Mall_PayOrder where MInterID = {id}"));
+            return (id, (string)Scalar("select FBillNo from y_Mall_PayOrder where MInterID = @p0", id));
         }
 
         [Fact]
         public void AnOrderPaidThroughSxfPayIsMarkedPaidByThePoll()
         {
             var (id, payOrder) = OrderToPay(PhoneLogin("shopper-9", "13500000009"), "13500000009");
-            Assert.Equal(0, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
+            Assert.Equal(0, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = @p0", id)));
             Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + payOrder).Wait();
-            for (int i = 0; i < 60 && System.Convert.ToInt32(Scalar($"select FPayFlag from y_Mall_Master where KInterID = {id}")) == 0; i++) System.Threading.Thread.Sleep(500);
-            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
-            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FPayState from y_Mall_PayOrder where FBillNo = '{payOrder}'")));
+            for (int i = 0; i < 60 && System.Convert.ToInt32(Scalar("select FPayFlag from y_Mall_Master where KInterID = @p0", id)) == 0; i++) System.Threading.Thread.Sleep(500);
+            Assert.Equal(1, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = @p0", id)));
+            Assert.Equal(1, System.Convert.ToInt32(Scalar("select FPayState from y_Mall_PayOrder where FBillNo = @p0", payOrder)));
         }
 
         [Fact]
@@ -238,11 +259,15 @@ namespace WelleNex.Tests
             var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPayNotify")
             { Content = new System.Net.Http.StringContent("{\"ordNo\":\"" + payOrder + "\",\"payTime\":\"20261213120000\"}", System.Text.Encoding.UTF8, "application/json") };
             Assert.Equal("success", (string)JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result)["code"]);
-            Assert.Equal(1, System.Convert.ToInt32(Scalar($"select FStateID from y_Mall_Master where KInterID = {id}")));
+            Assert.Equal(1, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = @p0", id)));
 
+            // The other notice form logs a successful payment notice.
+            long Logged() => System.Convert.ToInt64(Scalar("select count(*) from t_WebServiceLog where FSendStr = 'SxfPayNotify' and FResultStr = 'OK'"));
+            long before = Logged();
             var other = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPay_Notify")
             { Content = new System.Net.Http.StringContent("{\"code\":\"0000\",\"respData\":\"{\\\"bizCode\\\":\\\"0000\\\"}\"}", System.Text.Encoding.UTF8, "application/json") };
-            Assert.Contains("success", Client.SendAsync(other).Result.Content.ReadAsStringAsync().Result);
+            Client.SendAsync(other).Result.EnsureSuccessStatusCode();
+            Assert.Equal(before + 1, Logged());
         }
     }
 }

@@ -15,11 +15,11 @@ namespace WelleNex.Tests
 
         static ManageTests()
         {
-            Sql($@"insert into t_MiniSetting values ('wxmanage','secret2');
+            Sql(@"insert into t_MiniSetting values ('wxmanage','secret2');
                 insert into t_Corpration(FItemID,FParentID,FStockID,FName,FManager,FAddress,FEndTime) values
                     (701,0,7010,N'总店',N'张',N'一路1号','2099-01-01'),(702,701,7020,N'分店',N'赵',N'二路2号','2099-01-01'),(703,0,7030,N'别家',N'钱',N'三路3号','2099-01-01');
                 insert into t_Stock(FItemID,FCorpID,FName) values (7010,701,N'总店'),(7020,702,N'分店');
-                insert into t_User(FItemID,FCorpID,FNumber,FName,FPassword) values (71,701,'owner',N'店主','{Security.Encrypt("pw")}'),(72,702,'clerk',N'店员','{Security.Encrypt("pw")}')");
+                insert into t_User(FItemID,FCorpID,FNumber,FName,FPassword) values (71,701,'owner',N'店主',@p0),(72,702,'clerk',N'店员',@p0)", Security.Encrypt("pw"));
             var login = Call("MiniManage/OnUserLogin", null, Form("usercode", "owner", "password", "pw", "appid", "wxmanage",
                 "code", StubCode("stub/wx/code?appid=wxmanage&user=owner-phone")));
             Owner = (string)login["Data"][0]["shop_appid"];
@@ -166,15 +166,15 @@ namespace WelleNex.Tests
 
             var rights = Call("MiniManage/SetCashierAuthority", Owner, body: "{\"FUserID\":" + userId + ",\"mClearMoney\":true,\"mReturnPrs\":false,\"mMaxPr_Agio\":0.7}");
             Assert.Equal(1, (int)rights["Status"]);
-            Assert.Equal("true", (string)Scalar($"select mClearMoney from t_UserPower where FUserID = {userId}"));
+            Assert.Equal("true", (string)Scalar("select mClearMoney from t_UserPower where FUserID = @p0", userId));
         }
 
         /// <summary>Pays the newest order of a type through the billing stand-in (the test's own call) and waits for the poll to settle it.</summary>
         static string PayNewestOrder(int type)
         {
-            string billNo = (string)Scalar($"select FBillNo from y_iPay where FCorpID = 701 and FType = {type} order by FItemID desc");
+            string billNo = (string)Scalar("select FBillNo from y_iPay where FCorpID = 701 and FType = @p0 order by FItemID desc", type);
             Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + billNo).Wait();
-            for (int i = 0; i < 60 && Convert.ToInt32(Scalar($"select FPay from y_iPay where FBillNo = '{billNo}'")) == 0; i++) System.Threading.Thread.Sleep(500);
+            for (int i = 0; i < 60 && Convert.ToInt32(Scalar("select FPay from y_iPay where FBillNo = @p0", billNo)) == 0; i++) System.Threading.Thread.Sleep(500);
             return billNo;
         }
 
@@ -196,8 +196,8 @@ namespace WelleNex.Tests
             string paid = PayNewestOrder(0);
             Assert.Equal(new DateTime(2100, 1, 1), Convert.ToDateTime(Scalar("select FEndTime from t_Corpration where FItemID = 701")));
             Assert.Equal(new DateTime(2100, 1, 1), Convert.ToDateTime(Scalar("select FEndDate from t_CorpProduct where FCorpID = 701 and FProductID = 1")));
-            Assert.Equal(1L, Convert.ToInt64(Scalar($"select count(*) from t_CorpProductDetail d join y_iPay p on p.FItemID = d.FPayID where p.FBillNo = '{paid}'")));
-            Assert.Equal(0, Convert.ToInt32(Scalar($"select FPay from y_iPay where FBillNo = '{unpaid}'")));
+            Assert.Equal(1L, Convert.ToInt64(Scalar("select count(*) from t_CorpProductDetail d join y_iPay p on p.FItemID = d.FPayID where p.FBillNo = @p0", paid)));
+            Assert.Equal(0, Convert.ToInt32(Scalar("select FPay from y_iPay where FBillNo = @p0", unpaid)));
         }
 
         [Fact]
@@ -221,10 +221,10 @@ namespace WelleNex.Tests
         public void ThePlatformSeesTheOrdersOfItsShopsByState()
         {
             Sql("insert into t_Goods(FItemID,FCorpID,FName,FSelPrice) values (7101,701,N'牛奶',5)");
-            string branch = ShopToken(702, 72, parentId: 701, stockId: 7020);
+            string branch = StaffLogin("wxmanage", "clerk", "pw", "Business");
             long first = (long)Call("Business/AddOrderPay", branch, body: "{\"detail\":[{\"FItemID\":7101,\"FQty\":4,\"FPrice\":5}]}")["Data"]["id"];
             long second = (long)Call("Business/AddOrderPay", branch, body: "{\"detail\":[{\"FItemID\":7101,\"FQty\":1,\"FPrice\":5}]}")["Data"]["id"];
-            Sql($"update y_Pra_Master set FCheckFlag = 2 where KInterID = {second}");
+            Sql("update y_Pra_Master set FCheckFlag = 2 where KInterID = @p0", second);
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             JArray Orders(string state) => (JArray)Call("MiniManage/GetMallOrderList", Owner, Form("bill_type", "10", "bill_state", state,
                 "star_date", today, "end_date", today, "page_index", "1", "page_size", "10"))["Data"];
@@ -250,6 +250,7 @@ namespace WelleNex.Tests
             var audit = Call("MiniManage/SetBillAudit", Owner, Form("bill_id", billIn.ToString(), "bill_type", "1"));
             Assert.Equal(1, (int)audit["Status"]);
             Assert.Equal("单据已审核", (string)Call("MiniManage/SetBillAudit", Owner, Form("bill_id", billIn.ToString(), "bill_type", "1"))["Message"]);
+            Assert.Equal(0, (int)Call("MiniManage/SetBillAudit", Owner, Form("bill_type", "1"))["Status"]);
             Call("MiniManage/SetBillAudit", Owner, Form("bill_id", Bill(2, 3).ToString(), "bill_type", "2"));
 
             decimal Stock() => (decimal)((JArray)Call("MiniManage/GetStockTotal", Owner, Form("name", "W01", "page_index", "1", "page_size", "10"))["Data"]).Single()["FQty"];
@@ -342,13 +343,13 @@ namespace WelleNex.Tests
         public void SalesReportsSumPosBillsByGoodsBillPayMethodAndDay()
         {
             string today = DateTime.Now.ToString("yyyy-MM-dd");
-            Sql($@"insert into t_GoodsClass(FItemID,FCorpID,FNumber,FName) values (7931,701,'C1',N'茶饮'),(7932,701,'C2',N'膨化');
+            Sql(@"insert into t_GoodsClass(FItemID,FCorpID,FNumber,FName) values (7931,701,'C1',N'茶饮'),(7932,701,'C2',N'膨化');
                 insert into t_Goods(FItemID,FCorpID,FClassID,FNumber,FName) values (7921,701,7931,'G7921',N'红茶'),(7922,701,7932,'G7922',N'薯片');
                 insert into t_Payment(FItemID,FCorpID,FClassID,FName) values (1,701,1,N'现金'),(2,701,2,N'微信');
                 insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FDate) values
-                    (7831,'P7831',701,7010,'2026-01-10 10:00:00'),(7832,'P7832',701,7010,'2026-01-11 15:00:00'),(7833,'P7833',701,7010,'{today} 08:00:00');
+                    (7831,'P7831',701,7010,'2026-01-10 10:00:00'),(7832,'P7832',701,7010,'2026-01-11 15:00:00'),(7833,'P7833',701,7010,@p0);
                 insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFActualAmount) values (7831,7921,2,20),(7831,7922,1,8),(7832,7921,1,10),(7833,7922,5,40);
-                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7831,1,28),(7832,2,10),(7833,1,40)");
+                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7831,1,28),(7832,2,10),(7833,1,40)", today + " 08:00:00");
             string[] january = { "page_index", "1", "page_size", "10", "shop_id", "7010", "star_date", "2026-01-01", "end_date", "2026-01-31" };
             JToken Report(string route, params string[] more) => Call("MiniManage/" + route, Owner, Form(january.Concat(more).ToArray()))["Data"];
 

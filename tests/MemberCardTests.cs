@@ -18,7 +18,8 @@ namespace WelleNex.Tests
                 insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (811,N'会员小程序','/bg/811.png');
                 insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FDeleted) values (8701,811,0,N'积分杯',100,1),(8702,811,0,N'积分伞',200,1);
                 insert into t_GoodsDetail(FItemID,FGoodImg,FProImage) values (8701,'/g/cup.png','/g/cup.png'),(8702,'/g/umb.png','');
-                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8701,811,1),(8702,811,1)");
+                insert into t_GoodsMall(FGoodsID,FCorpID,FMallFlag) values (8701,811,1),(8702,811,1);
+                insert into t_User(FItemID,FCorpID,FNumber,FName,FPassword) values (8120,811,'card-staff',N'店员',@p0)", Security.Encrypt("pw"));
         }
 
         /// <summary>A shopper who came through the mall, then opened the member card at store bk811.</summary>
@@ -56,10 +57,21 @@ namespace WelleNex.Tests
             Assert.Equal("1995-03-04", (string)edited["Data"][0]["FBirthday"]);
             Assert.Equal("会员小程序", (string)Card("SystemParam", token)["Data"]["FMiniProgramName"]);
 
-            // The shop program reads a member by the shop token's user slot.
+            // The shop program reads the member of the shop token's user id.
+            Sql("insert into t_Member(FItemID,FCorpID,FClassID,FNumber,FName) values (8120,811,0,'M8120',N'店员会员')");
             var shop = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "MemberShop/GetMemberData");
-            shop.Headers.Add("mSystemAppID", ShopToken(811, memberId));
-            Assert.Equal("会员乙", (string)JObject.Parse(Client.SendAsync(shop).Result.Content.ReadAsStringAsync().Result)["data"][0]["NiName"]);
+            shop.Headers.Add("mSystemAppID", StaffLogin("wxcard", "card-staff", "pw"));
+            Assert.Equal("店员会员", (string)JObject.Parse(Client.SendAsync(shop).Result.Content.ReadAsStringAsync().Result)["data"][0]["NiName"]);
+        }
+
+        [Fact]
+        public void AWeChatUserFirstSeenByTheMemberCardBecomesAMember()
+        {
+            var login = Call("MemberCard/OnLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=card-only"), "scene", "bk811"));
+            Assert.Equal("登录成功", (string)login["Message"]);
+            string token = (string)login["Data"]["mSystemAppID"];
+            Assert.Equal(8110, token.GetSystemAppID(WxSystemAppID.ShopID));
+            Assert.Equal(1, (int)Card("GetMemberData", token)["Status"]);
         }
 
         [Fact]
@@ -67,8 +79,8 @@ namespace WelleNex.Tests
         {
             string token = CardLogin("member-2");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
-            Sql($@"insert into t_Coupon(FItemID,FCorpID,FClassID,FName,FValue,FDeleted) values (8601,811,1,N'会员券',8,1);
-                insert into y_CouponSend(FCorpID,FCouponID,FMemberID,FStatus,FEndTime,FDeleted) values (811,8601,{memberId},0,'2099-01-01',1)");
+            Sql(@"insert into t_Coupon(FItemID,FCorpID,FClassID,FName,FValue,FDeleted) values (8601,811,1,N'会员券',8,1);
+                insert into y_CouponSend(FCorpID,FCouponID,FMemberID,FStatus,FEndTime,FDeleted) values (811,8601,@p0,0,'2099-01-01',1)", memberId);
             Assert.Equal(8601L, (long)Card("CouponList", token, "type", "0")["Data"].Single()["FCouponID"]);
             Assert.Equal("会员券", (string)Card("GetCouponById", token, "id", "8601")["Data"]["FName"]);
 
@@ -96,12 +108,13 @@ namespace WelleNex.Tests
         {
             string token = CardLogin("member-4");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
-            Sql($@"insert into t_MemberDpPoint(FCorpID,FMemberID,FStockID,FUserID,FBillNo,FDate,FDataType,FPoint,FSetPoint,FRemark) values
-                (811,{memberId},8110,1,'X1','2026-12-01',1,10,10,N'消费'),(811,{memberId},8110,1,'X2','2026-12-02',1,5,15,N'消费'),(811,{memberId},8110,1,'X3','2026-12-03',2,-3,12,N'兑换')");
+            Sql(@"insert into t_MemberDpPoint(FCorpID,FMemberID,FStockID,FUserID,FBillNo,FDate,FDataType,FPoint,FSetPoint,FRemark) values
+                (811,@p0,8110,1,'X1','2026-12-01',1,10,10,N'消费'),(811,@p0,8110,1,'X2','2026-12-02',1,5,15,N'消费'),(811,@p0,8110,1,'X3','2026-12-03',2,-3,12,N'兑换')", memberId);
             var page = (JArray)Card("GetMemberPoint", token, "PageIndex", "1", "PageSize", "2")["Data"];
             Assert.Equal("X3", (string)page[0]["FBillNo"]);
             Assert.Equal(3, (int)page[0]["FRowCount"]);
             Assert.Equal("会员店", (string)page[0]["StockName"]);
+            Assert.Equal("X1", (string)((JArray)Card("GetMemberPoint", token, "PageIndex", "2", "PageSize", "2")["Data"]).Single()["FBillNo"]);
         }
 
         [Fact]
@@ -111,7 +124,7 @@ namespace WelleNex.Tests
                 insert into y_Mall_Master(KInterID,FBillNo,FCorpID,FWeixinID,FRealAmount,FStateID) values (8801,'MC8801',811,0,30,0)");
             var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "MemberCard/SetRenewalsPay")
             { Content = new System.Net.Http.FormUrlEncodedContent(Form("openid", "o-member", "total_fee", "30", "detaileds", "[{\"FItemID\":8801,\"number\":\"MC8801\"}]")) };
-            request.Headers.Add("shop_appid", ShopToken(811, 1));
+            request.Headers.Add("shop_appid", (string)Call("Mall/OnUserLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=payer"), "CorpId", "811", "FStockID", "8110"))["Data"][0]["systemAppId"]);
             Assert.Equal("0000", (string)JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result)["Data"]["code"]);
 
             string payOrder = (string)Scalar("select FBillNo from y_Mall_PayOrder where MInterID = 8801");
@@ -138,9 +151,9 @@ namespace WelleNex.Tests
             string token = CardLogin("member-6");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
             string yesterday = System.DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
-            Sql($@"insert into t_MemberDepositGive(FItemID,FCorpID,FClassID,FDataType,FAmount,FGiveAmt,FGivePoint,FBeginTime,FEndTime,FState,FDeleted) values
+            Sql(@"insert into t_MemberDepositGive(FItemID,FCorpID,FClassID,FDataType,FAmount,FGiveAmt,FGivePoint,FBeginTime,FEndTime,FState,FDeleted) values
                     (8951,811,0,0,100,10,0,'2026-01-01','2099-12-31',1,1),(8952,811,0,0,200,30,0,'2020-01-01','2020-12-31',1,1),(8953,811,0,0,500,80,0,'2026-01-01','2099-12-31',0,1);
-                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FDate,FDataType,FAmount,FLastAmount) values ('R1',0,{memberId},'{yesterday}',2,100,110),('C1',0,{memberId},'{yesterday}',1,-20,90)");
+                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FDate,FDataType,FAmount,FLastAmount) values ('R1',0,@p0,@p1,2,100,110),('C1',0,@p0,@p1,1,-20,90)", memberId, yesterday);
             var offers = (JArray)Card("DepositGiveData", token)["Data"];
             Assert.Equal(10m, (decimal)offers.Single()["FGiveAmt"]);
             var recharges = (JArray)Card("GetMemberDeposit", token, "PageIndex", "1", "PageSize", "10", "DataType", "2")["Data"];
@@ -153,16 +166,22 @@ namespace WelleNex.Tests
         {
             string token = CardLogin("member-7");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
-            Sql($@"insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FPoint,FDeleted) values (8703,811,0,N'积分壶',50,120,1);
-                update t_Member set FPoint = 100 where FItemID = {memberId}");
+            Sql(@"insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPosPrice,FPoint,FDeleted) values (8703,811,0,N'积分壶',50,120,1);
+                update t_Member set FPoint = 100 where FItemID = @p0", memberId);
             string[] order = { "GoodsID", "8703", "J_Pid", "31", "J_Cid", "3101", "J_PayID", "1", "J_FConsignee", "己", "J_FPrCityArea", "上海", "J_FAddress", "东路7号", "J_FPhone", "13400000007", "J_FCutIntegral", "120", "J_FMessage", "" };
             Assert.Equal("积分不足!", (string)Card("OrderSubmit", token, order)["Message"]);
             Assert.Equal("收货地址无效", (string)Card("OrderSubmit", token, "GoodsID", "8703", "J_PayID", "1")["Message"]);
 
-            Sql($"update t_Member set FPoint = 150 where FItemID = {memberId}");
+            Sql("update t_Member set FPoint = 150 where FItemID = @p0", memberId);
             var submitted = Card("OrderSubmit", token, order);
             Assert.Equal("兑换成功!", (string)submitted["Message"]);
             long id = (long)submitted["Data"]["id"];
+            // The points are cut and written to the history; what is left buys no second one.
+            Assert.Equal(30m, System.Convert.ToDecimal(Scalar("select FPoint from t_Member where FItemID = @p0", memberId)));
+            var history = ((JArray)Card("GetMemberPoint", token, "PageIndex", "1", "PageSize", "10")["Data"]).Single();
+            Assert.Equal(-120m, (decimal)history["FPoint"]);
+            Assert.Equal(30m, (decimal)history["FSetPoint"]);
+            Assert.Equal("积分不足!", (string)Card("OrderSubmit", token, order)["Message"]);
 
             var list = Card("GetOrderList", token, "strJson", "{\"StateID\":-1,\"FBillType\":-1,\"PageIndex\":0}");
             Assert.Equal(1, (int)list["Count"]);
@@ -179,9 +198,9 @@ namespace WelleNex.Tests
         {
             string token = CardLogin("member-8");
             int memberId = token.GetSystemAppID(WxSystemAppID.MemberID);
-            Sql($@"insert into t_MemberTime(FItemID,FCorpID,FStockID,FNumber,FName,FCardType,FEffectDays,FTime,FStartDate,FEndDate,FDeleted) values (8904,811,8110,'T8904',N'五次护理',1,30,5,'2026-01-01','2099-12-31',1);
-                insert into t_MemberTimeDetail(FDetailID,FMemberID,FDate,FStartDate,FEndDate) values (8911,{memberId},'2026-02-01','2026-02-01','2099-03-03'),(8912,{memberId},'2020-01-01','2020-01-01','2020-01-31');
-                insert into t_MemberTimeTotal(FMemberTimeID,FDetailID,FStockID,FQty,FPrice) values (8904,8912,8110,1,40),(8904,8911,8110,3,40)");
+            Sql(@"insert into t_MemberTime(FItemID,FCorpID,FStockID,FNumber,FName,FCardType,FEffectDays,FTime,FStartDate,FEndDate,FDeleted) values (8904,811,8110,'T8904',N'五次护理',1,30,5,'2026-01-01','2099-12-31',1);
+                insert into t_MemberTimeDetail(FDetailID,FMemberID,FDate,FStartDate,FEndDate) values (8911,@p0,'2026-02-01','2026-02-01','2099-03-03'),(8912,@p0,'2020-01-01','2020-01-01','2020-01-31');
+                insert into t_MemberTimeTotal(FMemberTimeID,FDetailID,FStockID,FQty,FPrice) values (8904,8912,8110,1,40),(8904,8911,8110,3,40)", memberId);
             var cards = (JArray)Card("MemberTimeList", token)["Data"];
             Assert.Equal(new[] { "可使用", "已过期" }, cards.Select(c => (string)c["StatusDesc"]));
             Assert.Equal(3m, (decimal)cards[0]["LiveTime"]);

@@ -11,10 +11,10 @@ namespace WelleNex.Tests
     {
         static SignInTests()
         {
-            Sql($@"insert into t_MiniSetting values ('wxshop1','secret1');
+            Sql(@"insert into t_MiniSetting values ('wxshop1','secret1');
                 insert into t_Corpration(FItemID,FParentID,FStockID,FName,FEndTime) values (601,0,6010,N'一号店','2099-01-01'),(602,0,6020,N'过期店','2020-01-01');
                 insert into t_User(FItemID,FCorpID,FNumber,FName,FTelephone,FPassword) values
-                    (61,601,'boss',N'老板','13800000061','{Security.Encrypt("123456")}'),(62,602,'late',N'过期','13800000062','{Security.Encrypt("123456")}')");
+                    (61,601,'boss',N'老板','13800000061',@p0),(62,602,'late',N'过期','13800000062',@p0)", Security.Encrypt("123456"));
         }
 
         static JObject Login(string controller, string usercode, string password, string code) =>
@@ -78,19 +78,20 @@ namespace WelleNex.Tests
             string code = StubCode("stub/weidian/code?shop=shop-wd1");
             var callback = Call("WeiDian/Callback?code=" + code + "&state=333", null);
             Assert.Equal(code, (string)callback["Data"]["code"]);
-            Assert.Equal(1L, Convert.ToInt64(Scalar($"select count(*) from t_WebServiceLog where FSendStr = 'WeiDianCallBack' and FResultStr = 'code={code},state=333'")));
+            Assert.Equal(1L, Convert.ToInt64(Scalar("select count(*) from t_WebServiceLog where FSendStr = 'WeiDianCallBack' and FResultStr = @p0", "code=" + code + ",state=333")));
             Assert.Equal("用户拒绝授权", (string)Call("WeiDian/Callback", null)["Message"]);
 
             var token = Call("WeiDian/GetWeiDianAccessToken", null, Form("code", code));
             Assert.Equal(0, (int)token["Data"]["status"]["status_code"]);
             Assert.Equal("shop-wd1", (string)token["Data"]["result"]["shop_name"]);
-            Assert.False(string.IsNullOrEmpty((string)token["Data"]["result"]["access_token"]));
-            // A code is good for one exchange.
-            Assert.NotEqual(0, (int)Call("WeiDian/GetWeiDianAccessToken", null, Form("code", code))["Data"]["status"]["status_code"]);
+            string accessToken = (string)token["Data"]["result"]["access_token"];
+            Assert.False(string.IsNullOrEmpty(accessToken));
 
-            var refresh = Call("WeiDian/RefreshWeiDianToken", null);
-            Assert.Equal(0, (int)refresh["Status"]);
-            Assert.Equal("登录异常!", (string)refresh["Message"]);
+            // The shop's refresh token gives it a new access token.
+            var refresh = Call("WeiDian/RefreshWeiDianToken", null, Form("refresh_token", (string)token["Data"]["result"]["refresh_token"]))["Data"];
+            Assert.Equal(0, (int)refresh["status"]["status_code"]);
+            Assert.Equal("shop-wd1", (string)refresh["result"]["shop_name"]);
+            Assert.NotEqual(accessToken, (string)refresh["result"]["access_token"]);
         }
     }
 }

@@ -308,6 +308,7 @@ partial class Session : IDisposable
         string head = toks[0].Upper;
         if (head == "SELECT" && toks.Count > 2 && toks[1].Kind == K.Var && toks[2].IsOp("=")) { SelectAssign(toks, vars); return; }
         if (head == "CREATE" && toks.Count > 1 && toks[1].Is("TABLE")) { CreateTable(toks); return; }
+        if (head == "CREATE" && toks.Count > 5 && toks[1].Is("TRIGGER")) { CreateTrigger(toks); return; }
         if (head == "DROP" && toks.Count > 2 && (toks[1].Is("PROC") || toks[1].Is("PROCEDURE") || toks[1].Is("FUNCTION")))
         {
             store.Procs.TryRemove(toks[^1].Text, out _);
@@ -470,12 +471,23 @@ partial class Session : IDisposable
         try
         {
             Run(new Rewriter(this, store, null).Rewrite(outToks));
+            // An IDENTITY hands out each value once: the last one is kept in tsql_identity.
             if (identity != null)
-                Run($"CREATE TRIGGER \"{table}_identity\" AFTER INSERT ON \"{table}\" FOR EACH ROW WHEN NEW.\"{identity}\" IS NULL BEGIN " +
-                    $"UPDATE \"{table}\" SET \"{identity}\" = (SELECT IFNULL(MAX(\"{identity}\"), 0) + 1 FROM \"{table}\") WHERE rowid = NEW.rowid; END");
+                Run($"CREATE TABLE IF NOT EXISTS tsql_identity (name TEXT PRIMARY KEY, last INTEGER); INSERT INTO tsql_identity VALUES ('{table}', 0); " +
+                    $"CREATE TRIGGER \"{table}_identity\" AFTER INSERT ON \"{table}\" FOR EACH ROW WHEN NEW.\"{identity}\" IS NULL BEGIN " +
+                    $"UPDATE tsql_identity SET last = MAX(last, (SELECT IFNULL(MAX(\"{identity}\"), 0) FROM \"{table}\")) + 1 WHERE name = '{table}'; " +
+                    $"UPDATE \"{table}\" SET \"{identity}\" = (SELECT last FROM tsql_identity WHERE name = '{table}') WHERE rowid = NEW.rowid; END");
         }
         catch (SqliteException e) { throw Translate(e); }
         store.LoadColumns(db);
+    }
+
+    /// <summary>CREATE TRIGGER name ON table AFTER INSERT AS statement: runs the statement after each insert.</summary>
+    void CreateTrigger(List<Tok> toks)
+    {
+        int a = toks.FindIndex(x => x.Is("AS"));
+        try { Run($"CREATE TRIGGER \"{toks[2].Text}\" AFTER INSERT ON \"{toks[4].Text}\" BEGIN {new Rewriter(this, store, null).Rewrite(toks.GetRange(a + 1, toks.Count - a - 1))}; END"); }
+        catch (SqliteException e) { throw Translate(e); }
     }
 
     public long RowCountValue => rowCount;

@@ -142,7 +142,7 @@ class Rewriter
         t = CleanNames(toks);
         concat = new HashSet<int>();
         for (int i = 1; i + 1 < t.Count; i++)
-            if (t[i].IsOp("+") && OperandEnds(t[i - 1]) && (Texty(i - 1, true) || Texty(i + 1, false))) concat.Add(i);
+            if (t[i].IsOp("+") && OperandEnds(t[i - 1]) && (Texty(i - 1, true) || Texty(i + 1, false)) && !Numeric(i - 1, true) && !Numeric(i + 1, false)) concat.Add(i);
         Emit(0, t.Count);
         if (limits.TryGetValue(0, out var lim)) sb.Append(" LIMIT ").Append(lim);
         return sb.ToString();
@@ -152,6 +152,31 @@ class Rewriter
         (x.Kind == K.Word && !(x.Is("SELECT") || x.Is("WHERE") || x.Is("AND") || x.Is("OR") || x.Is("THEN") || x.Is("ELSE") || x.Is("WHEN") || x.Is("ON") || x.Is("SET") || x.Is("RETURN") || x.Is("NOT")));
 
     bool TypeIsText(string type) => type != null && Typing.IsText(type);
+
+    static bool TypeIsNumber(string type)
+    {
+        string d = type?.ToUpperInvariant() ?? "";
+        return d.Contains("INT") || d.Contains("DEC") || d.Contains("NUMERIC") || d.Contains("FLOAT") || d.Contains("MONEY") || d.StartsWith("REAL") || d.StartsWith("BIT");
+    }
+
+    /// <summary>Whether the operand ending (left) or starting (right) at i is a number: SQL Server then converts a string beside it.</summary>
+    bool Numeric(int i, bool left)
+    {
+        if (i < 0 || i >= t.Count) return false;
+        var x = t[i];
+        switch (x.Kind)
+        {
+            case K.Num: return true;
+            case K.Var: return vars != null && vars.TryGetValue(x.Text, out var v) && (v.Type != null ? TypeIsNumber(v.Type) : v.Value is long or double);
+            case K.Word: case K.Quoted:
+                if (!left && i + 1 < t.Count && t[i + 1].Kind == K.Dot) return Numeric(i + 2, false);
+                if (!left && i + 1 < t.Count && t[i + 1].Kind == K.LP) return false;
+                return TypeIsNumber(ColumnType(x.Text));
+        }
+        return false;
+    }
+
+    static bool Comparison(Tok x) => x.Kind == K.Op && x.Text is "=" or "<>" or "!=" or "<" or ">" or "<=" or ">=";
 
     string ColumnType(string name) => store.ColumnTypes.TryGetValue(name, out var d) ? d : null;
 
@@ -222,7 +247,11 @@ class Rewriter
                     continue;
                 case K.Var:
                     CheckComparison(i);
+                    // A string compared with a number is compared as a number.
+                    bool cast = Texty(i, true) && ((i >= 2 && Comparison(t[i - 1]) && Numeric(i - 2, true)) || (i + 2 < t.Count && Comparison(t[i + 1]) && Numeric(i + 2, false)));
+                    if (cast) sb.Append("CAST(");
                     EmitVariable(x);
+                    if (cast) sb.Append(" AS NUMERIC)");
                     continue;
                 case K.Word:
                     break;
@@ -333,13 +362,12 @@ class Rewriter
     /// </summary>
     void CheckComparison(int i)
     {
-        static bool Cmp(Tok x) => x.Kind == K.Op && x.Text is "=" or "<>" or "!=" or "<" or ">" or "<=" or ">=";
         Tok col = null;
-        if (i >= 2 && Cmp(t[i - 1]) && t[i - 2].Kind is K.Word or K.Quoted) col = t[i - 2];
-        else if (i + 2 < t.Count && Cmp(t[i + 1]) && t[i + 2].Kind is K.Word or K.Quoted)
+        if (i >= 2 && Comparison(t[i - 1]) && t[i - 2].Kind is K.Word or K.Quoted) col = t[i - 2];
+        else if (i + 2 < t.Count && Comparison(t[i + 1]) && t[i + 2].Kind is K.Word or K.Quoted)
             col = i + 4 < t.Count && t[i + 3].Kind == K.Dot ? t[i + 4] : t[i + 2];
         string decl = col == null ? null : ColumnType(col.Text)?.ToUpperInvariant();
-        if (decl == null || !(decl.Contains("INT") || decl.Contains("DEC") || decl.Contains("NUMERIC") || decl.Contains("FLOAT") || decl.Contains("MONEY") || decl.StartsWith("BIT"))) return;
+        if (decl == null || !TypeIsNumber(decl)) return;
         if (vars != null && vars.TryGetValue(t[i].Text, out var v) && v.Value is string s && s.Trim().Length > 0 &&
             !double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
             throw new SqlError(8114, "Error converting data type nvarchar to " + decl.Split('(')[0].ToLowerInvariant() + ".");

@@ -781,7 +781,7 @@ namespace WelleNex.API.Controllers
                     }
                     good.price = CommonFun.ConvertToDecimal(R["mFActualPrice"]).ToString();
                     good.qty = CommonFun.ConvertToBigInt(R["mFQty"]).ToString();
-                    good.total = CommonFun.ConvertToBigInt(R["mFRealAmount"]).ToString() ;
+                    good.total = CommonFun.ConvertToDecimal(R["mFRealAmount"]).ToString() ;
 
                     goods.Add(good);
                 }

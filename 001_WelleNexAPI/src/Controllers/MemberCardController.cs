@@ -629,7 +629,7 @@ namespace WelleNex.API.Controllers
                     item.title = goods["FName"].ToString();
                     item.price = CommonFun.ConvertToDecimal(goods["mFActualPrice"]).ToString();
                     item.qty = CommonFun.ConvertToBigInt(goods["mFQty"]).ToString();
-                    item.total = CommonFun.ConvertToBigInt(goods["mFRealAmount"]).ToString();
+                    item.total = CommonFun.ConvertToDecimal(goods["mFRealAmount"]).ToString();
                     goodsData.Add(item);
                 }
             }

@@ -48,8 +48,9 @@ namespace WelleNex.API.Controllers
         [HttpPost, HttpGet, ActionName("RefreshWeiDianToken")]
         public async Task<Result_Model> RefreshWeiDianToken()
         {
+            string m_refreshToken = System.Web.HttpContext.Current.Request["refresh_token"].ConvertToString();
             string msg = "登录异常!";
-            var resp = await WeiDianService.RefreshWeiDianTokenAsync("refreshToken");
+            var resp = await WeiDianService.RefreshWeiDianTokenAsync(m_refreshToken);
             int status = 0;
             return new Result_Model(status, msg, resp);
         }
