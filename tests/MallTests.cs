@@ -141,7 +141,10 @@ namespace WelleNex.Tests
             { Content = new System.Net.Http.StringContent("{\"AppId\":\"wx1\",\"CreateTime\":1700000000,\"InfoType\":\"component_verify_ticket\",\"ComponentVerifyTicket\":\"t\"}", System.Text.Encoding.UTF8, "application/json") };
             Assert.Equal("\"success\"", Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
             Assert.Equal("WXVerityCallBack获取成功", (string)Call("Mall/WXVerityCallBack", null)["Message"]);
-            Assert.StartsWith("https://open.weixin.qq.com/wxaopen/safe/bindcomponent?", (string)Call("Mall/GenAuthUrl", null)["Data"]);
+            // The link carries the platform's appid and a pre-authorisation code made from the pushed ticket.
+            string link = (string)Call("Mall/GenAuthUrl", null, Form("type", "2"))["Data"];
+            Assert.StartsWith("https://open.weixin.qq.com/wxaopen/safe/bindcomponent?action=bindcomponent&no_scan=1&component_appid=wxcomponent0000001&pre_auth_code=preauthcode@@@", link);
+            Assert.EndsWith("&redirect_uri=" + System.Uri.EscapeDataString("http://127.0.0.1:8080/Mall/WXVerityCallBack") + "&auth_type=2#wechat_redirect", link);
         }
 
         /// <summary>A shopper who logged in, then gave their phone number: now a member with a user id.</summary>
@@ -152,6 +155,26 @@ namespace WelleNex.Tests
                 "unionId", (string)login["userInfo"]["unionid"], "appId", "wxmall", "CorpId", "801", "FStockID", "8010"));
             Assert.Equal("登录成功！", (string)phoneLogin["Message"]);
             return (string)phoneLogin["Data"][0]["systemAppId"];
+        }
+
+        [Fact]
+        public void AShopperGivingTheirPhoneIsLinkedToTheMemberWithThatPhone()
+        {
+            Sql("insert into t_Member(FItemID,FCorpID,FClassID,FPhone,FNumber,FName) values (8351,801,0,'13500000012','M8351',N'老会员')");
+            PhoneLogin("shopper-12", "13500000012");
+            Assert.Equal(8351L, (long)Login("shopper-12")["Data"][0]["member"]["MemberId"]);
+        }
+
+        [Fact]
+        public void AShopPayingThroughTheDefaultProviderGetsItsPaymentOrder()
+        {
+            Sql(@"insert into t_Corpration(FItemID,FParentID,FStockID,FNumber,FName,FEndTime) values (803,0,8030,'S803',N'默认支付店','2099-01-01');
+                insert into t_Stock(FItemID,FCorpID,FName) values (8030,803,N'默认支付店');
+                insert into t_ShouKuanElfin(FCorpID,FProvider,FMerchantCode) values (803,0,'MNO803');
+                insert into y_Mall_Master(KInterID,FBillNo,FCorpID,FWeixinID,FRealAmount,FStateID) values (8831,'ML8831',803,0,12,0)");
+            string token = (string)Call("Mall/OnUserLogin", null, Form("appid", "wxmall", "code", StubCode("stub/wx/code?appid=wxmall&user=shopper-13"), "CorpId", "803", "FStockID", "8030"))["Data"][0]["systemAppId"];
+            var pay = Call("Mall/SetRenewalsPay", token, Form("openid", "o-shopper", "total_fee", "12", "detaileds", "[{\"FItemID\":8831,\"number\":\"ML8831\"}]"));
+            Assert.Equal("0000", (string)pay["Data"]["code"]);
         }
 
         [Fact]

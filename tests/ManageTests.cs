@@ -76,11 +76,19 @@ namespace WelleNex.Tests
         [Fact]
         public void AGoodsImageIsUploadedAndTheGoodsSavedListedAndShown()
         {
-            var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71, 1, 2, 3 }), "file", "cake.png");
-            var request = new HttpRequestMessage(HttpMethod.Post, "MiniManage/UploadFile") { Content = form };
-            request.Headers.Add("shop_appid", Owner);
-            var upload = JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            JObject Upload(string route, params string[] names)
+            {
+                var form = new MultipartFormDataContent();
+                foreach (var name in names) form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71, 1, 2, 3 }), "file", name);
+                form.Add(new StringContent("/Upload/goods"), "catalog");
+                var request = new HttpRequestMessage(HttpMethod.Post, "MiniManage/" + route) { Content = form };
+                request.Headers.Add("shop_appid", Owner);
+                return JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            }
+            // Uploads leave no connection to the ERP open: the saves after them go through.
+            Upload("UploadFile", "cake.png");
+            Upload("UploadFile", "cake.png");
+            var upload = Upload("UploadFile", "cake.png");
             Assert.Equal(1, (int)upload["Status"]);
             string url = (string)upload["Data"]["url"];
             Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, Client.GetByteArrayAsync(url).Result);
@@ -95,6 +103,12 @@ namespace WelleNex.Tests
             var goods = Call("MiniManage/GetGoodsInfo", Owner, Form("item_id", id.ToString()))["Data"];
             Assert.Equal(28m, (decimal)goods["FSelPrice"]);
             Assert.Equal(new[] { url }, ((JArray)goods["FGoodsImgList"]).Select(u => (string)u));
+
+            // Several files are saved at once, each under its own path.
+            var paths = ((JArray)Upload("UploadFiles", "a.png", "b.jpg")["Data"]).Select(p => (string)p).ToArray();
+            Assert.Equal(2, paths.Distinct().Count());
+            Assert.All(paths, p => Assert.StartsWith("/Upload/goods/", p));
+            Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, Client.GetByteArrayAsync(paths[1].TrimStart('/')).Result);
         }
 
         [Fact]
@@ -372,13 +386,16 @@ namespace WelleNex.Tests
             Sql(@"insert into t_PaymentClass(FItemID,FName,FieldName) values (1,N'现金','FPayAmount1'),(2,N'移动支付','FPayAmount2'),(20,N'其它','FPayAmount20');
                 insert into t_Payment(FItemID,FCorpID,FClassID,FName) values (11,701,1,N'现金'),(12,701,20,N'团购券');
                 insert into t_CloudPos_Class(KInterID,FBillNo,FCorpID,FStockID,FUserID,FBeginTime,FEndTime) values
-                    (7841,'B7841',701,7010,71,'2025-12-01 08:00:00','2025-12-01 20:00:00'),(7842,'B7842',701,7010,71,'2025-12-02 08:00:00','2025-12-02 20:00:00');
-                insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FClassID,FDate) values (7851,'P7851',701,7010,7841,'2025-12-01 09:00:00'),(7852,'P7852',701,7010,7841,'2025-12-01 10:00:00');
-                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7851,11,30),(7851,12,12.5),(7852,11,10)");
+                    (7841,'B7841',701,7010,71,'2025-12-01 08:00:00','2025-12-01 20:00:00'),(7842,'B7842',701,7010,71,'2025-12-02 08:00:00','2025-12-02 20:00:00'),
+                    (7843,'B7843',701,7010,71,'2025-12-03 08:00:00','2025-12-03 20:00:00');
+                insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FClassID,FDate) values
+                    (7851,'P7851',701,7010,7841,'2025-12-01 09:00:00'),(7852,'P7852',701,7010,7841,'2025-12-01 10:00:00'),(7853,'P7853',701,7010,7843,'2025-12-03 10:00:00');
+                insert into t_CloudPos_Pay(MInterID,FPayID,mFPayAmount) values (7851,11,30),(7851,12,12.5),(7852,11,10),(7853,11,28)");
             var shifts = (JArray)Call("MiniManage/RptCashSummary", Owner, Form("page_index", "1", "page_size", "10", "shop_id", "7010", "bill_no", "", "star_date", "2025-12-01", "end_date", "2025-12-31"))["Data"];
-            // The shift without takings is left out.
-            Assert.Equal("B7841", (string)shifts.Single()["FClassNo"]);
-            Assert.Equal(new[] { "现金 40.00", "团购券 12.50" }, shifts[0]["FPayList"].Select(p => p["FPayName"] + " " + p["FAmount"]));
+            // The shift without takings is left out; one with cash only is kept.
+            Assert.Equal(new[] { "B7843", "B7841" }, shifts.Select(s => (string)s["FClassNo"]));
+            Assert.Equal(new[] { "现金 28.00" }, shifts[0]["FPayList"].Select(p => p["FPayName"] + " " + p["FAmount"]));
+            Assert.Equal(new[] { "现金 40.00", "团购券 12.50" }, shifts[1]["FPayList"].Select(p => p["FPayName"] + " " + p["FAmount"]));
         }
     }
 }

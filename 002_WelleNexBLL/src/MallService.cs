@@ -234,13 +234,14 @@ namespace WelleNex.BLL
                                                                 new SqlParameter("@endDate", endDate),
                                                                 
                                                                 }.ToArray(), DBHelper.ConnMaster);
-                                m_sql = "update t_UserWeixin set FMemberID = @FMemberID where FUnionID = @FUnionID and FCorpID = @FCorpID";
-                                DBHelper.ExeSQL(m_sql, new List<SqlParameter>() { 
-                                                     new SqlParameter("@FMemberID", m_member_ID),
-                                                     new SqlParameter("@FUnionID", (userWx[0] as Hashtable)["FUnionID"]),
-                                                    new SqlParameter("@FCorpID",m_CorpID) }.ToArray(), DBHelper.ConnMaster);
 
                             }
+                            m_sql = "update t_UserWeixin set FMemberID = @FMemberID where FUnionID = @FUnionID and FCorpID = @FCorpID";
+                            DBHelper.ExeSQL(m_sql, new List<SqlParameter>() { 
+                                                 new SqlParameter("@FMemberID", m_member_ID),
+                                                 new SqlParameter("@FUnionID", (userWx[0] as Hashtable)["FUnionID"]),
+                                                new SqlParameter("@FCorpID",m_CorpID) }.ToArray(), DBHelper.ConnMaster);
+
 
 
 

@@ -510,7 +510,6 @@ namespace WelleNex.BLL
             decimal mAmount = 0;
             foreach (Hashtable payRow in payList)
             {
-                mAmount = 0;
                 string fInfo = CommonFun.ConvertToString(payRow["FieldName"]);
                 string fName = CommonFun.ConvertToString(payRow["FName"]);
                 // A payment field shows up only when the report row has that column and its value
@@ -2114,6 +2113,8 @@ namespace WelleNex.BLL
                 StreamReader sr = new StreamReader(resStream, System.Text.Encoding.UTF8);
 
                 string response = sr.ReadToEnd();
+                sr.Close();
+                httpWebResponse.Close();
                 Hashtable row = (Hashtable)PluSoft.Utils.JSON.Decode(response);
                 if (CommonFun.ConvertToInt(row["status"]) > 0)
                 {

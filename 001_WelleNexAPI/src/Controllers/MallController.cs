@@ -41,6 +41,7 @@ namespace WelleNex.API.Controllers
             long CreateTime = CommonFun.ConvertToBigInt(ht["CreateTime"]);
             string InfoType = ht["InfoType"] as string;
             string ComponentVerifyTicket = ht["ComponentVerifyTicket"] as string;
+            if (!string.IsNullOrEmpty(ComponentVerifyTicket)) MallWxThirdPartyConfig.ComponentVerifyTicket = ComponentVerifyTicket;
 
             return "success";
 
@@ -1208,11 +1209,11 @@ namespace WelleNex.API.Controllers
                 FProvider = dbFProvider;
             }
              
-            if (dbFProvider == 3)
+            if (FProvider == 3)
             {
                 flag = SxfPayCommon.GetCreateOrderPay(m_CorpID, openid, total_fee, KInterID, ref msg, ref result, true);
             }
-            else if (dbFProvider == 4)   
+            else if (FProvider == 4)   
             {
                 flag = SxfPayCommon.GetCreateOrderPayAppletScanPre(m_CorpID, total_fee, KInterID, ref msg, ref result);
             }

@@ -532,6 +532,10 @@ namespace WelleNex.API.Controllers
                     {
                         string _day = Utils.GetGuidIntID().ToString().Substring(0, 14);
                         string filepatch = catalog + "/" + _day + "." + Utils.GetFileExt(myfile.FileName);
+                        string savePath = System.Web.Hosting.HostingEnvironment.MapPath(filepatch);
+                        Directory.CreateDirectory(Path.GetDirectoryName(savePath));
+                        myfile.SaveAs(savePath);
+                        strlist.Add(filepatch);
                     }
                 }
 

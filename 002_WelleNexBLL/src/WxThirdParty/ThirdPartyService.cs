@@ -8,8 +8,9 @@ namespace WelleNex.BLL.WxThirdParty
     public class MallWxThirdPartyConfig
     {
 
-        public static string ComponentAppid = "YOUR_COMPONENT_APPID";
-        public static string ComponentAppsecret = "YOUR_COMPONENT_APPSECRET";
+        public static string ComponentAppid = System.Configuration.ConfigurationManager.AppSettings["ComponentAppid"] ?? "YOUR_COMPONENT_APPID";
+        public static string ComponentAppsecret = System.Configuration.ConfigurationManager.AppSettings["ComponentAppsecret"] ?? "YOUR_COMPONENT_APPSECRET";
+        public static string ComponentRedirectUri = System.Configuration.ConfigurationManager.AppSettings["ComponentRedirectUri"] ?? "";
 
         public static string ComponentAccessToken {
             get;
@@ -81,7 +82,12 @@ namespace WelleNex.BLL.WxThirdParty
                 auth_type	要授权的帐号类型: 1 则商户点击链接后，手机端仅展示公众号、2 表示仅展示小程序，3 表示公众号和小程序都展示。如果为未指定，则默认小程序和公众号都展示。第三方平台开发者可以使用本字段来控制授权的帐号类型。
                 biz_appid	指定授权唯一的小程序或公众号
              */
-            var link = "https://open.weixin.qq.com/wxaopen/safe/bindcomponent?action=bindcomponent&no_scan=1&component_appid=xxxx&pre_auth_code=xxxxx&redirect_uri=xxxx&auth_type=xxx&biz_appid=xxxx#wechat_redirect";
+            // The component token comes from the latest ticket that WeChat pushed to Mall/CallBack.
+            var token = Task.Run(() => GetComponentToken(MallWxThirdPartyConfig.ComponentAppid, MallWxThirdPartyConfig.ComponentAppsecret, MallWxThirdPartyConfig.ComponentVerifyTicket)).Result;
+            MallWxThirdPartyConfig.ComponentAccessToken = Convert.ToString(token["component_access_token"]);
+            var preauth = Task.Run(() => CreatePreauthcode(MallWxThirdPartyConfig.ComponentAppid, MallWxThirdPartyConfig.ComponentAccessToken)).Result;
+            var link = "https://open.weixin.qq.com/wxaopen/safe/bindcomponent?action=bindcomponent&no_scan=1&component_appid=" + MallWxThirdPartyConfig.ComponentAppid
+                + "&pre_auth_code=" + Convert.ToString(preauth["pre_auth_code"]) + "&redirect_uri=" + Uri.EscapeDataString(MallWxThirdPartyConfig.ComponentRedirectUri) + "&auth_type=" + type + "#wechat_redirect";
             return link;
         }
         public static string Commit()
