@@ -295,8 +295,8 @@ GO
 CREATE TABLE y_Pra_Detail (mFInterID BIGINT, mFGoodID BIGINT, mFQty DECIMAL(18,4), mFPrice DECIMAL(18,4), mFAmount DECIMAL(18,2))
 GO
 CREATE TABLE t_BillData_Master (
-    KInterID BIGINT PRIMARY KEY, FBillNo VARCHAR(50), FCorpID INT, FStockID BIGINT, FObjectID BIGINT, FUserID BIGINT, FDataType INT,
-    FDate DATETIME, FTimestamp BIGINT, FTransferFlag INT DEFAULT 0
+    KInterID BIGINT, FBillNo VARCHAR(50), FCorpID INT, FStockID BIGINT, FObjectID BIGINT, FUserID BIGINT, FDataType INT,
+    FDate DATETIME, FTimestamp BIGINT, FBatchID BIGINT DEFAULT 0, FTransferFlag INT DEFAULT 0
 )
 GO
 CREATE TABLE t_BillData_Detail (
@@ -307,7 +307,9 @@ GO
 
 -- POS sales
 CREATE TABLE t_CloudPos_Master (
-    KInterID BIGINT PRIMARY KEY, FBillNo VARCHAR(50), FBillKey VARCHAR(64), FCorpID INT, FStockID BIGINT, FUserID BIGINT, FClassID BIGINT, FDate DATETIME
+    KInterID BIGINT PRIMARY KEY, FBillNo VARCHAR(50), FBillKey VARCHAR(64), FCorpID INT, FStockID BIGINT, FUserID BIGINT, FClassID BIGINT, FDate DATETIME,
+    FMemberID BIGINT DEFAULT 0, FQty DECIMAL(18,4), FAmount DECIMAL(18,2), FRealAmount DECIMAL(18,2), FCostAmount DECIMAL(18,2), FSubs_InterID BIGINT,
+    FPoint DECIMAL(18,2), FCheckFlag INT DEFAULT 0, FEmpID BIGINT, FBatchID BIGINT, FTransferFlag INT DEFAULT 0, FTimeStamp BIGINT
 )
 GO
 CREATE TABLE t_CloudPos_Detail (
@@ -324,4 +326,16 @@ CREATE TABLE t_CloudPos_Pay (MInterID BIGINT, FPayID INT, mFAmount DECIMAL(18,2)
 GO
 -- The last id handed out of a table's key field (pr_bi_GetMaxAutoID)
 CREATE TABLE t_MaxAutoID (FTableName VARCHAR(50), FFieldName VARCHAR(50), FLastID BIGINT)
+GO
+-- Cloud POS: order numbers handed out, the terminals' stock counts and the batches that ended them
+CREATE TABLE t_BillOrderNo (FEntryID BIGINT PRIMARY KEY, FBillType INT, FCorpID INT, FUserID BIGINT, FBillNo VARCHAR(50), FDate DATETIME)
+GO
+CREATE TABLE y_Inv_Master (
+    KInterID BIGINT PRIMARY KEY, FBillNo VARCHAR(50), FCorpID INT, FUserID BIGINT, FStockID BIGINT, FDate DATETIME, FCheckFlag INT DEFAULT 0,
+    FBatchID BIGINT DEFAULT 0
+)
+GO
+CREATE TABLE y_Inv_Detail (mFInterID BIGINT, mFRowNo INT, mFGoodID BIGINT, mFQty DECIMAL(18,4), mFPrice DECIMAL(18,4), mFAmount DECIMAL(18,2))
+GO
+CREATE TABLE y_Stc_Class (FBatchID BIGINT PRIMARY KEY, FCorpID INT, FStockID BIGINT, FUserID BIGINT, FDataType INT, FDate DATETIME)
 GO

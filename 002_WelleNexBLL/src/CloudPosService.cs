@@ -292,13 +292,13 @@ namespace WelleNex.BLL
                 }
 
                 WelleNex.Model.PosClassModel PosClass = new WelleNex.Model.PosClassModel();
+                long mKInterID = GetMaxAutoID("t_CloudPos_Master", "KInterID", strConn);
                 //写入POS的账单数据
                 SqlConnection conn = new SqlConnection(strConn);
                 conn.Open();
                 SqlTransaction trans = conn.BeginTransaction();
                 try
                 {
-                    long mKInterID = 0;
                     long mClassID = CommonFun.ConvertToBigInt(row_master["FClassID"]);
                     if (mClassID == 0) mClassID = GetPosClassBill(mCorpID, mStockID, mUserID, 0, ref PosClass);
                     sSql = "Insert into t_CloudPos_Master(FBillKey,KInterID, FBillNo, FDate, FClassID, FUserID, FCorpID, FStockID,  \r\n" +

@@ -237,7 +237,7 @@ partial class Session : IDisposable
         if (expr.Count == 1)
         {
             var t = expr[0];
-            if (t.Kind == K.Var && !t.Text.StartsWith("@@")) return Lookup(vars, t.Text).Value;
+            if (t.Kind == K.Var && (!t.Text.StartsWith("@@") || vars.ContainsKey(t.Text))) return Lookup(vars, t.Text).Value;
             if (t.Kind == K.Str) return t.Text;
             if (t.Kind == K.Num) return t.Text.Contains('.') ? double.Parse(t.Text, CultureInfo.InvariantCulture) : long.Parse(t.Text);
             if (t.Is("NULL")) return null;

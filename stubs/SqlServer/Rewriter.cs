@@ -376,7 +376,7 @@ class Rewriter
     void EmitVariable(Tok x)
     {
         string name = x.Text;
-        if (name.StartsWith("@@"))
+        if (name.StartsWith("@@") && (vars == null || !vars.ContainsKey(name)))
         {
             switch (name.ToUpperInvariant())
             {
