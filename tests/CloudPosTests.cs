@@ -111,9 +111,9 @@ namespace WelleNex.Tests
             Assert.NotEqual(firstId, second);
             Assert.Equal(firstId, (long)Sale("sale-1", 11, 3, 36)["Data"]["FBillID"]);
             Assert.Equal(3m, Convert.ToDecimal(Scalar("select sum(mFQty) from t_CloudPos_Detail where MInterID = @p0", firstId)));
-            var check = Call("CloudPos/CheckPosBill", null, Form("FBillKey", "sale-1_L11", "FCorpID", "1201"));
+            var check = Call("CloudPos/CheckPosBill", null, Form("sThreadID", "sale-1_L11", "mCorpID", "1201"));
             Assert.Equal(11L, (long)check["Data"]["FCBillID"]);
-            Assert.Equal("单据不存在", (string)Call("CloudPos/CheckPosBill", null, Form("FBillKey", "no-such-key", "FCorpID", "1201"))["Message"]);
+            Assert.Equal("单据不存在", (string)Call("CloudPos/CheckPosBill", null, Form("sThreadID", "no-such-key", "mCorpID", "1201"))["Message"]);
             var orderNo = Pos("GetBillOrderNo", Row())["Data"];
             Assert.StartsWith("5" + DateTime.Now.ToString("yyyyMMdd"), (string)orderNo["FBillNo"]);
             Assert.NotEqual((long)orderNo["KInterID"], (long)Pos("GetBillOrderNo", Row())["Data"]["KInterID"]);

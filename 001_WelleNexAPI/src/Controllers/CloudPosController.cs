@@ -76,8 +76,8 @@ namespace WelleNex.API.Controllers
         [HttpPost, HttpGet, ActionName("CheckPosBill")]
         public Result_Model CheckPosBill()
         {
-            string sThreadID = CommonFun.ConvertToString(HttpContext.Current.Request["FBillKey"]);
-            int mCorpID = CommonFun.ConvertToInt(HttpContext.Current.Request["FCorpID"]);
+            string sThreadID = CommonFun.ConvertToString(HttpContext.Current.Request["sThreadID"]);
+            int mCorpID = CommonFun.ConvertToInt(HttpContext.Current.Request["mCorpID"]);
             CloudPosDataModel mResult = new CloudPosDataModel();
             bool bResult = service.CheckPosBill(sThreadID, ref mResult, mCorpID);
             return new Result_Model(bResult ? 1 : 0, bResult ? "单据已上传" : "单据不存在", mResult);
