@@ -20,9 +20,7 @@ namespace WelleNex.Tests
                     (701,0,7010,N'总店',N'张',N'一路1号','2099-01-01'),(702,701,7020,N'分店',N'赵',N'二路2号','2099-01-01'),(703,0,7030,N'别家',N'钱',N'三路3号','2099-01-01');
                 insert into t_Stock(FItemID,FCorpID,FName) values (7010,701,N'总店'),(7020,702,N'分店');
                 insert into t_User(FItemID,FCorpID,FNumber,FName,FPassword) values (71,701,'owner',N'店主',@p0),(72,702,'clerk',N'店员',@p0)", Security.Encrypt("pw"));
-            var login = Call("MiniManage/OnUserLogin", null, Form("usercode", "owner", "password", "pw", "appid", "wxmanage",
-                "code", StubCode("stub/wx/code?appid=wxmanage&user=owner-phone")));
-            Owner = (string)login["Data"][0]["shop_appid"];
+            Owner = StaffLogin("wxmanage", "owner", "pw");
         }
 
         [Fact]
