@@ -7,8 +7,8 @@ CREATE PROCEDURE pr_Vis_GetDataByRequire
 AS
 BEGIN
     SELECT * FROM (
-        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFAmount) DESC, g.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
-            g.FItemID, g.FName, SUM(d.mFQty) AS FQty, SUM(d.mFAmount) AS FAmount
+        SELECT ROW_NUMBER() OVER (ORDER BY SUM(d.mFActualAmount) DESC, g.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount,
+            g.FItemID, g.FName, SUM(d.mFQty) AS FQty, SUM(d.mFActualAmount) AS FAmount
         FROM t_CloudPos_Detail d INNER JOIN t_CloudPos_Master m ON m.KInterID = d.MInterID INNER JOIN t_Goods g ON g.FItemID = d.FGoodsID
             INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
         WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
@@ -27,7 +27,7 @@ BEGIN
     SELECT * FROM (
         SELECT ROW_NUMBER() OVER (ORDER BY s.FItemID) AS FRow, COUNT(*) OVER () AS FRowCount, s.FItemID, s.FName,
             (SELECT ISNULL(SUM(q.FQty), 0) FROM t_StockQty q WHERE q.FStockID = s.FItemID) AS FStockQty,
-            (SELECT ISNULL(SUM(d.mFAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FStockID = s.FItemID) AS FSaleAmount
+            (SELECT ISNULL(SUM(d.mFActualAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FStockID = s.FItemID) AS FSaleAmount
         FROM t_Stock s INNER JOIN t_Corpration c ON c.FItemID = s.FCorpID
         WHERE @mCorpID > 0 AND (s.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
     ) t
@@ -42,7 +42,7 @@ CREATE PROCEDURE pr_Vis_GetDataByMonth
 AS
 BEGIN
     SELECT COUNT(*) OVER () AS FRowCount, t.FMonth, t.FAmount, t.FBillCount FROM (
-        SELECT LEFT(CONVERT(VARCHAR(10), m.FDate, 120), 7) AS FMonth, SUM(d.mFAmount) AS FAmount, COUNT(DISTINCT m.KInterID) AS FBillCount
+        SELECT LEFT(CONVERT(VARCHAR(10), m.FDate, 120), 7) AS FMonth, SUM(d.mFActualAmount) AS FAmount, COUNT(DISTINCT m.KInterID) AS FBillCount
         FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID INNER JOIN t_Corpration c ON c.FItemID = m.FCorpID
         WHERE @mCorpID > 0 AND (m.FCorpID = @mCorpID OR c.FParentID = @mCorpID)
         GROUP BY LEFT(CONVERT(VARCHAR(10), m.FDate, 120), 7)
@@ -73,7 +73,7 @@ CREATE PROCEDURE pr_Vis_GetMapByStock
 AS
 BEGIN
     SELECT COUNT(*) OVER () AS FRowCount, c.FItemID, c.FName, c.FAddress,
-        (SELECT ISNULL(SUM(d.mFAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FCorpID = c.FItemID) AS FSaleAmount
+        (SELECT ISNULL(SUM(d.mFActualAmount), 0) FROM t_CloudPos_Master m INNER JOIN t_CloudPos_Detail d ON d.MInterID = m.KInterID WHERE m.FCorpID = c.FItemID) AS FSaleAmount
     FROM t_Corpration c
     WHERE @mCorpID > 0 AND (c.FItemID = @mCorpID OR c.FParentID = @mCorpID)
     ORDER BY c.FItemID

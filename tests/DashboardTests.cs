@@ -22,7 +22,7 @@ namespace WelleNex.Tests
                 insert into t_Goods(FItemID,FCorpID,FClassID,FName,FPurPrice) values (9601,901,9501,N'咖啡',10),(9602,901,9501,N'茶',4);
                 insert into t_StockQty(FCorpID,FStockID,FGoodsID,FQty) values (901,9010,9601,5),(902,9020,9602,10);
                 insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FDate) values (9701,'P1',901,9010,'2026-11-05 10:00:00'),(9702,'P2',902,9020,'2026-12-01 09:00:00');
-                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFAmount) values (9701,9601,2,60),(9702,9602,3,15),(9702,9601,1,30)", Security.Encrypt("pw"));
+                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFAmount,mFActualAmount) values (9701,9601,2,60,57),(9702,9602,3,15,15),(9702,9601,1,30,28.5)", Security.Encrypt("pw"));
             Token = StaffLogin("wxboard", "board", "pw");
         }
 
@@ -38,16 +38,19 @@ namespace WelleNex.Tests
         {
             var goods = Board("GetDataByRequire", "?pageIndex=1&pageSize=1");
             Assert.Equal(2, (int)goods["Count"]);
-            Assert.Equal(90m, (decimal)goods["Data"].Single()["FAmount"]);
+            Assert.Equal(85.5m, (decimal)goods["Data"].Single()["FAmount"]);
 
             var stores = (JArray)Board("GetDataByStock", "?pageIndex=1&pageSize=10")["Data"];
             Assert.Equal(new[] { 5m, 10m }, stores.Select(s => (decimal)s["FStockQty"]));
-            Assert.Equal(45m, (decimal)stores[1]["FSaleAmount"]);
+            Assert.Equal(43.5m, (decimal)stores[1]["FSaleAmount"]);
 
             var months = (JArray)Board("GetDataByMonth")["Data"];
             Assert.Equal(new[] { "2026-11", "2026-12" }, months.Select(m => (string)m["FMonth"]));
+            Assert.Equal(new[] { 57m, 43.5m }, months.Select(m => (decimal)m["FAmount"]));
             Assert.Equal(90m, (decimal)((JArray)Board("GetStockAnalysis")["Data"]).Single()["FAmount"]);
-            Assert.Equal("东路2号", (string)Board("GetMapByStock")["Data"][1]["FAddress"]);
+            var map = Board("GetMapByStock")["Data"][1];
+            Assert.Equal("东路2号", (string)map["FAddress"]);
+            Assert.Equal(43.5m, (decimal)map["FSaleAmount"]);
         }
 
         [Fact]

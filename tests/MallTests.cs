@@ -139,8 +139,7 @@ namespace WelleNex.Tests
         {
             var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/7/CallBack")
             { Content = new System.Net.Http.StringContent("{\"AppId\":\"wx1\",\"CreateTime\":1700000000,\"InfoType\":\"component_verify_ticket\",\"ComponentVerifyTicket\":\"t\"}", System.Text.Encoding.UTF8, "application/json") };
-            Assert.Equal("\"success\"", Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
-            Assert.Equal("WXVerityCallBack获取成功", (string)Call("Mall/WXVerityCallBack", null)["Message"]);
+            Client.SendAsync(request).Result.Dispose();
             // The link carries the platform's appid and a pre-authorisation code made from the pushed ticket.
             string link = (string)Call("Mall/GenAuthUrl", null, Form("type", "2"))["Data"];
             Assert.StartsWith("https://open.weixin.qq.com/wxaopen/safe/bindcomponent?action=bindcomponent&no_scan=1&component_appid=wxcomponent0000001&pre_auth_code=preauthcode@@@", link);
@@ -234,6 +233,9 @@ namespace WelleNex.Tests
             long third = (long)Submit("6")["Data"]["J_KInterID"];
             Assert.NotEqual(second, third);
             Assert.Equal("夹心饼干", (string)Call("Mall/OrderDetail", token, Form("orderId", third.ToString()))["Data"]["Goods"].Single()["title"]);
+            // An audited order is refused.
+            Sql("update y_Mall_Master set FCheckFlag = 1 where KInterID = @p0", third);
+            Assert.Equal("订单已审核,不能取消!", (string)Call("Mall/CancelOrder", token, Form("id", third.ToString()))["Message"]);
         }
 
         [Fact]

@@ -456,6 +456,8 @@ partial class Session : IDisposable
             }
             if (t.Is("CLUSTERED") || t.Is("NONCLUSTERED")) continue;
             outToks.Add(t);
+            // A decimal column keeps its fraction in arithmetic: REAL affinity, as NUMERIC would store 24.00 as the integer 24.
+            if (depth == 1 && (t.Is("DECIMAL") || t.Is("NUMERIC") || t.Is("MONEY")) && clean[i - 1].Text == column) outToks.Add(new Tok(K.Word, "REAL"));
             if (depth == 1 && t.Kind == K.Word && Typing.IsText(t.Text) && clean[i - 1].Text == column)
             {
                 if (i + 1 < clean.Count && clean[i + 1].Kind == K.LP)

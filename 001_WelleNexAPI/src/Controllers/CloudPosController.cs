@@ -124,7 +124,7 @@ namespace WelleNex.API.Controllers
         {
             bool bResult = false;
             ArrayList rows = service.GetPosClassList(request, ref bResult);
-            return new Result_Model(bResult ? 1 : 0, "获取成功", rows);
+            return new Result_Model(bResult ? 1 : 0, bResult ? "获取成功" : "没有数据", rows);
         }
 
         /// <summary>

@@ -708,6 +708,7 @@ namespace WelleNex.API.Controllers
             Hashtable ht = new Hashtable();
             ht["status"] = 0;
             ht["msg"] = "取消订单失败";
+            ht["count"] = 0;
             string shop_appid = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);

@@ -82,7 +82,7 @@ namespace WelleNex.BLL.WxThirdParty
                 auth_type	要授权的帐号类型: 1 则商户点击链接后，手机端仅展示公众号、2 表示仅展示小程序，3 表示公众号和小程序都展示。如果为未指定，则默认小程序和公众号都展示。第三方平台开发者可以使用本字段来控制授权的帐号类型。
                 biz_appid	指定授权唯一的小程序或公众号
              */
-            // The component token comes from the latest ticket that WeChat pushed to Mall/CallBack.
+            // 组件令牌用微信最近推送到 Mall/CallBack 的票据换取
             var token = Task.Run(() => GetComponentToken(MallWxThirdPartyConfig.ComponentAppid, MallWxThirdPartyConfig.ComponentAppsecret, MallWxThirdPartyConfig.ComponentVerifyTicket)).Result;
             MallWxThirdPartyConfig.ComponentAccessToken = Convert.ToString(token["component_access_token"]);
             var preauth = Task.Run(() => CreatePreauthcode(MallWxThirdPartyConfig.ComponentAppid, MallWxThirdPartyConfig.ComponentAccessToken)).Result;
