@@ -457,8 +457,9 @@ partial class Session : IDisposable
             if (t.Is("CLUSTERED") || t.Is("NONCLUSTERED")) continue;
             outToks.Add(t);
             // A decimal column keeps its fraction in arithmetic: REAL affinity, as NUMERIC would store 24.00 as the integer 24.
-            if (depth == 1 && (t.Is("DECIMAL") || t.Is("NUMERIC") || t.Is("MONEY")) && clean[i - 1].Text == column) outToks.Add(new Tok(K.Word, "REAL"));
-            if (depth == 1 && t.Kind == K.Word && Typing.IsText(t.Text) && clean[i - 1].Text == column)
+            bool typeWord = depth == 1 && t.Kind == K.Word && clean[i - 1].Text == column;
+            if (typeWord && Typing.IsDecimal(t.Text)) outToks.Add(new Tok(K.Word, "REAL"));
+            if (typeWord && Typing.IsText(t.Text))
             {
                 if (i + 1 < clean.Count && clean[i + 1].Kind == K.LP)
                 {
@@ -537,6 +538,12 @@ static class Typing
         return t.Contains("CHAR") || t.Contains("TEXT") || t == "SYSNAME" || t == "UNIQUEIDENTIFIER" || t == "XML";
     }
 
+    public static bool IsDecimal(string type)
+    {
+        string t = type.ToUpperInvariant();
+        return t.StartsWith("DECIMAL") || t.StartsWith("NUMERIC") || t.Contains("MONEY");
+    }
+
     public static void Settle(Column c, string decl, List<object[]> rows, int i, IDictionary<string, string> columns)
     {
         string d = (decl ?? "").ToUpperInvariant();
@@ -558,7 +565,7 @@ static class Typing
         else if (d.Contains("BIGINT")) c.Type = ColType.BigInt;
         else if (d.Contains("INT")) c.Type = ColType.Int;
         else if (d.StartsWith("BIT")) c.Type = ColType.Bit;
-        else if (d.StartsWith("DECIMAL") || d.StartsWith("NUMERIC") || d.Contains("MONEY"))
+        else if (IsDecimal(d))
         {
             // The reader gives the declared type without its size: the scale comes from the table's
             // column of that name, else from the values.
