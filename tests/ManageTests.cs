@@ -303,18 +303,18 @@ namespace WelleNex.Tests
         public void ClerkReportsGiveEachClerksCommissionOrOnlyMine()
         {
             Sql(@"insert into t_Employee(FItemID,FCorpID,FUserID,FNumber,FName,FSalePer,FPerType,FState) values
-                    (7701,701,71,'E1',N'店主本人',15,1,1),(7702,701,0,'E2',N'导购甲',2,0,1),(7703,701,0,'E3',N'不计',5,0,0);
+                    (7701,701,71,'E1',N'店主本人',10,1,1),(7702,701,0,'E2',N'导购甲',2,0,1),(7703,701,0,'E3',N'不计',5,0,0);
                 insert into t_CloudPos_Master(KInterID,FBillNo,FCorpID,FStockID,FDate) values (7801,'P7801',701,7010,'2026-04-10 10:00:00'),(7802,'P7802',701,7010,'2026-03-01 10:00:00');
-                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFActualAmount,mFEmpID) values (7801,0,2,124,7701),(7801,0,3,90,7702),(7801,0,1,50,7703),(7802,0,1,999,7701)");
+                insert into t_CloudPos_Detail(MInterID,FGoodsID,mFQty,mFActualAmount,mFEmpID) values (7801,0,1,12,7701),(7801,0,2,24,7701),(7801,0,3,30,7702),(7801,0,1,50,7703),(7802,0,1,999,7701)");
             string[] april = { "page_index", "1", "page_size", "10", "shop_id", "7010", "star_date", "2026-04-01", "end_date", "2026-04-30" };
             var all = Call("MiniManage/RptDawEmploy", Owner, Form(april.Concat(new[] { "type", "0" }).ToArray()))["Data"];
             Assert.Equal(new long[] { 7701, 7702 }, all["detail"].Select(r => (long)r["FEmpID"]));
-            Assert.Equal(new[] { 18.6m, 6m }, all["detail"].Select(r => (decimal)r["FDawAmount"]));
+            Assert.Equal(new[] { 3.6, 6 }, all["detail"].Select(r => (double)r["FDawAmount"]));
             Assert.Equal(2, ((JArray)all["dchart"]).Count);
 
             var mine = Call("MiniManage/RptDawEmpDetail", Owner, Form(april.Concat(new[] { "type", "1" }).ToArray()))["Data"];
-            Assert.Equal("P7801", (string)((JArray)mine).Single()["FBillNo"]);
-            Assert.Equal(18.6m, (decimal)mine[0]["FDawAmount"]);
+            Assert.Equal(new[] { "P7801", "P7801" }, mine.Select(r => (string)r["FBillNo"]));
+            Assert.Equal(new[] { 1.2, 2.4 }, mine.Select(r => (double)r["FDawAmount"]).OrderBy(x => x));
         }
 
         [Fact]

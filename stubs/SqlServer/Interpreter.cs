@@ -560,7 +560,9 @@ static class Typing
                     case byte[]: anyBlob = true; break;
                 }
             }
-            c.Type = anyText ? ColType.NVarChar : anyBlob ? ColType.Binary : anyReal ? ColType.Float : anyInt ? (big ? ColType.BigInt : ColType.Int) : ColType.NVarChar;
+            c.Type = anyText ? ColType.NVarChar : anyBlob ? ColType.Binary : anyReal ? ColType.Decimal : anyInt ? (big ? ColType.BigInt : ColType.Int) : ColType.NVarChar;
+            // SQL Server adds decimal columns exactly: a real value here comes from them (database/ has no FLOAT).
+            if (c.Type == ColType.Decimal) c.Scale = ValueScale(rows, i, 0);
         }
         else if (d.Contains("BIGINT")) c.Type = ColType.BigInt;
         else if (d.Contains("INT")) c.Type = ColType.Int;
@@ -574,13 +576,19 @@ static class Typing
             string full = columns.TryGetValue(c.Name, out var f) ? f : "";
             int comma = full.IndexOf(',');
             if (comma > 0) c.Scale = int.Parse(full.Substring(comma + 1).TrimEnd(')', ' '));
-            else foreach (var r in rows) if (r[i] != null) c.Scale = Math.Max(c.Scale, Math.Min(10, (int)((decimal.GetBits(Convert.ToDecimal(r[i], CultureInfo.InvariantCulture))[3] >> 16) & 0xFF)));
+            else c.Scale = ValueScale(rows, i, c.Scale);
         }
         else if (d.StartsWith("FLOAT") || d.StartsWith("REAL") || d.StartsWith("DOUBLE")) c.Type = ColType.Float;
         else if (d.Contains("DATE") || d.Contains("TIME")) c.Type = ColType.DateTime;
         else if (d.Contains("BINARY") || d.Contains("IMAGE")) c.Type = ColType.Binary;
         else c.Type = ColType.NVarChar;
         foreach (var r in rows) r[i] = Value(c, r[i]);
+    }
+
+    static int ValueScale(List<object[]> rows, int i, int scale)
+    {
+        foreach (var r in rows) if (r[i] != null) scale = Math.Max(scale, Math.Min(10, (int)((decimal.GetBits(Convert.ToDecimal(r[i], CultureInfo.InvariantCulture))[3] >> 16) & 0xFF)));
+        return scale;
     }
 
     static object Value(Column c, object v)
