@@ -107,6 +107,10 @@ namespace WelleNex.Tests
             Assert.True((bool)Call("Mall/DelCart", token)["Data"]);
             Assert.Empty(Cart());
             Assert.Equal(1, (int)Call("Mall/DelShoppingCart", token, body: "[]")["Status"]);
+            // A goods without a POS price keeps the price given, cents and all.
+            Sql("insert into t_Goods(FItemID,FCorpID,FName,FDeleted) values (8305,899,N'散装糖',1)");
+            Call("Mall/AddCart", token, Form("goods_id", "8305", "qty", "1", "price", "2.5"));
+            Assert.Equal(2.5m, (decimal)Cart().Single()["FPrice"]);
         }
 
         [Fact]
@@ -201,6 +205,10 @@ namespace WelleNex.Tests
             Assert.Contains((JArray)Call("Mall/GetPay", token)["Data"], p => (int)p["FItemID"] == 6);
             Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "2", "price", "0"));
             Assert.Equal(12m, (decimal)Call("Mall/AccExpMoney", token, Form("strJson", "{\"FCmpID\":8501,\"Pid\":31,\"Cid\":3101,\"ArID\":310115,\"ImportFlag\":0}"))["Data"]);
+            // Without free shipping the rule charges per piece: 6 for the first, 2 for the next.
+            Sql("update t_Logistical set FIsPinkage = 0 where FItemID = 8501");
+            Assert.Equal(8m, (decimal)Call("Mall/AccExpMoney", token, Form("strJson", "{\"FCmpID\":8501,\"Pid\":31,\"Cid\":3101,\"ArID\":310115,\"ImportFlag\":0}"))["Data"]);
+            Sql("update t_Logistical set FIsPinkage = 1 where FItemID = 8501");
 
             JObject Submit(string pay) => Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_CmpID", "8501", "J_PayID", pay,
                 "J_ExpMoney", "0", "J_FImportFlag", "0", "J_FConsignee", "丙", "J_FPrCityArea", "上海浦东", "J_FAddress", "世纪大道2号", "J_FPhone", "13500000008", "J_FMessage", "放门口", "id", "0"));
@@ -220,12 +228,20 @@ namespace WelleNex.Tests
             Assert.Equal("货到付款", (string)detail["Order"][0]["FStateName"]);
             Assert.Equal("面包", (string)detail["Goods"][0]["title"]);
 
+            // Another shopper, or no one, neither sees nor receives the order.
+            string other = (string)Login("shopper-14")["Data"][0]["systemAppId"];
+            Assert.Empty((JArray)Call("Mall/OrderDetail", other, Form("orderId", id.ToString()))["Data"]["Order"]);
+            Assert.Equal(0, (int)Call("Mall/ConfirmReceipt", other, Form("orderId", id.ToString()))["Status"]);
+            Assert.Equal(0, (int)Call("Mall/ConfirmReceipt", null, Form("orderId", id.ToString()))["Status"]);
+            Assert.Equal("货到付款", (string)Call("Mall/OrderDetail", token, Form("orderId", id.ToString()))["Data"]["Order"][0]["FStateName"]);
             Assert.Equal(1, (int)Call("Mall/ConfirmReceipt", token, Form("orderId", id.ToString()))["Status"]);
             Assert.Equal("已完成", (string)Call("Mall/OrderDetail", token, Form("orderId", id.ToString()))["Data"]["Order"][0]["FStateName"]);
 
             // An order not yet audited can be cancelled.
             Call("Mall/AddCart", token, Form("goods_id", "8302", "qty", "1", "price", "0"));
             long second = (long)Submit("1")["Data"]["J_KInterID"];
+            Assert.Equal(0, (int)Call("Mall/CancelOrder", other, Form("id", second.ToString()))["Status"]);
+            Assert.Equal(1L, System.Convert.ToInt64(Scalar("select count(*) from y_Mall_Master where KInterID = @p0", second)));
             Assert.Equal(1, (int)Call("Mall/CancelOrder", token, Form("id", second.ToString()))["Status"]);
             Assert.Equal(0L, System.Convert.ToInt64(Scalar("select count(*) from y_Mall_Master where KInterID = @p0", second)));
             // The next order takes a new id and shows only its own lines.
@@ -281,10 +297,19 @@ namespace WelleNex.Tests
         public void SxfPaysNoticeMarksTheOrderPaid()
         {
             var (id, payOrder) = OrderToPay(PhoneLogin("shopper-10", "13500000010"), "13500000010");
-            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPayNotify")
-            { Content = new System.Net.Http.StringContent("{\"ordNo\":\"" + payOrder + "\",\"payTime\":\"20261213120000\"}", System.Text.Encoding.UTF8, "application/json") };
-            Assert.Equal("success", (string)JObject.Parse(Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result)["code"]);
-            Assert.Equal(1, System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = @p0", id)));
+            string Notify(string body) => Client.SendAsync(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "Mall/SxfPayNotify")
+            { Content = new System.Net.Http.StringContent(body, System.Text.Encoding.UTF8, "application/json") }).Result.Content.ReadAsStringAsync().Result;
+            int State() => System.Convert.ToInt32(Scalar("select FStateID from y_Mall_Master where KInterID = @p0", id));
+            // A notice SxfPay did not sign, or for another amount than the payment order's, pays nothing.
+            Notify("{\"ordNo\":\"" + payOrder + "\",\"amt\":\"6\",\"bizCode\":\"0000\",\"payTime\":\"20261213120000\"}");
+            Assert.Equal(0, State());
+            string notice = (string)JObject.Parse(Client.GetStringAsync("http://127.0.0.1:8091/stub/sxf/pay?ordNo=" + payOrder).Result)["notice"];
+            Sql("update y_Mall_PayOrder set FMoney = 7 where FBillNo = @p0", payOrder);
+            Notify(notice);
+            Assert.Equal(0, State());
+            Sql("update y_Mall_PayOrder set FMoney = 6 where FBillNo = @p0", payOrder);
+            Assert.Equal("success", (string)JObject.Parse(Notify(notice))["code"]);
+            Assert.Equal(1, State());
 
             // The other notice form logs a successful payment notice.
             long Logged() => System.Convert.ToInt64(Scalar("select count(*) from t_WebServiceLog where FSendStr = 'SxfPayNotify' and FResultStr = 'OK'"));

@@ -74,10 +74,11 @@ namespace WelleNex.Tests
         [Fact]
         public void AGoodsImageIsUploadedAndTheGoodsSavedListedAndShown()
         {
-            JObject Upload(string route, params string[] names)
+            JObject Upload(string route, params string[] names) => UploadBytes(route, new byte[] { 137, 80, 78, 71, 1, 2, 3 }, names);
+            JObject UploadBytes(string route, byte[] bytes, params string[] names)
             {
                 var form = new MultipartFormDataContent();
-                foreach (var name in names) form.Add(new ByteArrayContent(new byte[] { 137, 80, 78, 71, 1, 2, 3 }), "file", name);
+                foreach (var name in names) form.Add(new ByteArrayContent(bytes), "file", name);
                 form.Add(new StringContent("/Upload/goods"), "catalog");
                 var request = new HttpRequestMessage(HttpMethod.Post, "MiniManage/" + route) { Content = form };
                 request.Headers.Add("shop_appid", Owner);
@@ -90,6 +91,10 @@ namespace WelleNex.Tests
             Assert.Equal(1, (int)upload["Status"]);
             string url = (string)upload["Data"]["url"];
             Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, Client.GetByteArrayAsync(url).Result);
+            // Images uploaded at the same time each keep their own bytes.
+            var images = Enumerable.Range(0, 6).Select(i => new byte[] { 137, 80, 78, 71, (byte)i }).ToArray();
+            var sent = images.Select(b => System.Threading.Tasks.Task.Run(() => (string)UploadBytes("UploadFile", b, "cake.png")["Data"]["url"])).ToArray();
+            for (int i = 0; i < images.Length; i++) Assert.Equal(images[i], Client.GetByteArrayAsync(sent[i].Result).Result);
 
             var saved = Call("MiniManage/SetGoodsInfo", Owner, Form("FItemID", "0", "FNumber", "G001", "FCode", "6970001", "FName", "芝士蛋糕",
                 "FUnitName", "个", "FPosPrice", "25", "FSelPrice", "28", "FDeleted", "1", "FGoodsImgList", url));

@@ -182,15 +182,20 @@ namespace WelleNex.Tests
             Assert.Equal(-120m, (decimal)history["FPoint"]);
             Assert.Equal(30m, (decimal)history["FSetPoint"]);
             Assert.Equal("积分不足!", (string)Card("OrderSubmit", token, order)["Message"]);
+            Assert.Equal("积分不足!", (string)Card("ExchangeGood", token, order)["Message"]);
 
             var list = Card("GetOrderList", token, "strJson", "{\"StateID\":-1,\"FBillType\":-1,\"PageIndex\":0}");
             Assert.Equal(1, (int)list["Count"]);
             Assert.Equal(id.ToString(), (string)list["Data"].Single()["entryid"]);
             Assert.Equal("积分壶", (string)list["Data"][0]["data"].Single()["title"]);
 
+            Sql("update y_Mall_Detail set mFRealAmount = 2.5 where MInterID = @p0", id);
             var detail = Card("OrderDetail", token, "orderId", id.ToString())["Data"];
             Assert.Equal("上海东路7号", (string)detail["Order"].Single()["FAddress"]);
             Assert.Equal("积分壶", (string)detail["Goods"].Single()["title"]);
+            Assert.Equal(2.5m, (decimal)detail["Goods"][0]["total"]);
+            // Another member sees none of it.
+            Assert.Empty((JArray)Card("OrderDetail", CardLogin("member-20"), "orderId", id.ToString())["Data"]["Order"]);
         }
 
         [Fact]

@@ -137,6 +137,8 @@ namespace WelleNex.API
             Stream sr_stream = myResponse.GetResponseStream();
             StreamReader sr = new StreamReader(sr_stream, Encoding.UTF8);
             string result = sr.ReadToEnd();
+            sr.Close();
+            myResponse.Close();
         }
         /// <summary>
         /// 删除商品分类

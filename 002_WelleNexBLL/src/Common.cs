@@ -108,6 +108,8 @@ namespace WelleNex.BLL
     {
         public string ordNo { get; set; }
         public string payTime { get; set; }
+        public string amt { get; set; }
+        public string bizCode { get; set; }
     }
 
     /// <summary>

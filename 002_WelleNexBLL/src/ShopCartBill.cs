@@ -592,7 +592,7 @@ namespace WelleNex.BLL
         #endregion
 
         #region 取订单详细物流，收货信息
-        public static DataTable GetOrderDetail(long corpId, string orderId)
+        public static DataTable GetOrderDetail(long corpId, string orderId, long weixinId)
         {
             StringBuilder strSql = new StringBuilder();
             List<SqlParameter> cmdParms = new List<SqlParameter>();
@@ -604,8 +604,9 @@ namespace WelleNex.BLL
                                                        t_Delivery AS c ON a.FExpressNumber = c.FItemID inner join 
                                                        t_BillState bs on a.FStateID = bs.FItemID
                                  LEFT OUTER JOIN   y_Mall_Payment AS payment ON a.KInterID = payment.MInterID 
-                                 WHERE     a.KInterID = @KInterID");
+                                 WHERE     a.KInterID = @KInterID and a.FWeixinID = @FWeixinID");
             cmdParms.Add(new SqlParameter("@KInterID", orderId));
+            cmdParms.Add(new SqlParameter("@FWeixinID", weixinId));
             return DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
         }
         #endregion
@@ -615,7 +616,7 @@ namespace WelleNex.BLL
         {
             StringBuilder strSql = new StringBuilder();
             List<SqlParameter> cmdParms = new List<SqlParameter>();
-            strSql.Append("SELECT FIsPinkage FROM t_Logistical where FCorpID = @FItemID");
+            strSql.Append("SELECT FIsPinkage FROM t_Logistical where FCorpID = @FItemID and FIsPinkage = 1");
             cmdParms.Add(new SqlParameter("@FItemID", corpId));
             DataTable dt = DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
             if (dt != null && dt.Rows.Count > 0)

@@ -1,7 +1,8 @@
 // Stand-in for SxfPay/Tianque, a billing service (part of the service stand-in, Program.cs). It
 // takes orders, pre-orders, queries and refunds and answers them signed (SHA1withRSA) with the
 // platform key of this machine's settings, so the client's verify passes. It answers unpaid: an
-// order has been paid only after a test's own call to /stub/sxf/pay?ordNo=... marked it.
+// order has been paid only after a test's own call to /stub/sxf/pay?ordNo=... marked it; that call
+// answers the signed payment notice SxfPay then posts to the shop.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,7 +29,11 @@ namespace ServicesStandIn
                 paid.Paid = true;
                 paid.PayTime = DateTime.Now.ToString("yyyyMMddHHmmss");
                 paid.TransactionId = Program.NewId("42");
-                return Response.Json(new { ordNo = r["ordNo"], paid = true });
+                // The signed notice SxfPay posts to the shop's notify address.
+                var notice = new JObject { ["ordNo"] = r["ordNo"], ["mno"] = paid.Mno, ["amt"] = paid.Amount.ToString(), ["payTime"] = paid.PayTime,
+                    ["transactionId"] = paid.TransactionId, ["bizCode"] = "0000", ["bizMsg"] = "交易成功" };
+                notice["sign"] = Sign(SignContent(notice));
+                return Response.Json(new { ordNo = r["ordNo"], paid = true, notice = notice.ToString(Formatting.None) });
             }
             var request = JObject.Parse(r.Text);
             var data = request["reqData"] as JObject ?? new JObject();

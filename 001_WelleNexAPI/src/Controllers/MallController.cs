@@ -171,6 +171,7 @@ namespace WelleNex.API.Controllers
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_UserID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_UserID);
             ArrayList dt = MallService.GetAddressById(id);
+            if (dt.Count == 0) return new Result_Model(status, "获取失败！");
             status = 1;
             return new Result_Model(status, "获取成功！", dt[0]);
         }
@@ -217,8 +218,8 @@ namespace WelleNex.API.Controllers
             long m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
 
             bool IsSucceed = MallService.SaveAddress(Info, m_WeixinID);
-            status = 1;
-            return new Result_Model(status, "编辑成功！", IsSucceed);
+            status = IsSucceed ? 1 : 0;
+            return new Result_Model(status, IsSucceed ? "编辑成功！" : "编辑失败！", IsSucceed);
         }
 
         [HttpPost]
@@ -359,17 +360,10 @@ namespace WelleNex.API.Controllers
                     //0:计件 1:按重量 2:按体积
                     if (FCalculateType == 0)
                     {
-                        if (FOthQty == 0)
-                        {
-                            FOthQty = 1;
-                            decimal over_num = Math.Ceiling(((decimal)QtyNum - FBaseQty) / FOthQty);
-                            if (over_num < 0) { over_num = 0; }
-                            ExpMoney = FFreight + (over_num * FOthMoney);
-                        }
-                        else
-                        {
-                            ExpMoney = FFreight;
-                        }
+                        if (FOthQty == 0) FOthQty = 1;
+                        decimal over_num = Math.Ceiling(((decimal)QtyNum - FBaseQty) / FOthQty);
+                        if (over_num < 0) { over_num = 0; }
+                        ExpMoney = FFreight + (over_num * FOthMoney);
                     }
                     else if (FCalculateType == 1)
                     {
@@ -435,7 +429,7 @@ namespace WelleNex.API.Controllers
             int status = 0;
             long FGoodsid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["goods_id"]);
             decimal FQty = (decimal)CommonFun.ConvertToBigInt(HttpContext.Current.Request["qty"]);
-            decimal FPrice = (decimal)CommonFun.ConvertToBigInt(HttpContext.Current.Request["price"]);
+            decimal FPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["price"]);
             string shop_appid = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_UserID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_UserID);
@@ -603,7 +597,7 @@ namespace WelleNex.API.Controllers
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.ToString());
-                return null;
+                return new Result_Model(0, ex.Message, null);
             }
 
         }
@@ -682,7 +676,7 @@ namespace WelleNex.API.Controllers
                     ht["msg"] = "数据加载完毕！";
                     ht["count"] = OrderList.Rows[0]["FRowCount"];
                 }
-                else if (OrderList.Rows.Count == 0 || OrderList == null)
+                else if (OrderList == null || OrderList.Rows.Count == 0)
                 {
                     ht["status"] = 1;
                     ht["list"] = new List<GoodsJson>();
@@ -713,7 +707,7 @@ namespace WelleNex.API.Controllers
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
             long KInterID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["id"]);
-            if (m_WeixinID > 0)
+            if (m_WeixinID > 0 && ShopCartBill.GetOrderDetail(m_CorpID, KInterID.ToString(), m_WeixinID).Rows.Count > 0)
             {
                 //判断是否可取消
                 if (!ShopCartBill.IsCanCancelOrder(KInterID))
@@ -760,7 +754,7 @@ namespace WelleNex.API.Controllers
             long orderId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["orderId"]);
 
             //订单头信息
-            DataTable order = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString());
+            DataTable order = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), m_WeixinID);
 
 
             List<GoodsJson> goods = new List<GoodsJson>();
@@ -813,8 +807,13 @@ namespace WelleNex.API.Controllers
             int m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
             long orderId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["orderId"]);
 
+            if (m_WeixinID == 0)
+            {
+                return new Result_Model(status, "请先登录~");
+            }
+
             string massage = "收货失败!";
-            bool result = ShopCartBill.UpdateOrderState(orderId.ToString(),"9");
+            bool result = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), m_WeixinID).Rows.Count > 0 && ShopCartBill.UpdateOrderState(orderId.ToString(),"9");
             if (result)
             {
                 status = 1;
@@ -936,6 +935,15 @@ namespace WelleNex.API.Controllers
                 SystemInfo.writeServiceLog("SxfPayNotify", reqBody, "1", "1A", DBHelper.ConnMaster);
 
                 NotifyModel notifyModel = (NotifyModel)JsonConvert.DeserializeObject(reqBody,typeof(NotifyModel));
+                //验签，且只认支付成功的通知
+                var notice = JsonConvert.DeserializeObject<Dictionary<string, object>>(reqBody);
+                string sign = CommonFun.ConvertToString(notice["sign"]);
+                notice.Remove("sign");
+                if (notifyModel.bizCode != "0000" || !RSAUtil.Verify(RSAUtil.GetSignContent(notice), sign, SxfConfig.PublicKey))
+                {
+                    SystemInfo.writeServiceLog("SxfPayNotify", "jsonStr", "sign or bizCode", "1F", DBHelper.ConnMaster);
+                    return null;
+                }
 
                 string m_sql = @"select * from y_Mall_PayOrder where FBillNo=@BillNo";
                 List<SqlParameter> parm = new List<SqlParameter>
@@ -950,6 +958,11 @@ namespace WelleNex.API.Controllers
                 }
 
                 Hashtable ht_ypay = arrayList[0] as Hashtable;
+                if (CommonFun.ConvertToDecimal(ht_ypay["FMoney"]) != CommonFun.ConvertToDecimal(notifyModel.amt))
+                {
+                    SystemInfo.writeServiceLog("SxfPayNotify", "jsonStr", "amt", "1G", DBHelper.ConnMaster);
+                    return null;
+                }
 
                 //更新ypay 设置已支付
                 m_sql = @"UPDATE y_Mall_PayOrder  Set  FPayState=1,FPayTime=@FPayTime where FBillNo = @BillNo ";

@@ -73,7 +73,7 @@ namespace WelleNex.API.Controllers
             Hashtable param = new Hashtable();
             bool isValid = false;
             Hashtable sysParam = new Hashtable();
-            if (string.IsNullOrEmpty(corpid))
+            if (corpid == "0")
                 mMsg = "分店定位信息错误";
             else
             {
@@ -417,8 +417,8 @@ namespace WelleNex.API.Controllers
             string json = CommonFun.ConvertToString(HttpContext.Current.Request["json"]);
             long weixinId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
             bool flag = MallService.SaveAddress(json, weixinId);
-            status = 1;
-            return new Model.Result_Model(status, "编辑成功！", flag);
+            status = flag ? 1 : 0;
+            return new Model.Result_Model(status, flag ? "编辑成功！" : "编辑失败！", flag);
         }
 
 
@@ -431,13 +431,7 @@ namespace WelleNex.API.Controllers
         [HttpPost, HttpGet, ActionName("ExchangeGood")]
         public Result_Model ExchangeGood()
         {
-            int status = 0;
-            string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["mSystemAppID"]);
-            string json = CommonFun.ConvertToString(HttpContext.Current.Request["json"]);
-            long weixinId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
-            bool flag = MallService.SaveAddress(json, weixinId);
-            status = 1;
-            return new Model.Result_Model(status, "编辑成功！", flag);
+            return OrderSubmit();
         }
 
 
@@ -532,7 +526,7 @@ namespace WelleNex.API.Controllers
             {
                 Console.WriteLine(e.Message);
                 Console.WriteLine(e.ToString());
-                return null;
+                return new Result_Model(0, e.Message, null);
 
 
             }
@@ -612,7 +606,7 @@ namespace WelleNex.API.Controllers
 
             long orderId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["orderId"]);
 
-            var orderData = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString());
+            var orderData = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), memberId);
 
             List<GoodsJson> goodsData = new List<GoodsJson>();
             if (orderData != null && orderData.Rows.Count > 0)

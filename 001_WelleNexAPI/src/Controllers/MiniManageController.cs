@@ -484,13 +484,14 @@ namespace WelleNex.API.Controllers
                 string fileExtName = Path.GetExtension(upPic.FileName).ToLower();
                 if (fileExtName == ".jpg" || fileExtName == ".jpeg" || fileExtName == ".png" || fileExtName == ".mp4" || fileExtName == ".gif" || fileExtName == ".mp3")
                 {
-                    string fileName = "goodsimg_tmp" + fileExtName;
+                    string fileName = "goodsimg_tmp" + Utils.GetGuidIntID() + fileExtName;
                     string filePath = basePath + fileName;
                     string filePath2 = HttpContext.Current.Server.MapPath(basePath) + fileName;
                     upPic.SaveAs(System.Web.Hosting.HostingEnvironment.MapPath(filePath));
                     int result = 0;
                     string message = "上传失败";
                     Hashtable hs = MiniMngCommon.UploadImage(appId, filePath2, "upload", ref result, ref message);
+                    File.Delete(filePath2);
                     return new Result_Model(result, "文件上传成功", hs);
                 }
                 else

@@ -145,7 +145,7 @@ namespace WelleNex.API.Controllers
                 Hashtable hashTable = (Hashtable)(JSON.Decode(st1));
 
                 int payType = CommonFun.ConvertToInt(hashTable["FPayType"]); //付款方式
-                decimal dblAmount = CommonFun.ConvertToInt(hashTable["FAmount"]); //付款金额
+                decimal dblAmount = CommonFun.ConvertToDecimal(hashTable["FAmount"]); //付款金额
                 string remark = CommonFun.ConvertToString(hashTable["FRemark"]); //备注
                 ArrayList detailArr =  hashTable["detail"] as ArrayList;
 

@@ -29,7 +29,7 @@ namespace WelleNex.API.Controllers
                 msg = "用户拒绝授权";
             }
             SystemInfo.writeServiceLog("WeiDianCallBack", "code=" + code + ",state=" + state, "1", "1A", DBHelper.ConnMaster);
-            status = 1;
+            status = string.IsNullOrWhiteSpace(code) ? 0 : 1;
             return new Result_Model(status, msg, new { code, state });
         }
 
