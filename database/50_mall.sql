@@ -35,8 +35,8 @@ BEGIN
 END
 GO
 
--- The mall's goods (t_GoodsMall) of a corp, by class with the classes below it (0 for all) and name;
--- order 1 by price rising, 2 by price falling, else as listed; paged, 0-based. Brands are not kept.
+-- The mall's goods (t_GoodsMall) of a corp, by class with the classes below it (0 for all), brand
+-- (0 for all) and name; order 1 by price rising, 2 by price falling, else as listed; paged, 0-based.
 CREATE PROCEDURE pr_wap_GetGoodFormClass
     @mPageSize INT, @mPageIndex INT, @m_Member_Class_ID INT, @mCorpID INT, @mBrandID INT, @mOrderType INT, @mConditon NVARCHAR(100)
 AS
@@ -47,6 +47,7 @@ BEGIN
         FROM t_GoodsMall m INNER JOIN t_Goods a ON m.FGoodsID = a.FItemID INNER JOIN t_GoodsDetail b ON a.FItemID = b.FItemID
         WHERE a.FDeleted = 1 AND m.FMallFlag = 1 AND m.FCorpID = @mCorpID
             AND (@m_Member_Class_ID = 0 OR a.FClassID IN (SELECT FItemID FROM f_GetSonNode(@m_Member_Class_ID)))
+            AND (@mBrandID <= 0 OR a.FBrandItemID = @mBrandID)
             AND (@mConditon = '' OR a.FName LIKE '%' + @mConditon + '%')
     ) t
     WHERE @mPageSize = 0 OR (t.FRow > @mPageIndex * @mPageSize AND t.FRow <= (@mPageIndex + 1) * @mPageSize)

@@ -160,7 +160,10 @@ namespace WelleNex.Tests
             var created = Pos("SetMemberInfo", Row("FClassID", 0, "FNumber", "VIP1201", "FName", "王五", "FPhone", "13900012010", "FDiscount", 0.95, "FSex", 1));
             Assert.Equal(1, (int)created["Status"]);
             Assert.Equal(1L, Convert.ToInt64(Scalar("select count(*) from t_Member where FCorpID = 1201 and FNumber = 'VIP1201' and FName = N'王五'")));
-            Assert.Equal("会员卡号已存在", (string)Pos("SetMemberInfo", Row("FClassID", 0, "FNumber", "VIP1201", "FName", "王五"))["Message"]);
+            // The same card number again finds that member here rather than asking the member host for a second one.
+            var again = Pos("SetMemberInfo", Row("FClassID", 0, "FNumber", "VIP1201", "FName", "王五"));
+            Assert.Equal((long)created["Data"][0]["FItemID"], (long)again["Data"][0]["FItemID"]);
+            Assert.Equal(1L, Convert.ToInt64(Scalar("select count(*) from t_Member where FCorpID = 1201 and FNumber = 'VIP1201'")));
 
             Assert.Equal("王五", (string)Pos("GetMemberInfo_Api", Row("FNumber", "13900012010"))["Data"].Single()["FName"]);
             Assert.Equal("会员不存在", (string)Pos("GetMemberInfo_Api", Row("FNumber", "VIP9999"))["Message"]);

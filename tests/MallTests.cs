@@ -59,6 +59,11 @@ namespace WelleNex.Tests
             list = (JArray)Call("Mall/GetAddressList", token)["Data"];
             Assert.Equal("1", (string)list.Single(a => (long)a["FItemID"] == second)["FDefault"]);
             Assert.Equal("0", (string)list.Single(a => (long)a["FItemID"] != second)["FDefault"]);
+            // Another shopper neither reads, changes nor deletes them.
+            string other = (string)Login("shopper-15")["Data"][0]["systemAppId"];
+            Assert.False((bool)Call("Mall/SaveAddress", other, Form("json", Address("丙", "0").Replace("\"FItemID\":0", "\"FItemID\":" + second)))["Data"]);
+            Assert.Equal(0, (int)Call("Mall/GetAddressById", other, Form("id", second.ToString()))["Status"]);
+            Assert.False((bool)Call("Mall/DelAddress", other, Form("id", second.ToString()))["Data"]);
             Assert.Equal("乙", (string)Call("Mall/GetAddressById", token, Form("id", second.ToString()))["Data"]["FConsignee"]);
 
             Assert.True((bool)Call("Mall/DelAddress", token, Form("id", second.ToString()))["Data"]);
@@ -77,6 +82,10 @@ namespace WelleNex.Tests
             var food = Call("Mall/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "class_id", "8201", "order_type", "2"));
             Assert.Equal(new long[] { 8301, 8302 }, ((JArray)food["Data"]).Select(g => (long)g["FItemID"]));
             Assert.Equal(2, (int)food["Count"]);
+            Sql("update t_Goods set FBrandItemID = 8601 where FItemID = 8302");
+            var brand = Call("Mall/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "brand_id", "8601"));
+            Assert.Equal(8302L, (long)((JArray)brand["Data"]).Single()["FItemID"]);
+            Assert.Equal(1, (int)brand["Count"]);
             var towel = Call("Mall/GetGoodsList", token, Form("page_index", "1", "page_size", "10", "condition", "毛巾"));
             Assert.Equal(8303L, (long)((JArray)towel["Data"]).Single()["FItemID"]);
 
@@ -260,6 +269,8 @@ namespace WelleNex.Tests
             Sql(@"insert into t_GoodsSeckill(FItemID,FCorpID,FStartDate,FEndDate,FCreateDate,FDelete) values (8901,801,'2020-01-01','2099-01-01','2026-01-01',1);
                 insert into t_GoodsSeckillDetail(FItemID,FSeckillID,FGoodsID,FQty,FSeckillPrce) values (8911,8901,8303,10,2.25)");
             string token = PhoneLogin("shopper-11", "13500000011");
+            // The same shopper's cart at another corp stays when this one's is ordered.
+            Sql("insert into y_Mall_Shopping(FCorpID,FWeixinID,FGoodsID,FQty,FPrice,FImportsFlag) values (899,@p0,8302,1,4,0)", SystemInfo.GetSystemAppID(token, SystemAppID.m_WeixinID));
             Call("Mall/AddCart", token, Form("goods_id", "8303", "qty", "2", "price", "9"));
             Assert.Equal(2.25m, (decimal)((JArray)Call("Mall/GetShopCart", token)["Data"]).Single()["FPrice"]);
             long id = (long)Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_PayID", "6", "J_FImportFlag", "0",
@@ -268,6 +279,16 @@ namespace WelleNex.Tests
             Assert.Equal(2.25m, (decimal)line["price"]);
             Assert.Equal(4.5m, (decimal)line["total"]);
             Assert.Equal(8m, System.Convert.ToDecimal(Scalar("select FQty from t_GoodsSeckillDetail where FItemID = 8911")));
+            Assert.Equal(1L, System.Convert.ToInt64(Scalar("select count(*) from y_Mall_Shopping where FCorpID = 899")));
+
+            // A flash-sale buy of the last piece writes its line and leaves the cart alone.
+            Sql("update t_GoodsSeckillDetail set FQty = 1 where FItemID = 8911");
+            Call("Mall/AddCart", token, Form("goods_id", "8301", "qty", "1", "price", "0"));
+            long flash = (long)Call("Mall/OrderSubmit", token, Form("J_Pid", "31", "J_Cid", "3101", "J_Arid", "310115", "J_PayID", "6", "J_FImportFlag", "0",
+                "J_FConsignee", "戊", "J_FPhone", "13500000011", "J_FMessage", "", "id", "1", "FSckillDetailID", "8911"))["Data"]["J_KInterID"];
+            Assert.Equal(2.25m, (decimal)Call("Mall/OrderDetail", token, Form("orderId", flash.ToString()))["Data"]["Goods"].Single()["price"]);
+            Assert.Equal(0m, System.Convert.ToDecimal(Scalar("select FQty from t_GoodsSeckillDetail where FItemID = 8911")));
+            Assert.Equal(8301L, (long)((JArray)Call("Mall/GetShopCart", token)["Data"]).Single()["FGoodsID"]);
         }
 
         /// <summary>An order from the cart paid by WeChat (pay method 1), and its SxfPay payment order started.</summary>

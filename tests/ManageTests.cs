@@ -106,6 +106,11 @@ namespace WelleNex.Tests
             var goods = Call("MiniManage/GetGoodsInfo", Owner, Form("item_id", id.ToString()))["Data"];
             Assert.Equal(28m, (decimal)goods["FSelPrice"]);
             Assert.Equal(new[] { url }, ((JArray)goods["FGoodsImgList"]).Select(u => (string)u));
+            // Seven images are all kept, in order.
+            var seven = Enumerable.Range(1, 7).Select(i => url.Replace(".png", "-" + i + ".png")).ToArray();
+            Call("MiniManage/SetGoodsInfo", Owner, Form("FItemID", id.ToString(), "FNumber", "G001", "FCode", "6970001", "FName", "芝士蛋糕",
+                "FUnitName", "个", "FPosPrice", "25", "FSelPrice", "28", "FDeleted", "1", "FGoodsImgList", string.Join(",", seven)));
+            Assert.Equal(seven, ((JArray)Call("MiniManage/GetGoodsInfo", Owner, Form("item_id", id.ToString()))["Data"]["FGoodsImgList"]).Select(u => (string)u));
 
             // Several files are saved at once, each under its own path.
             var paths = ((JArray)Upload("UploadFiles", "a.png", "b.jpg")["Data"]).Select(p => (string)p).ToArray();

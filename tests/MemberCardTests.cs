@@ -47,6 +47,13 @@ namespace WelleNex.Tests
             Assert.Equal(811, token.GetSystemAppID(WxSystemAppID.CorpID));
             // The next login finds the same member.
             Assert.Equal(memberId, CardLogin("member-1").GetSystemAppID(WxSystemAppID.MemberID));
+            // A sign-in that gives no unionid is refused rather than taken for someone's.
+            JObject OnLogin(string user) => Call("MemberCard/OnLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=" + user), "scene", "bk811"));
+            Assert.Equal("code解析失败", (string)OnLogin("member-21&unionid=0")["Message"]);
+            // A user of a store that is gone has no member: the login says so.
+            long gone = (long)Call("Mall/OnUserLogin", null, Form("appid", "wxcard", "code", StubCode("stub/wx/code?appid=wxcard&user=member-22"), "CorpId", "811", "FStockID", "8110"))["Data"][0]["userInfo"]["FWeixinID"];
+            Sql("update t_UserWeixin set FStockID = 8119 where FItemID = @p0", gone);
+            Assert.Equal("会员信息不存在", (string)OnLogin("member-22")["Message"]);
 
             var data = Card("GetMemberData", token);
             Assert.Equal(1, (int)data["Status"]);
@@ -56,6 +63,12 @@ namespace WelleNex.Tests
             Assert.Equal("会员乙", (string)edited["Data"][0]["NiName"]);
             Assert.Equal("1995-03-04", (string)edited["Data"][0]["FBirthday"]);
             Assert.Equal("会员小程序", (string)Card("SystemParam", token)["Data"]["FMiniProgramName"]);
+            // Without a background, or without the corp's parameters, the rest still answers.
+            Sql("update t_SystemPara set FMiniBGK = null where FCorpID = 811");
+            Assert.Equal("", (string)Card("SystemParam", token)["Data"]["FMiniBGK"]);
+            Sql("delete from t_SystemPara where FCorpID = 811");
+            Assert.Equal("811", (string)Card("SystemParam", token)["Data"]["corpid"]);
+            Sql("insert into t_SystemPara(FCorpID,FMiniProgramName,FMiniBGK) values (811,N'会员小程序','/bg/811.png')");
 
             // The shop program reads the member of the shop token's user id.
             Sql("insert into t_Member(FItemID,FCorpID,FClassID,FNumber,FName) values (8120,811,0,'M8120',N'店员会员')");
@@ -153,12 +166,15 @@ namespace WelleNex.Tests
             string yesterday = System.DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
             Sql(@"insert into t_MemberDepositGive(FItemID,FCorpID,FClassID,FDataType,FAmount,FGiveAmt,FGivePoint,FBeginTime,FEndTime,FState,FDeleted) values
                     (8951,811,0,0,100,10,0,'2026-01-01','2099-12-31',1,1),(8952,811,0,0,200,30,0,'2020-01-01','2020-12-31',1,1),(8953,811,0,0,500,80,0,'2026-01-01','2099-12-31',0,1);
-                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FDate,FDataType,FAmount,FLastAmount) values ('R1',0,@p0,@p1,2,100,110),('C1',0,@p0,@p1,1,-20,90)", memberId, yesterday);
+                insert into t_MemberDeposit(FBillNo,FCorpID,FMemberID,FDate,FDataType,FAmount,FLastAmount) values ('R1',811,@p0,@p1,2,100,110),('C1',811,@p0,@p1,1,-20,90),('R0',811,@p0,@p2,2,10,10)",
+                memberId, yesterday, System.DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd"));
             var offers = (JArray)Card("DepositGiveData", token)["Data"];
             Assert.Equal(10m, (decimal)offers.Single()["FGiveAmt"]);
-            var recharges = (JArray)Card("GetMemberDeposit", token, "PageIndex", "1", "PageSize", "10", "DataType", "2")["Data"];
+            // The member's recharges of this corp, newest first, a page at a time.
+            var recharges = (JArray)Card("GetMemberDeposit", token, "PageIndex", "1", "PageSize", "1", "DataType", "2")["Data"];
             Assert.Equal("R1", (string)recharges.Single()["FBillNo"]);
             Assert.Equal(110m, (decimal)recharges[0]["FLastAmount"]);
+            Assert.Equal("R0", (string)((JArray)Card("GetMemberDeposit", token, "PageIndex", "2", "PageSize", "1", "DataType", "2")["Data"]).Single()["FBillNo"]);
         }
 
         [Fact]
@@ -181,6 +197,10 @@ namespace WelleNex.Tests
             var history = ((JArray)Card("GetMemberPoint", token, "PageIndex", "1", "PageSize", "10")["Data"]).Single();
             Assert.Equal(-120m, (decimal)history["FPoint"]);
             Assert.Equal(30m, (decimal)history["FSetPoint"]);
+            // The history is paged, newest first: two of three on the first page, the exchange on the second.
+            Sql("insert into t_MemberDpPoint(FCorpID,FMemberID,FStockID,FDate,FPoint,FSetPoint) values (811,@p0,8110,'2026-01-01',10,150),(811,@p0,8110,'2026-01-02',20,170)", memberId);
+            Assert.Equal(2, ((JArray)Card("GetMemberPoint", token, "PageIndex", "1", "PageSize", "2")["Data"]).Count);
+            Assert.Equal(-120m, (decimal)((JArray)Card("GetMemberPoint", token, "PageIndex", "2", "PageSize", "2")["Data"]).Single()["FPoint"]);
             Assert.Equal("积分不足!", (string)Card("OrderSubmit", token, order)["Message"]);
             Assert.Equal("积分不足!", (string)Card("ExchangeGood", token, order)["Message"]);
 

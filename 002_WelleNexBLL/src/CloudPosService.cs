@@ -106,7 +106,7 @@ namespace WelleNex.BLL
                 Hashtable row = fCounts[0] as Hashtable;
                 if (row.Contains("FRowCount")) count.frowcount = CommonFun.ConvertToInt(row["FRowCount"]);
                 if (row.Contains("FPageCount")) count.fpagecount = CommonFun.ConvertToInt(row["FPageCount"]);
-                if (row.Contains("FLastTime")) count.flasttime = CommonFun.ConvertToInt(row["FLastTime"]);
+                if (row.Contains("FLastTime")) count.flasttime = CommonFun.ConvertToBigInt(row["FLastTime"]);
             }
             return result;
 
@@ -544,10 +544,10 @@ namespace WelleNex.BLL
                 ArrayList mList = (ArrayList)PluSoft.Utils.JSON.Decode(Common.GetValidJson(dataInfo));
                 Hashtable tmpRow = mList[0] as Hashtable;
 
-                string sSql = "Exec pr_cp_CheckMemberInfo {0},{1},'{2}'";
-                sSql = string.Format(sSql, CommonFun.ConvertToInt(tmpRow["FClassID"]), CommonFun.ConvertToInt(tmpRow["FCorpID"]), CommonFun.ConvertToInt(tmpRow["FNumber"]));
+                string sSql = "Exec pr_cp_CheckMemberInfo {0},{1},@FNumber";
+                sSql = string.Format(sSql, CommonFun.ConvertToInt(tmpRow["FClassID"]), CommonFun.ConvertToInt(tmpRow["FCorpID"]));
                 string connstr = SystemInfo.GetClusterConn(CommonFun.ConvertToInt(tmpRow["FCorpID"]));
-                DataTable dt = DBHelper.GetDataTable(sSql, connstr);
+                DataTable dt = DBHelper.GetDataTable(sSql, new SqlParameter[] { new SqlParameter("@FNumber", CommonFun.ConvertToString(tmpRow["FNumber"])) }, connstr);
                 if (dt.Rows.Count > 0)
                 {
                     tmpRow["FItemID"] = CommonFun.ConvertToBigInt(dt.Rows[0]["FItemID"]);
@@ -602,9 +602,9 @@ namespace WelleNex.BLL
                     dtResult = ds1.Tables[0];
                 }
                 else {
-                    sSql = "Exec pr_cp_GetMemberInfo {0},{1},'{2}'";
-                    sSql = string.Format(sSql, CommonFun.ConvertToInt(tmpRow["FCorpID"]), CommonFun.ConvertToBigInt(dt.Rows[0]["FItemID"]), CommonFun.ConvertToInt(tmpRow["FNumber"]));
-                    dtResult = DBHelper.GetDataTable(sSql, connstr);
+                    sSql = "Exec pr_cp_GetMemberInfo {0},{1},@FNumber";
+                    sSql = string.Format(sSql, CommonFun.ConvertToInt(tmpRow["FCorpID"]), CommonFun.ConvertToBigInt(dt.Rows[0]["FItemID"]));
+                    dtResult = DBHelper.GetDataTable(sSql, new SqlParameter[] { new SqlParameter("@FNumber", CommonFun.ConvertToString(tmpRow["FNumber"])) }, connstr);
                 }
                 ArrayList result = DBHelper.DataTable2ArrayList(dtResult);
                 if (result.Count > 0 && dtResult.Rows.Count > 0)
@@ -849,6 +849,8 @@ namespace WelleNex.BLL
             catch (Exception ex)
             {
                 SaveServiceLog(ex.Message, "SetMemberDeposit_Api", 0, 99);
+                mPosClass.FMessage = ex.Message;
+                return false;
             }
             return true;
         }
@@ -911,6 +913,8 @@ namespace WelleNex.BLL
             catch (Exception ex)
             {
                 SaveServiceLog(ex.Message, "SetMemberDeposit_Api", 0, 99);
+                mPosClass.FMessage = ex.Message;
+                return false;
             }
             return true;
         }

@@ -386,7 +386,7 @@ namespace WelleNex.BLL
                 parasOrderInfo.Add("@BillNo", SqlDbType.VarChar, order_no);
                 parasOrderInfo.Add("@Money", SqlDbType.Decimal, Money);
                 parasOrderInfo.Add("@FProductName", SqlDbType.VarChar, "");
-                DBHelper.ExeSQL(mSql, parasOrderInfo.Get_List(), clustercnnString);
+                DBHelper.ExeSQL(mSql, parasOrderInfo.Get_List(), DBHelper.ConnMaster);
                 return order_no;
             }
             catch (Exception ex)

@@ -466,14 +466,15 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
         /// </summary>
         /// <param name="id">收货地址表ID</param>
         /// <returns></returns>
-        public static System.Collections.ArrayList GetAddressById(Int64 id)
+        public static System.Collections.ArrayList GetAddressById(Int64 id, Int64 m_WeixinID)
         {
             StringBuilder strSql = new StringBuilder();
             List<SqlParameter> Parameter = new List<SqlParameter>();
 
-            strSql.Append("select *  from t_WxUserAddress    where FItemID = @FEntryID");
+            strSql.Append("select *  from t_WxUserAddress    where FItemID = @FEntryID and FWeixinID = @FWeixinID");
 
             Parameter.Add(new SqlParameter("@FEntryID", id));
+            Parameter.Add(new SqlParameter("@FWeixinID", m_WeixinID));
 
             return DBHelper.Select(strSql.ToString(), Parameter.ToArray(), DBHelper.ConnMaster);
         }
@@ -542,7 +543,7 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
                     model.FDefault = "1";
                 }
                 strSql.Append(@"Update t_WxUserAddress set FPhone = @FPhone,FAddress = @FAddress,FZipcode = @FZipcode,FConsignee = @FConsignee,
-                  FPrvID = @FPrvID,FCityID = @FCityID,FAreaID = @FAreaID,FPrCityArea = @FPrCityArea,FDefault=@FDefault where FItemID = @FItemID");
+                  FPrvID = @FPrvID,FCityID = @FCityID,FAreaID = @FAreaID,FPrCityArea = @FPrCityArea,FDefault=@FDefault where FItemID = @FItemID and FWeixinID = @FWeixinID");
                 Parameter.Add(new SqlParameter("@FPhone", model.FPhone));
                 Parameter.Add(new SqlParameter("@FAddress", model.FAddress));
                 Parameter.Add(new SqlParameter("@FZipcode", model.FZipcode));
@@ -553,12 +554,13 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
                 Parameter.Add(new SqlParameter("@FPrCityArea", model.FPrCityArea));
                 Parameter.Add(new SqlParameter("@FItemID", model.FItemID));
                 Parameter.Add(new SqlParameter("@FDefault", model.FDefault));
+                Parameter.Add(new SqlParameter("@FWeixinID", model.FWeixinID));
 
                 if (addressNum > 1 && model.FDefault == "1")
                 {
                     DBHelper.ExeSQL("update t_WxUserAddress set  FDefault='0'  where FWeixinID=@FWeixinID ", new List<SqlParameter> { new SqlParameter("@FWeixinID", model.FWeixinID) }.ToArray(), DBHelper.ConnMaster);
                 }
-                DBHelper.ExeSQL(strSql.ToString(), Parameter.ToArray(), DBHelper.ConnMaster);
+                if (DBHelper.ExeSQL(strSql.ToString(), Parameter.ToArray(), DBHelper.ConnMaster) == "0") return false;
             }
             return true;
 
@@ -569,14 +571,15 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
         /// </summary>
         /// <param name="FEntryID">收货地址ID</param>
         /// <returns></returns>
-        public static bool DelAddress(Int64 FEntryID)
+        public static bool DelAddress(Int64 FEntryID, Int64 m_WeixinID)
         {
             StringBuilder strSql = new StringBuilder();
             List<SqlParameter> Parameter = new List<SqlParameter>();
 
-            strSql.Append("delete from t_WxUserAddress where FItemID = @FItemID");
+            strSql.Append("delete from t_WxUserAddress where FItemID = @FItemID and FWeixinID = @FWeixinID");
 
             Parameter.Add(new SqlParameter("@FItemID", FEntryID));
+            Parameter.Add(new SqlParameter("@FWeixinID", m_WeixinID));
 
             DBHelper.ExeSQL(strSql.ToString(), Parameter.ToArray(), DBHelper.ConnMaster);
 
@@ -663,6 +666,11 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
             {
                 strSql.Append(" and a.FClassID in (select FItemID from dbo.f_GetSonNode( @m_Member_Class_ID ))");
                 Parameter.Add(new SqlParameter("@m_Member_Class_ID", mClassID));
+            }
+            if (mBrandID > 0)
+            {
+                strSql.Append(" and a.FBrandItemID = @mBrandID");
+                Parameter.Add(new SqlParameter("@mBrandID", mBrandID));
             }
             if (mConditon != "")
             {
@@ -967,9 +975,10 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
             StringBuilder strSql = new StringBuilder();
             List<SqlParameter> Parameter = new List<SqlParameter>();
 
-            strSql.Append("select  FItemID from t_WxUserAddress where FItemID = @FItemID");
+            strSql.Append("select  FItemID from t_WxUserAddress where FItemID = @FItemID and FWeixinID = @FWeixinID");
 
             Parameter.Add(new SqlParameter("@FItemID", m_FItemID));
+            Parameter.Add(new SqlParameter("@FWeixinID", m_WeixinID));
 
 
             if (DBHelper.Select(strSql.ToString(), Parameter.ToArray(), DBHelper.ConnMaster).Count != 1)

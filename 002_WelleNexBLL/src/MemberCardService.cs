@@ -131,7 +131,7 @@ namespace WelleNex.BLL
             string spName = "Exec pr_min_GetMemberLogin @FWxAppID,@FUnionID,@FOpenID,@FPhone,@FAvatarUrl,@FNickName,@FStockID";
             SqlParameterList loginPara = new SqlParameterList();
             loginPara.Add("@FWxAppID", SqlDbType.VarChar, appid);
-            loginPara.Add("@FUnionID", SqlDbType.VarChar, clientRemoteIP);
+            loginPara.Add("@FUnionID", SqlDbType.VarChar, unionid);
             loginPara.Add("@FOpenID", SqlDbType.VarChar, uid);
             loginPara.Add("@FPhone", SqlDbType.VarChar, Phone);
             loginPara.Add("@FAvatarUrl", SqlDbType.VarChar, clientRemoteIP);
@@ -139,9 +139,10 @@ namespace WelleNex.BLL
             loginPara.Add("@FStockID", SqlDbType.BigInt, StockID);
 
             DataSet ds = DBHelper.GetDataSet(spName, loginPara.Get_List(), DBHelper.ConnMaster);
-            if (ds == null || ds.Tables.Count < 2)
+            if (ds == null || ds.Tables.Count < 3 || ds.Tables[2].Rows.Count == 0)
             {
-                message = "缺少参数code";
+                status = 0;
+                message = "会员信息不存在";
                 return null;
             }
             // Table 0 holds user or login data, table 1 stock data and table 2 member data. Table
@@ -205,9 +206,8 @@ namespace WelleNex.BLL
                 JObject joRespone = WxService.GetOpenIdByCode(code, appid, secret);
                 unionid = CommonFun.GetJObjectValue(joRespone, "unionid");
                 openId = CommonFun.GetJObjectValue(joRespone, "openid");
-                // Only openid is required. unionid may come back empty and is then used as the
-                // lookup key.
-                if (string.IsNullOrEmpty(openId))
+                // unionid is the lookup key below, so a reply without one is refused too.
+                if (string.IsNullOrEmpty(openId) || string.IsNullOrEmpty(unionid))
                 {
                     message = "code解析失败";
                     return false;
@@ -303,13 +303,14 @@ namespace WelleNex.BLL
         {
             int CorpId = CommonFun.ConvertToInt(corpid);
             string strSql = "select FMiniProgramName,FMiniBGK from t_SystemPara where FCorpID=@FItemID";
-            Hashtable ht = (Hashtable)DBHelper.Select(strSql, new List<SqlParameter> { new SqlParameter("@FItemID", corpid) }.ToArray(),
-                 DBHelper.ConnMaster)[0];
+            ArrayList rows = DBHelper.Select(strSql, new List<SqlParameter> { new SqlParameter("@FItemID", corpid) }.ToArray(),
+                 DBHelper.ConnMaster);
+            Hashtable ht = rows.Count > 0 ? (Hashtable)rows[0] : null;
             Hashtable hs = new Hashtable();
             if (ht != null)
             {
                 hs.Add("FMiniProgramName", ht["FMiniProgramName"]);
-                string FMiniBGK = (string)ht["FMiniBGK"];
+                string FMiniBGK = CommonFun.ConvertToString(ht["FMiniBGK"]);
                 // Everything up to and including the first ".." is dropped, then the host is
                 // prefixed. "../upload/a.png" becomes ".../upload/a.png" on that host. An empty
                 // value stays empty.
@@ -367,14 +368,13 @@ namespace WelleNex.BLL
         /// <param name="memberId"></param>
         public static List<MemberDepositResponse> GetMemberDeposit(long memberId, int mDataType, String mDateStar, String mDateEnd, int pageIndex, int pageSize, string sSystemAppID)
         {
-            // The corp filter is matched against this 0. The paging parameters are bound but the
-            // query text does not use them.
-            int mCorpID = 0;
+            // pageIndex is 0-based; GetSelectPageSQL pages from 1.
+            int mCorpID = WxSystemInfo.GetSystemAppID(sSystemAppID, WxSystemAppID.CorpID);
 
-            string strSql = @"SELECT * FROM t_MemberDeposit where  FCorpID= @mCorpID  and FMemberID = @mMemberID   and FDataType= @mDataType ";
+            string strSql = @" FROM t_MemberDeposit where  FCorpID= @mCorpID  and FMemberID = @mMemberID   and FDataType= @mDataType ";
             List<SqlParameter> paras = new List<SqlParameter>{
-                                    new SqlParameter("@mPageSize",pageSize),
-                                    new SqlParameter("@mPageIndex",pageIndex),
+                                    new SqlParameter("@PageSize",pageSize),
+                                    new SqlParameter("@PageIndex",pageIndex + 1),
                                     new SqlParameter("@mCorpID",mCorpID),
                                     new SqlParameter("@mMemberID",memberId),
                                     new SqlParameter("@mDataType",mDataType)
@@ -387,7 +387,7 @@ namespace WelleNex.BLL
                 paras.Add(new SqlParameter("@mDate1", mDateStar));
                 paras.Add(new SqlParameter("@mDate2", mDateEnd));
             }
-            ArrayList rows = DBHelper.Select(strSql, paras.ToArray(), DBHelper.ConnMaster);
+            ArrayList rows = DBHelper.Select(GetSelectPageSQL("FDate", "*", strSql, false), paras.ToArray(), DBHelper.ConnMaster);
             return JsonConvert.DeserializeObject<List<MemberDepositResponse>>(JsonConvert.SerializeObject(rows));
         }
 
@@ -455,11 +455,11 @@ namespace WelleNex.BLL
                     
                     select @mPageSize=@PageSize,@mPageIndex=@PageIndex
                     if (@mPageSize = 0) Set @mPageSize = 2
-                    set @StartRecord = (@mPageIndex - 1) * @PageSize + 1 
-                    set @EndRecord = @mPageIndex * @PageSize
+                    set @StartRecord = (@mPageIndex - 1) * @mPageSize + 1 
+                    set @EndRecord = @mPageIndex * @mPageSize
                     Select @RowCount=Count({0}) {2}
                     select *,@RowCount as FRowCount from (select row_number() over (order by {0} {3}) as FRowId,
-                    {1} {2}) as t where FRowId between @StartRecord and @EndRecord+1", sPrimary, sFieldList, sql, sAsc);
+                    {1} {2}) as t where FRowId between @StartRecord and @EndRecord", sPrimary, sFieldList, sql, sAsc);
             return reStr;
         }
 

@@ -1664,7 +1664,7 @@ namespace WelleNex.BLL
                 string[] GoodsImgList = sGoodsImgList.Split(',');
                 if (GoodsImgList.Count()>0)
                 {
-                    int index = 0;
+                    int index = -1;
                     foreach (string goodimg in GoodsImgList)
                     {
                         if(!string.IsNullOrWhiteSpace(goodimg))

@@ -74,7 +74,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(goodsModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(goodsModel)); //属性值
                     ht1.Add(colname, val);
                 }
                 ary.Add(ht1);
@@ -99,7 +99,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(gtypeModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(gtypeModel)); //属性值
                     ht1.Add(colname, val);
                 }
                 ary.Add(ht1);
@@ -126,7 +126,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(baseInfoModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(baseInfoModel)); //属性值
                     ht1.Add(colname, val);
                 }
                 ary.Add(ht1);
@@ -152,7 +152,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(timeInfoModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(timeInfoModel)); //属性值
                     ht1.Add(colname, val);
                 }
             }
@@ -176,7 +176,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(supplierModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(supplierModel)); //属性值
                     ht1.Add(colname, val);
                 }
                 ary.Add(ht1);
@@ -201,7 +201,7 @@ namespace WelleNex.BLL
                 {
                     string colname = p.Name; //属性名称
 
-                    string val = p.GetValue(mtypeModel).ToString(); //属性值
+                    string val = CommonFun.ConvertToString(p.GetValue(mtypeModel)); //属性值
                     ht1.Add(colname, val);
                 }
                 ary.Add(ht1);
@@ -228,7 +228,7 @@ namespace WelleNex.BLL
                     {
                         string colname = p.Name; //属性名称
 
-                        string val = p.GetValue(memberModel).ToString(); //属性值
+                        string val = CommonFun.ConvertToString(p.GetValue(memberModel)); //属性值
                         ht1.Add(colname, val);
                     }
                     ary.Add(ht1);
@@ -260,7 +260,7 @@ namespace WelleNex.BLL
                     {
                         string colname = p.Name; //属性名称
 
-                        string val = p.GetValue(userModel).ToString(); //属性值
+                        string val = CommonFun.ConvertToString(p.GetValue(userModel)); //属性值
                         ht1.Add(colname, val);
                     }
                     ary.Add(ht1);
@@ -291,7 +291,7 @@ namespace WelleNex.BLL
                     {
                         string colname = p.Name; //属性名称
 
-                        string val = p.GetValue(userPower).ToString(); //属性值
+                        string val = CommonFun.ConvertToString(p.GetValue(userPower)); //属性值
                         ht1.Add(colname, val);
                     }
                 }
@@ -322,7 +322,7 @@ namespace WelleNex.BLL
                     {
                         string colname = p.Name; //属性名称
 
-                        string val = p.GetValue(empModel).ToString(); //属性值
+                        string val = CommonFun.ConvertToString(p.GetValue(empModel)); //属性值
                         ht1.Add(colname, val);
                     }
                     ary.Add(ht1);

@@ -27,7 +27,7 @@ namespace WelleNex.BLL
             return oBuilder.ToString().ToUpper();
         }
         #region AES加密
-        private static string AESKey = "AES_KEY_16_BYTES";
+        private static string AESKey = System.Configuration.ConfigurationManager.AppSettings["AESKey"] ?? "AES_KEY_16_BYTES";
         public static string EncryptDt(DataTable dt, string SouName, string TagName)
         {
             if (!dt.Columns.Contains(SouName))
@@ -183,9 +183,9 @@ namespace WelleNex.BLL
                 byte[] dataByteArray1 = transform.TransformFinalBlock(dataByteArray, 0, dataByteArray.Length);
                 return System.Text.Encoding.UTF8.GetString(dataByteArray1);
             }
-            catch (Exception err)
+            catch (Exception)
             {
-                return err.Message;
+                return "";
             }
         }
         /// <summary>

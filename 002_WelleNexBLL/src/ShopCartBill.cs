@@ -318,7 +318,7 @@ namespace WelleNex.BLL
                     cmdParms = new List<SqlParameter>();
                     strSql.Append(@"Declare @qty decimal(18,4)
                               select @qty = FQty from t_GoodsSeckillDetail where FItemID = @FSckillDetailID
-                              if(@qty > @FQty)
+                              if(@qty >= @FQty)
                                INSERT INTO y_Mall_Detail (MInterID,mEntryNo,mFGoodID,mFSubItemID,mFConvert,mFQty,mFPrice,
                                               mFActualPrice,mFDiscount,mFAmount,mFRealAmount,mFCostPrice,mFQtySend,mFLargessFlag) 
                                               values (@MInterID,@mEntryNo,@mFGoodID,@mFSubItemID,@mFConvert,@mFQty,@mFPrice,@mFActualPrice,@mFDiscount,
@@ -418,15 +418,19 @@ namespace WelleNex.BLL
                 liststrsql.Add(strSql);
                 listsqlparams.Add(cmdParms.ToArray());
             }
-            //删除购物车记录
-            strSql = new StringBuilder();
-            cmdParms = new List<SqlParameter>();
-            strSql.Append(@"delete from y_Mall_Shopping where FEntryID in (select a.FEntryID from y_Mall_Shopping a inner join t_Goods b 
-                  on a.FGoodsID = b.FItemID where a.FWeixinID = @FWeixinID and b.FImportFlag = @FImportFlag)");
-            cmdParms.Add(new SqlParameter("@FWeixinID", FWeixinID));
-            cmdParms.Add(new SqlParameter("@FImportFlag", _model.FImportsFlag));
-            liststrsql.Add(strSql);
-            listsqlparams.Add(cmdParms.ToArray());
+            //删除购物车记录（秒杀直接购买不经购物车）
+            if (!(_model.type == "1" && !string.IsNullOrEmpty(goodsSeckillId)))
+            {
+                strSql = new StringBuilder();
+                cmdParms = new List<SqlParameter>();
+                strSql.Append(@"delete from y_Mall_Shopping where FEntryID in (select a.FEntryID from y_Mall_Shopping a inner join t_Goods b 
+                  on a.FGoodsID = b.FItemID where a.FWeixinID = @FWeixinID and a.FCorpID = @FCorpID and b.FImportFlag = @FImportFlag)");
+                cmdParms.Add(new SqlParameter("@FWeixinID", FWeixinID));
+                cmdParms.Add(new SqlParameter("@FCorpID", CorpID));
+                cmdParms.Add(new SqlParameter("@FImportFlag", _model.FImportsFlag));
+                liststrsql.Add(strSql);
+                listsqlparams.Add(cmdParms.ToArray());
+            }
             bool _flag = DBHelper.BatchExecuteBySql(liststrsql.ToArray(), listsqlparams.ToArray(), DBHelper.ConnMaster);
             //货品库存重算
             if (_flag)

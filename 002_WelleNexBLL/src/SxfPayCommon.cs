@@ -35,7 +35,7 @@ namespace WelleNex.BLL
                 return false;
             }
             if (Query) return getPayResult(result, amt.ToString(), ordNo, ref msg);
-            else return false;
+            else return true;
         }
 
         public static bool SetRefund(int business_id, string ordNo, string origOrderNo, Decimal dAmount, ref string msg)

@@ -269,7 +269,7 @@ namespace WelleNex.BLL
                     systemApp.FParentID + ","+
                     systemApp.FHostIP + ","+
                     systemApp.FDbSplit + ","+ 
-                    systemApp.FDtSplit + systemApp.FStockID+","+
+                    systemApp.FDtSplit + ","+ systemApp.FStockID+","+
                     systemApp.FWeixinID;
                 var strSQLItemsJson = Security.Encrypt(jsonSplitstr);
                 return strSQLItemsJson;

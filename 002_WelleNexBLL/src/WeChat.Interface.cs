@@ -8,7 +8,7 @@ namespace WelleNex.BLL
     //微信格式定义
     public class WeChatData
     {
-        private static string KEY = "";
+        private string KEY = "";
 
         //采用排序的Dictionary的好处是方便对数据包进行签名，不用再签名之前再做一次排序
         private SortedDictionary<string, object> _values = new SortedDictionary<string, object>();

@@ -9,7 +9,7 @@ namespace WelleNex.Model
         public int fpagesize { get; set; }
         public int fpagecount { get; set; }
         public int fpageindex { get; set; }
-        public int flasttime { get; set; }
+        public long flasttime { get; set; }
 
     }
 }

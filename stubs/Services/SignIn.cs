@@ -14,7 +14,7 @@ namespace ServicesStandIn
 {
     static class WeChat
     {
-        static readonly ConcurrentDictionary<string, (string appid, string user)> codes = new ConcurrentDictionary<string, (string, string)>();
+        static readonly ConcurrentDictionary<string, (string appid, string user, bool unionid)> codes = new ConcurrentDictionary<string, (string, string, bool)>();
         static readonly ConcurrentDictionary<string, (string appid, string phone)> phoneCodes = new ConcurrentDictionary<string, (string, string)>();
         static readonly ConcurrentDictionary<string, string> tokens = new ConcurrentDictionary<string, string>();
 
@@ -28,7 +28,8 @@ namespace ServicesStandIn
                 case "/stub/wx/code":
                 {
                     string code = Program.NewId("wxc");
-                    codes[code] = (r["appid"], r["user"]);
+                    // unionid=0: a mini-program bound to no open platform account, whose sign-in gives no unionid
+                    codes[code] = (r["appid"], r["user"], r["unionid"] != "0");
                     return Response.Json(new { code });
                 }
                 case "/stub/wx/phonecode":
@@ -42,7 +43,7 @@ namespace ServicesStandIn
                     if (string.IsNullOrEmpty(r["secret"])) return Error(40125, "invalid appsecret");
                     string code = r["js_code"] ?? "";
                     if (!codes.TryRemove(code, out var who) || who.appid != r["appid"]) return Error(40029, "invalid code");
-                    return Response.Json(new { openid = Program.Id("o", who.appid + "|" + who.user), session_key = Program.Id("", code), unionid = Program.Id("u", who.user) });
+                    return Response.Json(new { openid = Program.Id("o", who.appid + "|" + who.user), session_key = Program.Id("", code), unionid = who.unionid ? Program.Id("u", who.user) : null });
                 }
                 case "/cgi-bin/token":
                 {

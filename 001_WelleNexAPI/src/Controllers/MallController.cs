@@ -170,7 +170,8 @@ namespace WelleNex.API.Controllers
             long id = CommonFun.ConvertToBigInt(HttpContext.Current.Request["id"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_UserID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_UserID);
-            ArrayList dt = MallService.GetAddressById(id);
+            long m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
+            ArrayList dt = MallService.GetAddressById(id, m_WeixinID);
             if (dt.Count == 0) return new Result_Model(status, "获取失败！");
             status = 1;
             return new Result_Model(status, "获取成功！", dt[0]);
@@ -198,7 +199,8 @@ namespace WelleNex.API.Controllers
             long id = CommonFun.ConvertToBigInt(HttpContext.Current.Request["id"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_UserID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_UserID);
-            bool IsSucceed = MallService.DelAddress(id);
+            long m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
+            bool IsSucceed = MallService.DelAddress(id, m_WeixinID);
 
             status = 1;
             return new Result_Model(status, IsSucceed == true ? "删除成功！" : "删除失败！", IsSucceed);

@@ -240,6 +240,6 @@ namespace WelleNex.Model
             return Convert.ToBase64String(resultArray, 0, resultArray.Length);
         }
 
-        private static string AESKey = "YOUR_AES_KEY_16B"; //必须是16位
+        private static string AESKey = System.Configuration.ConfigurationManager.AppSettings["WxAESKey"] ?? "YOUR_AES_KEY_16B"; //必须是16位
     }
 }
