@@ -1087,7 +1087,7 @@ namespace WelleNex.BLL
                 int mDataType = CommonFun.ConvertToInt(tmpRow["FDataType"]);
                 long mThreadID = CommonFun.ConvertToBigInt(tmpRow["FTimestamp"]);
 
-                if (CheckBillSave(mThreadID, mCorpID, mUserID, ref mBillOrder)) return mThreadID;
+                if (CheckBillSave(mThreadID, mCorpID, mUserID, ref mBillOrder)) return mBillOrder.KInterID;
 
                 string mBillNo = GetBillNumber(mDataType, mCorpID, strConn);
                 switch (mDataType)

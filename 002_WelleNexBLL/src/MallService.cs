@@ -106,7 +106,7 @@ namespace WelleNex.BLL
             {
                 try
                 {
-                    string m_access_token = m_access_resp?["access_token"] as string;
+                    string m_access_token = (m_access_resp != null && m_access_resp.ContainsKey("access_token") ? m_access_resp["access_token"] as string : null);
 
                     // URL地址
                     var url = (System.Configuration.ConfigurationManager.AppSettings["WeixinApiUrl"] ?? "https://api.weixin.qq.com") + "/wxa/business/getuserphonenumber?access_token=" + m_access_token;
@@ -344,7 +344,7 @@ left join  t_Corpration b on a.FCorpID=b.FItemID
                     {"openId", (userWx[0] as Hashtable)["FOpenID"]},
                     {"hasLogin",true},
                     {"FWeixinID",m_FWeixinId},
-                    {"phone",m_FPhone}
+                    {"phone",m_phone_number}
                 };
                                 ArrayList reslist = Utils.HashtableToArrayList(ht);
 
@@ -793,6 +793,7 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
                 MemoryStream ms = new MemoryStream(arr);
                 Bitmap bmp = new Bitmap(ms);
                 bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                bmp.Dispose();
                 ms.Close();
             }
             catch (Exception ex)
@@ -827,7 +828,7 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
 
 
             Dictionary<string, object> m_access_resp = await GetAccessTokenAsync("YOUR_WECHAT_APP_ID");
-            string m_access_token = m_access_resp?["access_token"] as string;
+            string m_access_token = (m_access_resp != null && m_access_resp.ContainsKey("access_token") ? m_access_resp["access_token"] as string : null);
             SystemInfo.writeServiceLog(string.IsNullOrEmpty(m_access_token) ? "access_token empty" : "access_token ok", "A", "1009", "1", DBHelper.ConnMaster);
 
             try

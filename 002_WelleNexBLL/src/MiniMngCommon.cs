@@ -135,7 +135,7 @@ namespace WelleNex.BLL
                         hostSql = @"Select * from t_CorpHost where FMinCorpID <= {0} and FMaxCorpID >= {0}";
                         hostSql = string.Format(hostSql, mCorpID);
                         DataTable dt2 = DBHelper.GetDataTable(hostSql, pList1.Get_List(), clusterMasterConn);
-                        if (dt2 != null)
+                        if (dt2 != null && dt2.Rows.Count > 0)
                         {
                             sMasterFlag = 0;
                             DbSplit = CommonFun.ConvertToString(dt2.Rows[0]["FDbSplit"]);

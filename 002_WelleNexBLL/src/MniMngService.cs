@@ -57,6 +57,7 @@ namespace WelleNex.BLL
             string ret_str = str;
 
             sr.Close();
+            response.Close();
                 #endregion
             return ret_str;
         }

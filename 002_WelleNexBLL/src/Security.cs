@@ -153,7 +153,10 @@ namespace WelleNex.BLL
                     byte[] dataByteArray1 = transform.TransformFinalBlock(dataByteArray, 0, dataByteArray.Length);
                     item[TagName] = System.Text.Encoding.UTF8.GetString(dataByteArray1);
                 }
-                catch { }
+                catch (Exception err)
+                {
+                    return err.Message;
+                }
                 return "";
             }
             catch (Exception err)

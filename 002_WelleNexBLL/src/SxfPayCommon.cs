@@ -138,8 +138,9 @@ namespace WelleNex.BLL
                 }
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                msg = ex.Message;
                 return false;
             }
         }

@@ -466,7 +466,7 @@ namespace WelleNex.Model
         P_Update_Web_UpdateUsersAgent = 229,
         [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "SELECT top 1 end_date,num FROM m_common_membership_record WHERE fk_users_id=@Fk_users_id and status=1 ORDER BY pk_id DESC", Parameter = "Fk_users_id")]
         P_Select_Web_GetMembershipRecord = 230,
-        [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "UPdate m_common_membership_record set num=num-1 where pk_id=(select top 1 pk_id from m_common_membership_record where fk_users_id=@Fk_users_id order by pk_id desc)", Parameter = "Fk_users_id")]
+        [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "UPdate m_common_membership_record set num=num-1 where pk_id=(select top 1 pk_id from m_common_membership_record where fk_users_id=@Fk_users_id and status=1 order by pk_id desc)", Parameter = "Fk_users_id")]
         P_Update_Web_SetMembershipRecord = 231,
         [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "select name,en_name,mobile,email,certificate_num,sex from u_users_traveler where pk_id in(select content  from FUN_SplitContent(@Name,','))", Parameter = "Name")]
         P_Select_Web_GetUsersTravelerInfo = 232,
@@ -522,7 +522,7 @@ namespace WelleNex.Model
         P_Select_Web_GetMealPro = 257,
         [SqlParameter(Parameter = "Pk_id,Fk_users_id,Types,StartRow,EndRow")]
         P_Select_Web_BusinessCardBrowse = 258,
-        [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "SELECT TOP 1 fk_business_id,title,logo,img,img_remark FROM b_product INNER JOIN   WHERE pk_id = @Fk_product_id", Parameter = "Fk_product_id")]
+        [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "SELECT TOP 1 fk_business_id,title,logo,img,img_remark FROM b_product WHERE pk_id = @Fk_product_id", Parameter = "Fk_product_id")]
         P_Select_GetProduct = 259,
         [SqlParameter(CommandType = System.Data.CommandType.Text, CommandText = "SELECT pk_id,amount,stock_num,name FROM b_product_stock WHERE fk_prodtct_id = @Fk_product_id", Parameter = "Fk_product_id")]
         P_Select_GetProductSku = 260,

@@ -218,9 +218,9 @@ namespace WelleNex.Model
                 byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
                 return Encoding.UTF8.GetString(resultArray);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                return "";
             }
         }
 
