@@ -369,7 +369,6 @@ namespace WelleNex.BLL
             try
             {
                 var mPtCorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.TopCorpID);
-                var clustercnnString = SystemInfo.GetClusterConn(shop_appid);
 
                 // dic must hold FItemID and number; a null dic throws and is reported through msg
                 // with an empty return.
