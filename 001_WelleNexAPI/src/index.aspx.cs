@@ -61,7 +61,7 @@ namespace WelleNex.API
         {
             BusinessCommon common = new BusinessCommon();
             // The returned flag is ignored, and this method always returns true.
-            bool aaa = common.SetShoppingCart(shop_appid, 174788, 259);
+            bool flag = common.SetShoppingCart(shop_appid, 174788, 259);
             return true;
         }
 
@@ -87,8 +87,6 @@ namespace WelleNex.API
             // errcode and msg are passed by ref, so the call can overwrite the default failure
             // message.
             var retHash = MiniMngCommon.SetUserInfo(hash, shop_appid, ref errcode, ref msg);
-
-            var a = "";
         }
 
         /// <summary>
@@ -150,7 +148,7 @@ namespace WelleNex.API
             int count = 0;
             string msg = "删除失败";
             // errcode is passed by value, and only count and msg come back from the call.
-            var test = MiniMngCommon.DeleteInfo(shop_appid, classID, errcode, ref count, ref msg);
+            var retHash = MiniMngCommon.DeleteInfo(shop_appid, classID, errcode, ref count, ref msg);
         }
 
         public void getJson()
@@ -173,7 +171,7 @@ namespace WelleNex.API
             model.FSheAmount = 0;
             int errcode = 0;
             string msg = "保存失败";
-            var Text = MiniMngCommon.SetMemberInfo(model, jsonData, ref errcode, ref msg);
+            var retHash = MiniMngCommon.SetMemberInfo(model, jsonData, ref errcode, ref msg);
         }
         protected void Button1_Click(object sender, EventArgs e)
         {

@@ -55,11 +55,11 @@ namespace WelleNex.API.Controllers
             string sub_appid = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request.Headers["shop_appid"]);
             string strTitle = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request["name"]);
             long intClassID = CommonFun.ConvertToBigInt(System.Web.HttpContext.Current.Request["class_id"]);
-            int start_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_index"]) - 1;
-            int page_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_size"]);
+            int page_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_index"]) - 1;
+            int page_size = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_size"]);
 
             int recordCount = 0;
-            ArrayList dt = BusinessCommon.GetGoodsList(sub_appid, strTitle, intClassID, start_index, page_index, out recordCount);
+            ArrayList dt = BusinessCommon.GetGoodsList(sub_appid, strTitle, intClassID, page_index, page_size, out recordCount);
             return new Result_Model(1, "获取成功", dt, dt == null ? 0 : 1, recordCount);
 
         }
@@ -131,9 +131,9 @@ namespace WelleNex.API.Controllers
                 //获取postdata
                 Stream stream = System.Web.HttpContext.Current.Request.InputStream;  //获取post流
                 StreamReader sr = new StreamReader(stream);                          //读取流
-                string st1 = sr.ReadToEnd();
+                string reqBody = sr.ReadToEnd();
 
-                Hashtable hashTable = (Hashtable)(JSON.Decode(st1));
+                Hashtable hashTable = (Hashtable)(JSON.Decode(reqBody));
 
                 int payType = CommonFun.ConvertToInt(hashTable["FPayType"]); //付款方式
                 decimal dblAmount = CommonFun.ConvertToDecimal(hashTable["FAmount"]); //付款金额
@@ -160,14 +160,14 @@ namespace WelleNex.API.Controllers
         {
             string sub_appid = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request.Headers["shop_appid"]);
             string strTitle = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request["name"]);
-            int start_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_index"]) - 1;
-            int page_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_size"]);
+            int page_index = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_index"]) - 1;
+            int page_size = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["page_size"]);
             string star_date = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request["star_date"]);
             string end_date = CommonFun.ConvertToString(System.Web.HttpContext.Current.Request["end_date"]);
             int state_type = CommonFun.ConvertToInt(System.Web.HttpContext.Current.Request["state_type"]); //1：待发货，2：待收货，3：已完成
 
             int recordCount = 0;
-            ArrayList dt = BusinessCommon.GetOrderList(sub_appid, strTitle, start_index, page_index, star_date, end_date, state_type, out recordCount);
+            ArrayList dt = BusinessCommon.GetOrderList(sub_appid, strTitle, page_index, page_size, star_date, end_date, state_type, out recordCount);
             return new Result_Model(1, "获取成功", dt, dt == null ? 0 : 1, recordCount);
         }
 
@@ -200,9 +200,9 @@ namespace WelleNex.API.Controllers
                 //获取postdata
                 Stream stream = System.Web.HttpContext.Current.Request.InputStream;  //获取post流
                 StreamReader sr = new StreamReader(stream);                          //读取流
-                string st1 = sr.ReadToEnd();
+                string reqBody = sr.ReadToEnd();
 
-                ArrayList dataList = (ArrayList)(JSON.Decode(st1));
+                ArrayList dataList = (ArrayList)(JSON.Decode(reqBody));
 
                 string msg = "删除失败";
 

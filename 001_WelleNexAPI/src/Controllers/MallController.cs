@@ -75,8 +75,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetGoodsDetails()
         {
             string App_Id = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long FStockID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["goods_id"]);
-            Hashtable GoodsDetail = MallCommon.GetGoodsDetail(App_Id, FStockID);
+            long FGoodsID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["goods_id"]);
+            Hashtable GoodsDetail = MallCommon.GetGoodsDetail(App_Id, FGoodsID);
             return new Result_Model(1, "获取成功", GoodsDetail);
         }
 
@@ -186,7 +186,7 @@ namespace WelleNex.API.Controllers
             int status = 0;
             ArrayList dt = MallService.GetPay();
             status = 1;
-            return new Result_Model(status, "获取成功！", dt); ;
+            return new Result_Model(status, "获取成功！", dt);
         }
 
         [HttpPost]
@@ -203,7 +203,7 @@ namespace WelleNex.API.Controllers
             bool IsSucceed = MallService.DelAddress(id, m_WeixinID);
 
             status = 1;
-            return new Result_Model(status, IsSucceed == true ? "删除成功！" : "删除失败！", IsSucceed);
+            return new Result_Model(status, IsSucceed ? "删除成功！" : "删除失败！", IsSucceed);
         }
 
 
@@ -363,21 +363,21 @@ namespace WelleNex.API.Controllers
                     if (FCalculateType == 0)
                     {
                         if (FOthQty == 0) FOthQty = 1;
-                        decimal over_num = Math.Ceiling(((decimal)QtyNum - FBaseQty) / FOthQty);
+                        decimal over_num = Math.Ceiling((QtyNum - FBaseQty) / FOthQty);
                         if (over_num < 0) { over_num = 0; }
                         ExpMoney = FFreight + (over_num * FOthMoney);
                     }
                     else if (FCalculateType == 1)
                     {
                         if (FOthQty == 0) FOthQty = 1;
-                        decimal over_num = Math.Ceiling(((decimal)QtyNum * FWeightTotal - FBaseQty * FWeightTotal) / FOthQty);
+                        decimal over_num = Math.Ceiling((QtyNum * FWeightTotal - FBaseQty * FWeightTotal) / FOthQty);
                         if (over_num < 0) { over_num = 0; }
                         ExpMoney = FFreight + (over_num * FOthMoney);
                     }
                     else if (FCalculateType == 2)
                     {
                         if (FOthQty == 0) FOthQty = 1;
-                        decimal over_num = Math.Ceiling(((decimal)QtyNum * FBulkTotal - FBaseQty * FBulkTotal) / FOthQty);
+                        decimal over_num = Math.Ceiling((QtyNum * FBulkTotal - FBaseQty * FBulkTotal) / FOthQty);
                         if (over_num < 0) { over_num = 0; }
                         ExpMoney = FFreight + (over_num * FOthMoney);
                     }
@@ -430,7 +430,7 @@ namespace WelleNex.API.Controllers
         {
             int status = 0;
             long FGoodsid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["goods_id"]);
-            decimal FQty = (decimal)CommonFun.ConvertToBigInt(HttpContext.Current.Request["qty"]);
+            decimal FQty = CommonFun.ConvertToBigInt(HttpContext.Current.Request["qty"]);
             decimal FPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["price"]);
             string shop_appid = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
@@ -469,7 +469,7 @@ namespace WelleNex.API.Controllers
             int status = 0;
             string shop_appid = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             long FGoodsid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["goods_id"]);
-            decimal FQty = (decimal)CommonFun.ConvertToBigInt(HttpContext.Current.Request["qty"]);
+            decimal FQty = CommonFun.ConvertToBigInt(HttpContext.Current.Request["qty"]);
             int m_CorpID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_CorpID);
             int m_WeixinID = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.m_WeixinID);
             bool flag = ShopCartBill.UpCart(FGoodsid, FQty, m_WeixinID, m_CorpID);
@@ -814,15 +814,15 @@ namespace WelleNex.API.Controllers
                 return new Result_Model(status, "请先登录~");
             }
 
-            string massage = "收货失败!";
+            string message = "收货失败!";
             bool result = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), m_WeixinID).Rows.Count > 0 && ShopCartBill.UpdateOrderState(orderId.ToString(),"9");
             if (result)
             {
                 status = 1;
-                massage = "收货成功!";
+                message = "收货成功!";
             }
 
-            return new Result_Model(status, massage);
+            return new Result_Model(status, message);
         }
 
         public List<GoodsJson> RegroupOrderList(long corpId, DataTable dt)
@@ -845,8 +845,7 @@ namespace WelleNex.API.Controllers
                     item.StateName = R["FStateName"].ToString();
                     item.rowId = R["FRowId"].ToString();
                     item.RowCount = R["FRowCount"].ToString();
-                    decimal total;
-                    total = 0;
+                    decimal total = 0;
 
                     DataTable orders = ShopCartBill.Get_Mall_Detail(Convert.ToInt64(R["MInterID"].ToString()));
 
@@ -1020,7 +1019,7 @@ namespace WelleNex.API.Controllers
            
                 return await MallService.GetQrCode(m_FBusinessKey);
             }
-            return new Result_Model(0, "获取失败！", 0); ;
+            return new Result_Model(0, "获取失败！", 0);
 
 
         }
@@ -1094,7 +1093,7 @@ namespace WelleNex.API.Controllers
                 xParam.Add("@FCorpID", SqlDbType.VarChar, CorpId);
                 xParam.Add("@FCreateTime", SqlDbType.DateTime2, DateTime.Now);
                 xParam.Add("@FNiName", SqlDbType.VarChar, "李");
-                string m_out = DBHelper.ExeSQL(m_sql, xParam.Get_List(), DBHelper.ConnMaster);
+                DBHelper.ExeSQL(m_sql, xParam.Get_List(), DBHelper.ConnMaster);
             }
             status = 1;
             msg = "绑定成功！";

@@ -114,7 +114,6 @@ namespace WelleNex.API.Controllers
         public async Task<Result_Model> GetCouponById()
         {
             int mStatus = 0;
-            long m_MemberId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["MemberId"]);
             long id = CommonFun.ConvertToBigInt(HttpContext.Current.Request["id"]);
             string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["mSystemAppID"]);
             int corpId = mSystemAppID.GetSystemAppID(WxSystemAppID.CorpID);
@@ -157,7 +156,6 @@ namespace WelleNex.API.Controllers
             {
                 dateEnd = DateTime.Now.ToString("yyyy-MM-dd");
             }
-            string hostId = mSystemAppID.GetSystemAppID(WxSystemAppID.MemberID).ToString();
             var data = MemberCardService.GetMemberDeposit(memberId, dataType, dateStar, dateEnd, page, pageSize, mSystemAppID);
             return new Result_Model(1, "获取成功!", data);
         }
@@ -444,7 +442,7 @@ namespace WelleNex.API.Controllers
         {
             string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["mSystemAppID"]);
             int m_CorpID = mSystemAppID.GetSystemAppID(WxSystemAppID.CorpID);
-            int m_ObjectID = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
+            int m_WeixinID = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
             int memberId = mSystemAppID.GetSystemAppID(WxSystemAppID.MemberID);
             try
             {
@@ -461,7 +459,6 @@ namespace WelleNex.API.Controllers
                     return new Result_Model((int)result["status"], (string)result["msg"], result);
 
                 }
-                long FObjectID = m_ObjectID;
                 model.FPrvID = string.IsNullOrWhiteSpace(HttpContext.Current.Request["J_Pid"]) ? 0 : Convert.ToInt32(HttpContext.Current.Request["J_Pid"]);
                 model.FCityID = string.IsNullOrWhiteSpace(HttpContext.Current.Request["J_Cid"]) ? 0 : Convert.ToInt32(HttpContext.Current.Request["J_Cid"]);
                 model.FAreaID = string.IsNullOrWhiteSpace(HttpContext.Current.Request["J_Arid"]) ? 0 : Convert.ToInt32(HttpContext.Current.Request["J_Arid"]);
@@ -480,7 +477,7 @@ namespace WelleNex.API.Controllers
                 model.type = HttpContext.Current.Request["id"];
                 model.FGoodsID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["GoodsID"]);
                 model.FCutIntegral = CommonFun.ConvertToDecimal(HttpContext.Current.Request["J_FCutIntegral"]);
-                model.FWeixinID = m_ObjectID;
+                model.FWeixinID = m_WeixinID;
                 model.FQty = 1;
                 string mFSckillDetailID = HttpContext.Current.Request["FSckillDetailID"];
                 long customerId = m_CorpID;
@@ -514,7 +511,7 @@ namespace WelleNex.API.Controllers
                     return new Result_Model(0, "积分不足!");
                 }
                 long orderId = 0;
-                bool flag = MemberCardService.GenOrder(model, FObjectID, customerId, ref orderId, goodPoint);
+                bool flag = MemberCardService.GenOrder(model, m_WeixinID, customerId, ref orderId, goodPoint);
                 if (flag)
                 {
                     return new Result_Model(1, "兑换成功!", new { id = orderId });
@@ -550,17 +547,15 @@ namespace WelleNex.API.Controllers
             string strJson = CommonFun.ConvertToString(HttpContext.Current.Request["strJson"]);
             string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["mSystemAppID"]);
             int corpId = mSystemAppID.GetSystemAppID(WxSystemAppID.CorpID);
-            int memberId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
-            int shopid = mSystemAppID.GetSystemAppID(WxSystemAppID.MemberID);
-            if (memberId > 0)
+            int weixinId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
+            if (weixinId > 0)
             {
-                long mWeixinId = corpId;
                 var model = Newtonsoft.Json.JsonConvert.DeserializeObject<T_OrderList>(strJson);
                 int pagesize = 10;
-                var dt = MemberCardService.Get_Order_Payment(memberId, mWeixinId, model.PageIndex, pagesize, model, "");
+                var dt = MemberCardService.Get_Order_Payment(weixinId, corpId, model.PageIndex, pagesize, model, "");
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    List<GoodsJson> data = RegroupOrderList(mWeixinId, dt);
+                    List<GoodsJson> data = RegroupOrderList(corpId, dt);
                     result["status"] = 1;
                     result["list"] = data;
                     result["msg"] = "数据加载完毕！";
@@ -597,16 +592,15 @@ namespace WelleNex.API.Controllers
             int status = 0;
             string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["mSystemAppID"]);
             int m_CorpID = mSystemAppID.GetSystemAppID(WxSystemAppID.CorpID);
-            int memberId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
-            int shopid = mSystemAppID.GetSystemAppID(WxSystemAppID.MemberID);
-            if (memberId == 0)
+            int weixinId = mSystemAppID.GetSystemAppID(WxSystemAppID.WeixinID);
+            if (weixinId == 0)
             {
                 return new Result_Model(status, "请先登录~");
             }
 
             long orderId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["orderId"]);
 
-            var orderData = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), memberId);
+            var orderData = ShopCartBill.GetOrderDetail(m_CorpID, orderId.ToString(), weixinId);
 
             List<GoodsJson> goodsData = new List<GoodsJson>();
             if (orderData != null && orderData.Rows.Count > 0)
@@ -686,20 +680,20 @@ namespace WelleNex.API.Controllers
         public Result_Model SetRenewalsPay()
         {
             string msg = "";
-            string mSystemAppID = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
+            string shop_appid = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             string openid = CommonFun.ConvertToString(HttpContext.Current.Request["openid"]);
             decimal price = CommonFun.ConvertToDecimal(HttpContext.Current.Request["total_fee"]);
             int years = CommonFun.ConvertToInt(HttpContext.Current.Request["years"]);
             if (years == 0) years = 1;
             var dataList = Newtonsoft.Json.JsonConvert.DeserializeObject<ArrayList>(CommonFun.ConvertToString(HttpContext.Current.Request["detaileds"]));
-            int corpId = SystemInfo.GetSystemAppID(mSystemAppID, SystemAppID.CorpID);
-            int hostid = SystemInfo.GetSystemAppID(mSystemAppID, SystemAppID.HostID);
+            int corpId = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.CorpID);
+            int hostid = SystemInfo.GetSystemAppID(shop_appid, SystemAppID.HostID);
 
             int ObjectId = 0;
 
             var d = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(Newtonsoft.Json.JsonConvert.SerializeObject(dataList[0]));
 
-            var Fbillno = MallCommon.SaveRenewalsOrder(corpId, hostid, price, years, ref msg, ObjectId, mSystemAppID, d);
+            var Fbillno = MallCommon.SaveRenewalsOrder(corpId, hostid, price, years, ref msg, ObjectId, shop_appid, d);
             if (Fbillno == "") return new Result_Model(2, !string.IsNullOrEmpty(msg) ? msg : "生成订单失败");
             var data = new Dictionary<string, object>();
             //生成订单后，调支付系统下单。
@@ -707,7 +701,7 @@ namespace WelleNex.API.Controllers
             if (!isflag) return new Result_Model(2, !string.IsNullOrEmpty(msg) ? msg : "获取失败");
 
             //生成续费查询记录
-            MemberCardService.SetRepeatQueryPay(dataList, Fbillno, corpId, years, ObjectId, mSystemAppID);
+            MemberCardService.SetRepeatQueryPay(dataList, Fbillno, corpId, years, ObjectId, shop_appid);
 
             return new Result_Model(1, "获取成功", data);
         }

@@ -28,8 +28,8 @@ namespace WelleNex.API.Controllers
             string code = CommonFun.ConvertToString(HttpContext.Current.Request["code"]);
             int result = 0;
             string message = "获取成功";
-            ArrayList lstmsg = MiniMngCommon.OnUserLogin(appId, code, userCode, passWord, ref result, ref message);
-            return new Result_Model(result, message, lstmsg);
+            ArrayList list = MiniMngCommon.OnUserLogin(appId, code, userCode, passWord, ref result, ref message);
+            return new Result_Model(result, message, list);
         }
 
         /// <summary>
@@ -40,12 +40,12 @@ namespace WelleNex.API.Controllers
         public Result_Model GetMemberList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetMemberList(appId, ftName, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetMemberList(appId, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 获取商品列表
@@ -55,12 +55,12 @@ namespace WelleNex.API.Controllers
         public Result_Model GetGoodsList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetGoodsList(appId, ftName, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetGoodsList(appId, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 获取库存统计
@@ -70,12 +70,12 @@ namespace WelleNex.API.Controllers
         public Result_Model GetStockTotal()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftNumber = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetStockTotal(appId, ftNumber, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetStockTotal(appId, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
         /// <summary>
@@ -86,8 +86,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetMemberInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
-            Hashtable hs = MiniMngCommon.GetMemberInfo(appId, auid);
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
+            Hashtable hs = MiniMngCommon.GetMemberInfo(appId, itemId);
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -98,8 +98,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetGoodsInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
-            Hashtable hs = MiniMngCommon.GetGoodsInfo(appId, auid);
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
+            Hashtable hs = MiniMngCommon.GetGoodsInfo(appId, itemId);
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -111,33 +111,33 @@ namespace WelleNex.API.Controllers
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
-            GoodsModel mm = new GoodsModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FNumber = CommonFun.ConvertToString(HttpContext.Current.Request["FNumber"]);
-            mm.FCode = CommonFun.ConvertToString(HttpContext.Current.Request["FCode"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
-            mm.FSpec = CommonFun.ConvertToString(HttpContext.Current.Request["FSpec"]);
-            mm.FUnitName = CommonFun.ConvertToString(HttpContext.Current.Request["FUnitName"]);
-            mm.FClassID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FClassID"]);
-            mm.FPurPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPurPrice"]);
-            mm.FPosPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPosPrice"]);
-            mm.FSelPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FSelPrice"]);
-            mm.FVipPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FVipPrice"]);
-            mm.FMallPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FMallPrice"]);
-            mm.FRmoPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FRmoPrice"]);
-            mm.FPoint = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPoint"]);
-            mm.FPriceType = CommonFun.ConvertToInt(HttpContext.Current.Request["FPriceType"]);
-            mm.FSupplyItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FSupplierID"]);
-            mm.FHome = CommonFun.ConvertToString(HttpContext.Current.Request["FHome"]);
-            mm.FLife = CommonFun.ConvertToInt(HttpContext.Current.Request["FLife"]);
-            mm.FDeleted = CommonFun.ConvertToInt(HttpContext.Current.Request["FDeleted"]);
-            mm.FWeighPlu = CommonFun.ConvertToInt(HttpContext.Current.Request["FWeighPlu"]);
+            GoodsModel model = new GoodsModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FNumber = CommonFun.ConvertToString(HttpContext.Current.Request["FNumber"]);
+            model.FCode = CommonFun.ConvertToString(HttpContext.Current.Request["FCode"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            model.FSpec = CommonFun.ConvertToString(HttpContext.Current.Request["FSpec"]);
+            model.FUnitName = CommonFun.ConvertToString(HttpContext.Current.Request["FUnitName"]);
+            model.FClassID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FClassID"]);
+            model.FPurPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPurPrice"]);
+            model.FPosPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPosPrice"]);
+            model.FSelPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FSelPrice"]);
+            model.FVipPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FVipPrice"]);
+            model.FMallPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FMallPrice"]);
+            model.FRmoPrice = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FRmoPrice"]);
+            model.FPoint = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FPoint"]);
+            model.FPriceType = CommonFun.ConvertToInt(HttpContext.Current.Request["FPriceType"]);
+            model.FSupplyItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FSupplierID"]);
+            model.FHome = CommonFun.ConvertToString(HttpContext.Current.Request["FHome"]);
+            model.FLife = CommonFun.ConvertToInt(HttpContext.Current.Request["FLife"]);
+            model.FDeleted = CommonFun.ConvertToInt(HttpContext.Current.Request["FDeleted"]);
+            model.FWeighPlu = CommonFun.ConvertToInt(HttpContext.Current.Request["FWeighPlu"]);
 
             string imgXml = CommonFun.ConvertToString(HttpContext.Current.Request["FGoodsImgList"]);
-            MiniMngCommon.SetGoodsImg(appId, imgXml, ref mm);
+            MiniMngCommon.SetGoodsImg(appId, imgXml, ref model);
             int result = 0;
             string message = "保存失败";            
-            Hashtable hs = MiniMngCommon.SetGoodsInfo(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetGoodsInfo(model, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -148,26 +148,26 @@ namespace WelleNex.API.Controllers
         public Result_Model SetMemberInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            MemberModel mm = new MemberModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FNumber = CommonFun.ConvertToString(HttpContext.Current.Request["FNumber"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
-            mm.FMembersClassID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FClassID"]);
-            mm.FMemberRankID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FMemberRankID"]);
-            mm.FDiscount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FDiscount"]);
-            mm.FPhone = CommonFun.ConvertToString(HttpContext.Current.Request["FPhone"]);
-            mm.FAddress = CommonFun.ConvertToString(HttpContext.Current.Request["FAddress"]);
-            mm.FEmail = CommonFun.ConvertToString(HttpContext.Current.Request["FEmail"]);
-            mm.FBirthday = CommonFun.ConvertToDateTime(HttpContext.Current.Request["FBirthday"]).ToString("yyyy-MM-dd");
-            mm.FRemark = CommonFun.ConvertToString(HttpContext.Current.Request["FRemark"]);
+            MemberModel model = new MemberModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FNumber = CommonFun.ConvertToString(HttpContext.Current.Request["FNumber"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            model.FMembersClassID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FClassID"]);
+            model.FMemberRankID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FMemberRankID"]);
+            model.FDiscount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FDiscount"]);
+            model.FPhone = CommonFun.ConvertToString(HttpContext.Current.Request["FPhone"]);
+            model.FAddress = CommonFun.ConvertToString(HttpContext.Current.Request["FAddress"]);
+            model.FEmail = CommonFun.ConvertToString(HttpContext.Current.Request["FEmail"]);
+            model.FBirthday = CommonFun.ConvertToDateTime(HttpContext.Current.Request["FBirthday"]).ToString("yyyy-MM-dd");
+            model.FRemark = CommonFun.ConvertToString(HttpContext.Current.Request["FRemark"]);
 
-            mm.FSheAmount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FSheAmount"]);
-            mm.FSheFlag = CommonFun.ConvertToString(HttpContext.Current.Request["FSheFlag"]);
-            mm.FSex = CommonFun.ConvertToInt(HttpContext.Current.Request["FSex"]);
+            model.FSheAmount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FSheAmount"]);
+            model.FSheFlag = CommonFun.ConvertToString(HttpContext.Current.Request["FSheFlag"]);
+            model.FSex = CommonFun.ConvertToInt(HttpContext.Current.Request["FSex"]);
 
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetMemberInfo(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetMemberInfo(model, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -178,14 +178,14 @@ namespace WelleNex.API.Controllers
         public Result_Model SelectItems()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string bitType = CommonFun.ConvertToString(HttpContext.Current.Request["type"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            string type = CommonFun.ConvertToString(HttpContext.Current.Request["type"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
             int parentId = CommonFun.ConvertToInt(HttpContext.Current.Request["parent_id"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.SelectItems(appId, bitType, parentId, ftName, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.SelectItems(appId, type, parentId, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 保存会员类型
@@ -195,14 +195,14 @@ namespace WelleNex.API.Controllers
         public Result_Model SetMemberType()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            MemberTypeModel mm = new MemberTypeModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
-            mm.FDiscount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FDiscount"]);
-            mm.FTypeID = CommonFun.ConvertToInt(HttpContext.Current.Request["FTypeID"]);            
+            MemberTypeModel model = new MemberTypeModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            model.FDiscount = CommonFun.ConvertToDecimal(HttpContext.Current.Request["FDiscount"]);
+            model.FTypeID = CommonFun.ConvertToInt(HttpContext.Current.Request["FTypeID"]);            
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetMemberType(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetMemberType(model, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -213,13 +213,13 @@ namespace WelleNex.API.Controllers
         public Result_Model SetGoodsType()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            GoodsTypeModel mm = new GoodsTypeModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
-            mm.FFreshType = CommonFun.ConvertToInt(HttpContext.Current.Request["FTypeID"]);
+            GoodsTypeModel model = new GoodsTypeModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            model.FFreshType = CommonFun.ConvertToInt(HttpContext.Current.Request["FTypeID"]);
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetGoodsType(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetGoodsType(model, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -230,15 +230,15 @@ namespace WelleNex.API.Controllers
         public Result_Model SetSupplier()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            SupplierModel mm = new SupplierModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
-            mm.FPhone = CommonFun.ConvertToString(HttpContext.Current.Request["FPhone"]);
-            mm.FContacts = CommonFun.ConvertToString(HttpContext.Current.Request["FContacts"]);
-            mm.FAddress = CommonFun.ConvertToString(HttpContext.Current.Request["FAddress"]);
+            SupplierModel model = new SupplierModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            model.FPhone = CommonFun.ConvertToString(HttpContext.Current.Request["FPhone"]);
+            model.FContacts = CommonFun.ConvertToString(HttpContext.Current.Request["FContacts"]);
+            model.FAddress = CommonFun.ConvertToString(HttpContext.Current.Request["FAddress"]);
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetSupplier(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetSupplier(model, appId, ref result, ref message);
 
             return new Result_Model(result, message, hs);
         }
@@ -252,8 +252,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetSupplierInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
-            Hashtable hs = MiniMngCommon.GetInfo(appId, auid,"t_Supplier");
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
+            Hashtable hs = MiniMngCommon.GetInfo(appId, itemId,"t_Supplier");
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -264,12 +264,12 @@ namespace WelleNex.API.Controllers
         public Result_Model GetSupplierList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetSupplierList(appId, ftName, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetSupplierList(appId, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 商品选择
@@ -279,14 +279,14 @@ namespace WelleNex.API.Controllers
         public Result_Model GetBillGoods()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetBillGoods(appId, ftName, auid, type, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetBillGoods(appId, name, itemId, type, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 入库
@@ -299,21 +299,21 @@ namespace WelleNex.API.Controllers
             {
                 string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
-                System.IO.Stream str = HttpContext.Current.Request.InputStream;
-                System.IO.StreamReader strread = new System.IO.StreamReader(str);
-                string strHTML = strread.ReadToEnd();
+                System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+                System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+                string reqBody = streamReader.ReadToEnd();
 
-                Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
-                int SupplierID = CommonFun.ConvertToInt(hss["FSupplierID"]);
-                int LineType = CommonFun.ConvertToInt(hss["FDataType"]);
-                long IDS = CommonFun.ConvertToInt(hss["KInterID"]);
-                string FRemark = CommonFun.ConvertToString(hss["FRemark"]);
+                Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
+                int SupplierID = CommonFun.ConvertToInt(hashTable["FSupplierID"]);
+                int dataType = CommonFun.ConvertToInt(hashTable["FDataType"]);
+                long billId = CommonFun.ConvertToInt(hashTable["KInterID"]);
+                string FRemark = CommonFun.ConvertToString(hashTable["FRemark"]);
 
-                System.Collections.ArrayList oDetail = hss["detail"] as System.Collections.ArrayList;
+                System.Collections.ArrayList oDetail = hashTable["detail"] as System.Collections.ArrayList;
 
                 int result = 0;
                 string message = "保存失败";
-                Hashtable hs = MiniMngCommon.AddWarehous(appId, IDS, SupplierID, FRemark, LineType, oDetail, ref result, ref message);
+                Hashtable hs = MiniMngCommon.AddWarehous(appId, billId, SupplierID, FRemark, dataType, oDetail, ref result, ref message);
                 return new Result_Model(result, message, hs);
             }
             catch (Exception err)
@@ -331,16 +331,16 @@ namespace WelleNex.API.Controllers
         public Result_Model GetWarehousList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int state = CommonFun.ConvertToInt(HttpContext.Current.Request["checkflag"]);
             int dataType = CommonFun.ConvertToInt(HttpContext.Current.Request["data_type"]);            
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetWarehousList(appId, ftName, indexPage, sizePage,  sdate, edate, dataType, state, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetWarehousList(appId, name, pageIndex, pageSize,  sdate, edate, dataType, state, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
 
@@ -352,13 +352,13 @@ namespace WelleNex.API.Controllers
         public Result_Model GetBaseItemList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string itype = CommonFun.ConvertToString(HttpContext.Current.Request["type"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string type = CommonFun.ConvertToString(HttpContext.Current.Request["type"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetBaseItemList(appId, itype, ftName, indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetBaseItemList(appId, type, name, pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
 
@@ -371,12 +371,12 @@ namespace WelleNex.API.Controllers
         public Result_Model SetBillAudit()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long iauid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["bill_id"]);
-            int ibiltype = CommonFun.ConvertToInt(HttpContext.Current.Request["bill_type"]);
+            long billId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["bill_id"]);
+            int billType = CommonFun.ConvertToInt(HttpContext.Current.Request["bill_type"]);
 
             int result = 0;
             string message = "审核失败";
-            Hashtable hs = MiniMngCommon.SetBillAudit(appId, iauid, ibiltype, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetBillAudit(appId, billId, billType, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
 
@@ -388,12 +388,12 @@ namespace WelleNex.API.Controllers
         public Result_Model SetMemberRank()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            BaseInfoModel mm = new BaseInfoModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            BaseInfoModel model = new BaseInfoModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetMemberRank(mm, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetMemberRank(model, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
 
@@ -405,11 +405,11 @@ namespace WelleNex.API.Controllers
         public Result_Model DeleteInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
             int result = 0;
             string message = "删除失败";
-            Hashtable hs = MiniMngCommon.DeleteInfo(appId, auid, type, ref result, ref message);
+            Hashtable hs = MiniMngCommon.DeleteInfo(appId, itemId, type, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -420,16 +420,16 @@ namespace WelleNex.API.Controllers
         public Result_Model RptGoodsSort()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptGoodsSort(appId, shopId, ftName, indexPage, sizePage, sdate, edate, type, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptGoodsSort(appId, shopId, name, pageIndex, pageSize, sdate, edate, type, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 订单汇总表
@@ -439,15 +439,15 @@ namespace WelleNex.API.Controllers
         public Result_Model RptCashSummary()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             string billNo = CommonFun.ConvertToString(HttpContext.Current.Request["bill_no"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptCashSummary(appId, shopId, billNo, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptCashSummary(appId, shopId, billNo, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 充值记录
@@ -457,16 +457,16 @@ namespace WelleNex.API.Controllers
         public Result_Model RptRechargeRecord()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             string phone = CommonFun.ConvertToString(HttpContext.Current.Request["phone"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptRechargeRecord(appId, shopId, type, phone, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptRechargeRecord(appId, shopId, type, phone, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 上传文件
@@ -557,8 +557,8 @@ namespace WelleNex.API.Controllers
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["bill_type"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["bill_id"]);
-            Hashtable hs = MiniMngCommon.GetBillData(appId, type, auid);
+            long billId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["bill_id"]);
+            Hashtable hs = MiniMngCommon.GetBillData(appId, type, billId);
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -569,14 +569,14 @@ namespace WelleNex.API.Controllers
         public Result_Model RptStockAnalysis()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptStockAnalysis(appId, shopId, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptStockAnalysis(appId, shopId, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 营业日报
@@ -598,17 +598,17 @@ namespace WelleNex.API.Controllers
         public Result_Model GetMallOrderList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int billType = CommonFun.ConvertToInt(HttpContext.Current.Request["bill_type"]);
             int state = CommonFun.ConvertToInt(HttpContext.Current.Request["bill_state"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetMallOrderList(appId, shopId, ftName, indexPage, sizePage, sdate,edate, billType, state , out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetMallOrderList(appId, shopId, name, pageIndex, pageSize, sdate,edate, billType, state , out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
         /// <summary>
@@ -619,9 +619,9 @@ namespace WelleNex.API.Controllers
         public Result_Model GetBaseItemInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);           
+            long itemId = CommonFun.ConvertToBigInt(HttpContext.Current.Request["item_id"]);           
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);                
-            Hashtable hs = MiniMngCommon.GetBaseItemInfo(appId, auid,type);
+            Hashtable hs = MiniMngCommon.GetBaseItemInfo(appId, itemId,type);
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -632,13 +632,13 @@ namespace WelleNex.API.Controllers
         public Result_Model RptBuyingAnalysis()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int totalRecord;
-            Hashtable hs = MiniMngCommon.RptBuyingAnalysis(appId, shopId, indexPage, sizePage, sdate, edate, out totalRecord);
+            Hashtable hs = MiniMngCommon.RptBuyingAnalysis(appId, shopId, pageIndex, pageSize, sdate, edate, out totalRecord);
             return new Result_Model(1, "获取成功", hs, hs!=null?1:0, totalRecord);
         }
         /// <summary>
@@ -649,14 +649,14 @@ namespace WelleNex.API.Controllers
         public Result_Model RptBuyingFlow()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptBuyingFlow(appId, shopId, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptBuyingFlow(appId, shopId, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
         /// <summary>
@@ -670,8 +670,8 @@ namespace WelleNex.API.Controllers
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);          
-            ArrayList lstMsg = MiniMngCommon.RptAnalysisTime(appId, shopId, sdate, edate);
-            return new Result_Model(1, "获取成功", lstMsg);
+            ArrayList list = MiniMngCommon.RptAnalysisTime(appId, shopId, sdate, edate);
+            return new Result_Model(1, "获取成功", list);
         }
 
         /// <summary>
@@ -682,14 +682,14 @@ namespace WelleNex.API.Controllers
         public Result_Model RptMarketAnalysis()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int totalRecord;
-            Hashtable lstMsg = MiniMngCommon.RptMarketAnalysis(appId, shopId, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            Hashtable hs = MiniMngCommon.RptMarketAnalysis(appId, shopId, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", hs, hs != null ? 1 : 0, totalRecord);
         }
 
         /// <summary>
@@ -700,15 +700,15 @@ namespace WelleNex.API.Controllers
         public Result_Model RptDawEmploy()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);         
             int totalRecord;
-            Hashtable lstMsg = MiniMngCommon.RptDawEmploy(appId, shopId, type, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            Hashtable hs = MiniMngCommon.RptDawEmploy(appId, shopId, type, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", hs, hs != null ? 1 : 0, totalRecord);
         }
 
 
@@ -724,19 +724,19 @@ namespace WelleNex.API.Controllers
             {
                 string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
-                System.IO.Stream str = HttpContext.Current.Request.InputStream;
-                System.IO.StreamReader strread = new System.IO.StreamReader(str);
-                string strHTML = strread.ReadToEnd();
+                System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+                System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+                string reqBody = streamReader.ReadToEnd();
 
-                Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+                Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
 
-                long iDs = CommonFun.ConvertToInt(hss["KInterID"]);
-                string FRemark = CommonFun.ConvertToString(hss["FRemark"]);
-                System.Collections.ArrayList oDetail = hss["detail"] as System.Collections.ArrayList;
+                long billId = CommonFun.ConvertToInt(hashTable["KInterID"]);
+                string FRemark = CommonFun.ConvertToString(hashTable["FRemark"]);
+                System.Collections.ArrayList oDetail = hashTable["detail"] as System.Collections.ArrayList;
 
                 int result = 0;
                 string message = "保存失败";
-                Hashtable hs = MiniMngCommon.AddInventory(appId, iDs, FRemark, oDetail, ref result, ref message);
+                Hashtable hs = MiniMngCommon.AddInventory(appId, billId, FRemark, oDetail, ref result, ref message);
                 return new Result_Model(result, message, hs);
             }
             catch (Exception err)
@@ -752,15 +752,15 @@ namespace WelleNex.API.Controllers
         public Result_Model GetInventoryList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int state = CommonFun.ConvertToInt(HttpContext.Current.Request["checkflag"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.GetInventoryList(appId, ftName, indexPage, sizePage, sdate, edate,  state, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.GetInventoryList(appId, name, pageIndex, pageSize, sdate, edate,  state, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 完成盘点
@@ -786,8 +786,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetShopInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            long auid = SystemInfo.GetSystemAppID(appId, SystemAppID.GroupID);
-            Hashtable hs = MiniMngCommon.GetBaseItemInfo(appId, auid, 10);
+            long corpId = SystemInfo.GetSystemAppID(appId, SystemAppID.GroupID);
+            Hashtable hs = MiniMngCommon.GetBaseItemInfo(appId, corpId, 10);
             return new Result_Model(1, "获取成功", hs);
         }
         /// <summary>
@@ -798,12 +798,12 @@ namespace WelleNex.API.Controllers
         public Result_Model SetShopInfo()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);            
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);
             string fmanager = CommonFun.ConvertToString(HttpContext.Current.Request["FManager"]);
             string faddress = CommonFun.ConvertToString(HttpContext.Current.Request["FAddress"]);           
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetShopInfo(appId, ftName,  fmanager, faddress, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetShopInfo(appId, name,  fmanager, faddress, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -830,15 +830,15 @@ namespace WelleNex.API.Controllers
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
 
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
             
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetUserInfo(hss,  appId,  ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetUserInfo(hashTable,  appId,  ref result, ref message);
             return new Result_Model(result, message, hs);
         }
 
@@ -852,15 +852,15 @@ namespace WelleNex.API.Controllers
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
 
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
 
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetEmployeeInfo(hss, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetEmployeeInfo(hashTable, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -871,12 +871,12 @@ namespace WelleNex.API.Controllers
         public Result_Model SetTimeType()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            BaseInfoModel mm = new BaseInfoModel();
-            mm.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
-            mm.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);            
+            BaseInfoModel model = new BaseInfoModel();
+            model.FItemID = CommonFun.ConvertToBigInt(HttpContext.Current.Request["FItemID"]);
+            model.FName = CommonFun.ConvertToString(HttpContext.Current.Request["FName"]);            
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetTimeType(mm,  appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetTimeType(model,  appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -889,15 +889,15 @@ namespace WelleNex.API.Controllers
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
 
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
             
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetTimeInfo(hss, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetTimeInfo(hashTable, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         /// <summary>
@@ -927,15 +927,15 @@ namespace WelleNex.API.Controllers
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
 
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
             
             int result = 0;
             string message = "保存失败";
-            Hashtable hs = MiniMngCommon.SetCashierAuthority(hss, appId, ref result, ref message);
+            Hashtable hs = MiniMngCommon.SetCashierAuthority(hashTable, appId, ref result, ref message);
             return new Result_Model(result, message, hs);
         }
         
@@ -950,12 +950,12 @@ namespace WelleNex.API.Controllers
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
             long timeId = CommonFun.ConvertToInt(HttpContext.Current.Request["time_id"]);
             long memberid = CommonFun.ConvertToInt(HttpContext.Current.Request["member_id"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
            
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptTimeInventory(appId, timeId, memberid,  indexPage, sizePage, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptTimeInventory(appId, timeId, memberid,  pageIndex, pageSize, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         /// <summary>
         /// 获取续费列表
@@ -965,8 +965,8 @@ namespace WelleNex.API.Controllers
         public Result_Model GetRenewals()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            ArrayList lstMsg = MiniMngCommon.GetRenewals(appId);
-            return new Result_Model(1, "获取成功", lstMsg);
+            ArrayList list = MiniMngCommon.GetRenewals(appId);
+            return new Result_Model(1, "获取成功", list);
         }
 
         /// <summary>
@@ -979,17 +979,17 @@ namespace WelleNex.API.Controllers
             string errText = "";
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
 
-            string openid = CommonFun.ConvertToString(hss["openid"]);
-            decimal totalFee = CommonFun.ConvertToDecimal(hss["total_fee"]);
+            string openid = CommonFun.ConvertToString(hashTable["openid"]);
+            decimal totalFee = CommonFun.ConvertToDecimal(hashTable["total_fee"]);
             
-            int years = CommonFun.ConvertToInt(hss["years"]);
+            int years = CommonFun.ConvertToInt(hashTable["years"]);
             if(years == 0) years = 1;
-            ArrayList arrRenewals = hss["detaileds"] as System.Collections.ArrayList;
+            ArrayList arrRenewals = hashTable["detaileds"] as System.Collections.ArrayList;
 
             //获取中心APPID
             int CenterKeyId = SystemInfo.GetSystemAppID(appId, SystemAppID.GroupID);
@@ -1002,8 +1002,8 @@ namespace WelleNex.API.Controllers
 
 
             Dictionary<string, Object> dict = new Dictionary<string, Object>();
-            bool bl = SxfPayCommon.GetCreateOrderPay(CenterKeyId, openid, totalFee, orderCode, ref errText, ref dict, true);
-            if (!bl) return new Result_Model(2, !string.IsNullOrEmpty(errText) ? errText : "获取失败");
+            bool flag = SxfPayCommon.GetCreateOrderPay(CenterKeyId, openid, totalFee, orderCode, ref errText, ref dict, true);
+            if (!flag) return new Result_Model(2, !string.IsNullOrEmpty(errText) ? errText : "获取失败");
 
             //操作成功：支付次数查询并保存返回History
             MiniMngCommon.SetRepeatQueryPay(arrRenewals, orderCode, CenterKeyId, years, type, appId);
@@ -1018,11 +1018,11 @@ namespace WelleNex.API.Controllers
         public Result_Model GetShopList()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            string ftName = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
-            ArrayList lstMsg = MiniMngCommon.GetShopList(appId, ftName, indexPage, sizePage);
-            return new Result_Model(1, "获取成功", lstMsg);
+            string name = CommonFun.ConvertToString(HttpContext.Current.Request["name"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            ArrayList list = MiniMngCommon.GetShopList(appId, name, pageIndex, pageSize);
+            return new Result_Model(1, "获取成功", list);
         }
         /// <summary>
         /// 待收款统计表
@@ -1036,8 +1036,8 @@ namespace WelleNex.API.Controllers
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
-            ArrayList lstMsg = MiniMngCommon.RptPayAnalysis(appId, shopId, sdate, edate);
-            return new Result_Model(1, "获取成功", lstMsg);
+            ArrayList list = MiniMngCommon.RptPayAnalysis(appId, shopId, sdate, edate);
+            return new Result_Model(1, "获取成功", list);
         }
         /// <summary>
         /// 获取短信
@@ -1061,14 +1061,14 @@ namespace WelleNex.API.Controllers
             string errText = "";
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
 
-            System.IO.Stream str = HttpContext.Current.Request.InputStream;
-            System.IO.StreamReader strread = new System.IO.StreamReader(str);
-            string strHTML = strread.ReadToEnd();
-            Hashtable hss = (Hashtable)PluSoft.Utils.JSON.Decode(strHTML);
+            System.IO.Stream stream = HttpContext.Current.Request.InputStream;
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(stream);
+            string reqBody = streamReader.ReadToEnd();
+            Hashtable hashTable = (Hashtable)PluSoft.Utils.JSON.Decode(reqBody);
 
-            string openid = CommonFun.ConvertToString(hss["openid"]);
-            decimal totalFee = CommonFun.ConvertToDecimal(hss["total_fee"]);
-            int totalQty = CommonFun.ConvertToInt(hss["total_qty"]);
+            string openid = CommonFun.ConvertToString(hashTable["openid"]);
+            decimal totalFee = CommonFun.ConvertToDecimal(hashTable["total_fee"]);
+            int totalQty = CommonFun.ConvertToInt(hashTable["total_qty"]);
                      
 
             //获取中心APPID
@@ -1083,8 +1083,8 @@ namespace WelleNex.API.Controllers
 
 
             Dictionary<string, Object> dict = new Dictionary<string, Object>();
-            bool bl = SxfPayCommon.GetCreateOrderPay(CenterKeyId, openid, totalFee, orderCode, ref errText, ref dict, true);
-            if (!bl) return new Result_Model(2, !string.IsNullOrEmpty(errText) ? errText : "获取失败");
+            bool flag = SxfPayCommon.GetCreateOrderPay(CenterKeyId, openid, totalFee, orderCode, ref errText, ref dict, true);
+            if (!flag) return new Result_Model(2, !string.IsNullOrEmpty(errText) ? errText : "获取失败");
 
             //操作成功：短信充值查询并保存返回History
             MiniMngCommon.SetRepeatQueryPay(null, orderCode, CenterKeyId, totalQty, type, appId);
@@ -1114,15 +1114,15 @@ namespace WelleNex.API.Controllers
         public Result_Model RptDawEmpDetail()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             int type = CommonFun.ConvertToInt(HttpContext.Current.Request["type"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptDawEmpDetail(appId, shopId, type, indexPage, sizePage, sdate,  edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptDawEmpDetail(appId, shopId, type, pageIndex, pageSize, sdate,  edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
 
         /// <summary>
@@ -1133,15 +1133,15 @@ namespace WelleNex.API.Controllers
         public Result_Model RptCashDetail()
         {
             string appId = CommonFun.ConvertToString(HttpContext.Current.Request.Headers["shop_appid"]);
-            int indexPage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
-            int sizePage = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
+            int pageIndex = CommonFun.ConvertToInt(HttpContext.Current.Request["page_index"]) - 1;
+            int pageSize = CommonFun.ConvertToInt(HttpContext.Current.Request["page_size"]);
             int shopId = CommonFun.ConvertToInt(HttpContext.Current.Request["shop_id"]);
             string sdate = CommonFun.ConvertToString(HttpContext.Current.Request["star_date"]);
             string edate = CommonFun.ConvertToString(HttpContext.Current.Request["end_date"]);
             string billNo = CommonFun.ConvertToString(HttpContext.Current.Request["bill_no"]);
             int totalRecord;
-            ArrayList lstMsg = MiniMngCommon.RptCashDetail(appId, shopId, billNo, indexPage, sizePage, sdate, edate, out totalRecord);
-            return new Result_Model(1, "获取成功", lstMsg, lstMsg != null ? 1 : 0, totalRecord);
+            ArrayList list = MiniMngCommon.RptCashDetail(appId, shopId, billNo, pageIndex, pageSize, sdate, edate, out totalRecord);
+            return new Result_Model(1, "获取成功", list, list != null ? 1 : 0, totalRecord);
         }
         #endregion
 

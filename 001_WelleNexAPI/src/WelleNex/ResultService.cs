@@ -79,10 +79,10 @@ namespace WelleNex
                     FResultValue = base64Result
                 };
 
-                JsonResult resultt = new JsonResult();
-                resultt.Data = queryResult;
-                resultt.JsonRequestBehavior = JsonRequestBehavior.AllowGet;
-                return resultt;
+                JsonResult jsonResult = new JsonResult();
+                jsonResult.Data = queryResult;
+                jsonResult.JsonRequestBehavior = JsonRequestBehavior.AllowGet;
+                return jsonResult;
             }
             catch (System.Exception ex)
             {
