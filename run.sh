@@ -10,7 +10,7 @@ ROOT=$(pwd)
 RUN=$ROOT/run
 PORT=${PORT:-8080}
 MONO_PORT=${MONO_PORT:-9000}
-WEBROOT=$ROOT/001_WelleNexAPI
+WEBROOT=$ROOT/WelleNex.API
 export MONO_IOMAP=all
 
 install() {
