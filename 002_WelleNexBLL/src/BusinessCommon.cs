@@ -49,9 +49,9 @@ namespace WelleNex.BLL
             ArrayList Tree = DBHelper.DataTable2ArrayList(FParent);
 
             ArrayList dataTableList = new ArrayList();
-            foreach (Hashtable FParentRoow in Tree)
+            foreach (Hashtable FParentRow in Tree)
             {
-                sqlfilter = string.Format("FParentID = {0}", CommonFun.ConvertToBigInt(FParentRoow["FItemID"]));
+                sqlfilter = string.Format("FParentID = {0}", CommonFun.ConvertToBigInt(FParentRow["FItemID"]));
                 DataRow[] dr = dataTable.Select(sqlfilter);
                 ArrayList Child = new ArrayList();
                 if (dr.Length > 0)
@@ -59,8 +59,8 @@ namespace WelleNex.BLL
                     DataTable dtChild = dr.CopyToDataTable();
                     Child = DBHelper.DataTable2ArrayList(dtChild);
                 }
-                FParentRoow["children"] = Child;
-                dataTableList.Add(FParentRoow);
+                FParentRow["children"] = Child;
+                dataTableList.Add(FParentRow);
             }
             return dataTableList;
         }
@@ -288,7 +288,7 @@ namespace WelleNex.BLL
             htMaster["FDate"] = DateTime.Now.ToString("yyyy-MM-dd");
             htMaster["FRemark"] = remark;
 
-            ArrayList gooods_list = new ArrayList();
+            ArrayList goods_list = new ArrayList();
             {
                 foreach (Hashtable htDetailn in detailed)
                 {
@@ -304,10 +304,10 @@ namespace WelleNex.BLL
                     oneDetail["mFPrice"] = CommonFun.ConvertToDecimal(htDetailn["FPrice"]);
                     oneDetail["mFAmount"] = mFQty * mFPrice;
                     oneDetail["mFRemark"] = "";
-                    gooods_list.Add(oneDetail);
+                    goods_list.Add(oneDetail);
                 }
             }
-            htMaster["goods_list"]= gooods_list;
+            htMaster["goods_list"]= goods_list;
 
             try
             {
@@ -351,8 +351,7 @@ namespace WelleNex.BLL
                             where a.mFInterID = @mBillID";
             SqlParameterList Sqlpar = new SqlParameterList();
             Sqlpar.Add("@mBillID", SqlDbType.Int,sBillID);
-            ArrayList alsit = DBHelper.Select(sql, Sqlpar.Get_List(), connstr);
-            return alsit;
+            return DBHelper.Select(sql, Sqlpar.Get_List(), connstr);
         }
         /// <summary>
         /// 获取订单列表
@@ -390,12 +389,12 @@ namespace WelleNex.BLL
             ArrayList lst = DBHelper.Select(strsql, Sqlpar.Get_List(), strconn);
             if (lst != null && lst.Count > 0)
             {
-                ArrayList alsitAll = new ArrayList();
+                ArrayList listAll = new ArrayList();
                 foreach (Hashtable htitem in lst)
                 {
-                    ArrayList alsit = GetOrderDetail(CommonFun.ConvertToBigInt(htitem["KInterID"]), strconn);
-                    htitem["detail"] = alsit;
-                    alsitAll.Add(htitem);
+                    ArrayList list = GetOrderDetail(CommonFun.ConvertToBigInt(htitem["KInterID"]), strconn);
+                    htitem["detail"] = list;
+                    listAll.Add(htitem);
 
                 }
                 Hashtable row = lst[0] as Hashtable;

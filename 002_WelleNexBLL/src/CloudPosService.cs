@@ -203,13 +203,13 @@ namespace WelleNex.BLL
             if (dt.Rows.Count > 0)
                 mResult = true;
             ArrayList rows = DBHelper.DataTable2ArrayList(dt);
-            string jsOnString = PluSoft.Utils.JSON.Encode(rows);
-            jsOnString = Common.PosEncrypt(jsOnString);
+            string jsonString = PluSoft.Utils.JSON.Encode(rows);
+            jsonString = Common.PosEncrypt(jsonString);
 
-            byte[] tmpByte = System.Text.Encoding.UTF8.GetBytes(jsOnString);
-            jsOnString = System.Convert.ToBase64String(tmpByte);
+            byte[] tmpByte = System.Text.Encoding.UTF8.GetBytes(jsonString);
+            jsonString = System.Convert.ToBase64String(tmpByte);
 
-            return jsOnString;
+            return jsonString;
         }
 
         public long GetPosClassBill(int mCorpID, long mStockID, long mUserID, long mClassID, ref WelleNex.Model.PosClassModel mResult)
@@ -927,12 +927,12 @@ namespace WelleNex.BLL
                 objPOS.Url = System.Configuration.ConfigurationManager.AppSettings["MemberHostUrl"];
                 objPOS.Timeout = 10000;
                 byte[] zip = null;
-                int nn = 0;
-                while (zip == null && nn < 5)
+                int tries = 0;
+                while (zip == null && tries < 5)
                 {
                     zip = objPOS.GetMemberDpOrderState(zipBuffer, mSystemSign);
-                    nn++;
-                    System.Threading.Thread.Sleep(1000 * nn);
+                    tries++;
+                    System.Threading.Thread.Sleep(1000 * tries);
                 }
                 return zip;
             }
@@ -1020,7 +1020,7 @@ namespace WelleNex.BLL
                 prams.Add("@FCorpID", SqlDbType.Int, CommonFun.ConvertToInt(tmpRow["FCorpID"]));
                 prams.Add("@FNumber", SqlDbType.VarChar, CommonFun.ConvertToString(tmpRow["FNumber"]));
                 prams.Add("@FName", SqlDbType.VarChar, CommonFun.ConvertToString(tmpRow["FName"]));
-                prams.Add("@FFreshType", SqlDbType.Int, CommonFun.ConvertToInt((object)tmpRow["FFreshType"]));
+                prams.Add("@FFreshType", SqlDbType.Int, CommonFun.ConvertToInt(tmpRow["FFreshType"]));
                 prams.Add("@FRemark", SqlDbType.VarChar, "");
 
                 string connstr = SystemInfo.GetClusterConn(CommonFun.ConvertToInt(tmpRow["FCorpID"]));

@@ -117,7 +117,7 @@ namespace WelleNex.BLL
             //设置system_appid
             status = 1;
             message = "登录成功";
-            info.FCorpID = (int)CorpID;
+            info.FCorpID = CorpID;
             info.FUserID = userId == null ? 0 : userId.Value;
             info.FStockID = FStockID;
             info.FOwnerID = 0;
@@ -183,10 +183,10 @@ namespace WelleNex.BLL
             try
             {
                 //根据appid获取appsecret,这里使用之前微信接口配置的APPID和secret
-                string get_url = GetAppSecret(appid);
+                string secret = GetAppSecret(appid);
                 // GetAppSecret returns an empty string when the appid has no t_MiniSetting row.
-                if (string.IsNullOrEmpty(get_url)) { message = "secret不能为空"; return false; }
-                JObject o = WxService.GetOpenIdByCode(code, appid, get_url);
+                if (string.IsNullOrEmpty(secret)) { message = "secret不能为空"; return false; }
+                JObject o = WxService.GetOpenIdByCode(code, appid, secret);
                 unionid = CommonFun.GetJObjectValue(o, "unionid");
                 openId = CommonFun.GetJObjectValue(o, "openid");
                 // unionid may still be empty here; only openId is required.

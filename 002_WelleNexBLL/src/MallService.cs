@@ -164,8 +164,6 @@ namespace WelleNex.BLL
                         if (m_phone_number != null)
                         {
 
-                            string eptStr = "";
-
                             string m_sql = "Select * from t_UserWeixin where FUnionID = @FUnionID and FCorpID = @FCorpID";
 
                             DateTime now = DateTime.Now;
@@ -173,7 +171,7 @@ namespace WelleNex.BLL
 
                             m_sql = "Select * from t_MemberClass  where FCorpID = @mCorpId and FDeleted = 1  order by FDefault desc";
                             ArrayList m_Member_Class_List = DBHelper.Select(m_sql, new List<SqlParameter>() { new SqlParameter("@mCorpId", m_CorpID) }.ToArray(), DBHelper.ConnMaster);
-                            long timeStamp = (long)(DateTime.Now.Ticks / 10000 / 10000);
+                            long timeStamp = DateTime.Now.Ticks / 10000 / 10000;
                             long m_Member_Class_ID = 0;
                             long m_member_ID = 0;
 
@@ -930,11 +928,11 @@ s.FItemID,s.FCorpID, s.FCouponID, s.FNumber, s.FSendUserID,s.FMemberID,s.FSendTi
             string m_SQL = "select FAppSecret from t_MiniSetting where FAppID=@FAppID";
             SqlParameterList lsPara = new SqlParameterList();
             lsPara.Add("@FAppID", SqlDbType.VarChar, appid);
-            DataTable dra = DBHelper.GetDataTable(m_SQL, lsPara.Get_List(), DBHelper.ConnMaster);
+            DataTable dt = DBHelper.GetDataTable(m_SQL, lsPara.Get_List(), DBHelper.ConnMaster);
 
-            if (dra.Rows.Count > 0)
+            if (dt.Rows.Count > 0)
             {
-                DataRow dr = dra.Rows[0];
+                DataRow dr = dt.Rows[0];
                 return CommonFun.ConvertToString(dr["FAppSecret"]);
             }
             else

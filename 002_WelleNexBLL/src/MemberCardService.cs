@@ -31,11 +31,11 @@ namespace WelleNex.BLL
             string unionid = "";
             int CorpId = 0;
 
-            ArrayList gourpId = DBHelper.Select("select FItemID as CorpId,FStockID,FParentID,FName as StoreName,FAdvUrl       from  t_Corpration where FBusinessKey=@scene", new List<SqlParameter> { new SqlParameter("@scene", scene) }.ToArray(), DBHelper.ConnMaster);
+            ArrayList corps = DBHelper.Select("select FItemID as CorpId,FStockID,FParentID,FName as StoreName,FAdvUrl       from  t_Corpration where FBusinessKey=@scene", new List<SqlParameter> { new SqlParameter("@scene", scene) }.ToArray(), DBHelper.ConnMaster);
 
-            if (gourpId.Count > 0)
+            if (corps.Count > 0)
             {
-                CorpId = CommonFun.ConvertToInt((gourpId[0] as Hashtable)["CorpId"]);
+                CorpId = CommonFun.ConvertToInt((corps[0] as Hashtable)["CorpId"]);
             }
             else
             {
@@ -106,7 +106,7 @@ namespace WelleNex.BLL
 
             status = 1;
             message = "登录成功";
-            info.FCorpID = (int)CorpID;
+            info.FCorpID = CorpID;
             info.FUserID = UserId == null ? 0 : (int)UserId;
             info.FOwnerID = 0;
             // Throws if FItemID is null or is not boxed as a long.
@@ -153,7 +153,7 @@ namespace WelleNex.BLL
             long memberId = CommonFun.ConvertToBigInt(dt2.Rows[0]["MemberId"]);
             info.FMemberID = memberId;
             // 设置SystemAppID
-            String newSystemAppID = WxSystemInfo.SetSystemAppID(0, (int)CorpID, (long)StockID, (long)WeixinId, memberId, "");
+            String newSystemAppID = WxSystemInfo.SetSystemAppID(0, CorpID, (long)StockID, (long)WeixinId, memberId, "");
 
             // When both tables 0 and 1 have rows, the app id is rebuilt from the login row's
             // setting, corp, stock and member ids, replacing the one set just above.
@@ -228,7 +228,7 @@ namespace WelleNex.BLL
                 Parameters2.Add("@FNiName", SqlDbType.VarChar, "李");
                 // When CorpId is not positive, the new row gets corp 52.
                 Parameters2.Add("@CorpId", SqlDbType.Int, CorpId> 0 ? CorpId : 52);
-                string o = DBHelper.ExeSQL(sql, Parameters2.Get_List(), connstr);
+                DBHelper.ExeSQL(sql, Parameters2.Get_List(), connstr);
                 return true;
             }
             catch (Exception e)
@@ -473,7 +473,7 @@ namespace WelleNex.BLL
             string email,
             string address)
         {
-            bool boo = false;
+            bool flag = false;
             try
             {
                 string strDb = DBHelper.ConnMaster;
@@ -492,14 +492,14 @@ namespace WelleNex.BLL
                                     new SqlParameter("@mBirthday",birthday),
                                     new SqlParameter("@mEMail",email),
                                     new SqlParameter("@mAddress",address) }.ToArray(), strDb);
-                return boo = true;
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                boo = false;
+                flag = false;
             }
-            return boo;
+            return flag;
         }
 
         #endregion
@@ -779,7 +779,7 @@ namespace WelleNex.BLL
                       dbo.t_Stock AS d ON a.FStockID = d.FItemID
                     WHERE (a.FEntryID = {0})";
             // The id is formatted into the SQL as a long literal.
-            strSql = string.Format(strSql, (long)mEntryID);
+            strSql = string.Format(strSql, mEntryID);
             return JsonConvert.DeserializeObject<List<MemberTimeStockResponse>>(JsonConvert.SerializeObject(DBHelper.Select(strSql, strCon)));
         }
         #endregion
@@ -967,9 +967,7 @@ namespace WelleNex.BLL
             paralist.Add(new SqlParameter("@FPiece", _model.FQty));
             paralist.Add(new SqlParameter("@FOrderCorpID", CorpID));
             paralist.Add(new SqlParameter("@FStockID", FStockID));
-            decimal retF = Convert.ToDecimal(_model.FCouponMoney);
-
-            paralist.Add(new SqlParameter("@FCouponAmt", retF));
+            paralist.Add(new SqlParameter("@FCouponAmt", _model.FCouponMoney));
             paralist.Add(new SqlParameter("@FPrvID", _model.FPrvID));
             paralist.Add(new SqlParameter("@FCityID", _model.FCityID));
             paralist.Add(new SqlParameter("@FAreaID", _model.FAreaID));

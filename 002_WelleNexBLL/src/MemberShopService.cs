@@ -30,10 +30,9 @@ namespace WelleNex.BLL
                 parameterList.Add("@FCorpID", System.Data.SqlDbType.Int, lCorpID);
                 // The rows come back as hashtables; serialising and deserialising them maps
                 // columns onto MemberDataResponse by name.
-                var sreaderadapter = DBHelper.Select(strSql, parameterList.Get_List(), cnString);
-                var jsonstr = JsonConvert.SerializeObject(sreaderadapter);
-                var modelinter2 = JsonConvert.DeserializeObject<List<MemberDataResponse>>(jsonstr);
-                return modelinter2;
+                var rows = DBHelper.Select(strSql, parameterList.Get_List(), cnString);
+                var jsonstr = JsonConvert.SerializeObject(rows);
+                return JsonConvert.DeserializeObject<List<MemberDataResponse>>(jsonstr);
             }
             catch(Exception ex)
             {

@@ -2400,8 +2400,8 @@ namespace WelleNex.BLL
                 while (bFlag)
                 {
                     Hashtable rowOrder = new Hashtable();
-                    bool bQuey = SxfPayCommon.Query(order_no, business_id, ref rowOrder);
-                    if (bQuey)
+                    bool bQuery = SxfPayCommon.Query(order_no, business_id, ref rowOrder);
+                    if (bQuery)
                     {
                         string payID = CommonFun.ConvertToString(rowOrder["transactionId"]);
                         bFlag = false;

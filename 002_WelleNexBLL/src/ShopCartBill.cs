@@ -163,13 +163,13 @@ namespace WelleNex.BLL
             List<SqlParameter> cmdParms = new List<SqlParameter>();
             strSql.Append("select * from t_MemberWeixin where FWeixinID = @FWeixinID");
             cmdParms.Add(new SqlParameter("@FWeixinID", FWeixinID));
-            DataTable _tt = DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
-            if (_tt.Rows.Count > 0)
+            DataTable dtUser = DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
+            if (dtUser.Rows.Count > 0)
             {
-                if (!string.IsNullOrWhiteSpace(_tt.Rows[0]["FRealName"].ToString())
-                    && !string.IsNullOrWhiteSpace(_tt.Rows[0]["FIDNumber"].ToString())
-                    && !string.IsNullOrWhiteSpace(_tt.Rows[0]["FIDPic1"].ToString())
-                    && !string.IsNullOrWhiteSpace(_tt.Rows[0]["FIDPic2"].ToString()))
+                if (!string.IsNullOrWhiteSpace(dtUser.Rows[0]["FRealName"].ToString())
+                    && !string.IsNullOrWhiteSpace(dtUser.Rows[0]["FIDNumber"].ToString())
+                    && !string.IsNullOrWhiteSpace(dtUser.Rows[0]["FIDPic1"].ToString())
+                    && !string.IsNullOrWhiteSpace(dtUser.Rows[0]["FIDPic2"].ToString()))
                 {
                     return true;
                 }
@@ -202,8 +202,7 @@ namespace WelleNex.BLL
             List<SqlParameter> cmdParms = new List<SqlParameter>();
             strSql.Append("SELECT FItemID,FBaseQty,FFreight,FOthQty,FOthMoney,FMin,FMax,isnull(FCalculateType,0)as FCalculateType FROM t_Logistical where FCorpID = @FCorpID and FDeleted > 0");
             cmdParms.Add(new SqlParameter("@FCorpID", CorpID));
-            DataTable _tt = DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
-            return _tt;
+            return DBHelper.GetDataTable(strSql.ToString(), cmdParms.ToArray(), DBHelper.ConnMaster);
         }
         #endregion
 
@@ -295,8 +294,7 @@ namespace WelleNex.BLL
             cmdParms.Add(new SqlParameter("@FOrderCorpID", CorpID));
             cmdParms.Add(new SqlParameter("@FStockID", StockID));
 
-            decimal FCoutPonAmt = Convert.ToDecimal(_model.FCouponMoney);
-            cmdParms.Add(new SqlParameter("@FCouponAmt", FCoutPonAmt));
+            cmdParms.Add(new SqlParameter("@FCouponAmt", _model.FCouponMoney));
 
             cmdParms.Add(new SqlParameter("@FPrvID", _model.FPrvID));
             cmdParms.Add(new SqlParameter("@FCityID", _model.FCityID));

@@ -104,7 +104,7 @@ namespace WelleNex.BLL
             {
                 mSystemAppID = mSystemAppID.Replace(' ', '+');
                 string sPayload = Security.Decrypt(mSystemAppID);
-                FHostIP = CommonFun.ConvertToString(sPayload.Split(',')[4]);
+                FHostIP = CommonFun.ConvertToString(sPayload.Split(',')[(int)SystemAppID.HostID]);
             }
             catch
             {
@@ -131,7 +131,7 @@ namespace WelleNex.BLL
             {
                 mSystemAppID = mSystemAppID.Replace(' ', '+');
                 string sPayload = Security.Decrypt(mSystemAppID);
-                FHostIP = CommonFun.ConvertToString(sPayload.Split(',')[4]);
+                FHostIP = CommonFun.ConvertToString(sPayload.Split(',')[(int)SystemAppID.HostID]);
                 if (string.IsNullOrEmpty(FHostIP))
                 {
                     int CorpID = getSystemAppID(mSystemAppID, SystemAppID.CorpID);
@@ -271,8 +271,7 @@ namespace WelleNex.BLL
                     systemApp.FDbSplit + ","+ 
                     systemApp.FDtSplit + ","+ systemApp.FStockID+","+
                     systemApp.FWeixinID;
-                var strSQLItemsJson = Security.Encrypt(jsonSplitstr);
-                return strSQLItemsJson;
+                return Security.Encrypt(jsonSplitstr);
             }
             catch
             {

@@ -18,7 +18,7 @@ namespace WelleNex.BLL
                 Stream stream = null;
                 stream = new GZipStream(ms, CompressionMode.Decompress);
                 byte[] bytes = null;
-                bytes = EtractBytesFormStream(stream, data.Length);
+                bytes = ExtractBytesFromStream(stream, data.Length);
                 return bytes;
             }
             catch
@@ -28,21 +28,21 @@ namespace WelleNex.BLL
         }
 
         //二进制流中的内容取出放到二进制数组中
-        public static Byte[] EtractBytesFormStream(Stream zipStream, int dataBlock)
+        public static Byte[] ExtractBytesFromStream(Stream zipStream, int dataBlock)
         {
             try
             {
                 Byte[] buffers = null;
-                Int32 postion = 0;
+                Int32 position = 0;
                 while (true)
                 {
-                    Array.Resize(ref buffers, postion + dataBlock + 1);
-                    Int32 reads = zipStream.Read(buffers, postion, dataBlock);
+                    Array.Resize(ref buffers, position + dataBlock + 1);
+                    Int32 reads = zipStream.Read(buffers, position, dataBlock);
                     if (reads == 0)
                         break;
-                    postion += reads;
+                    position += reads;
                 }
-                Array.Resize(ref buffers, postion);
+                Array.Resize(ref buffers, position);
                 return buffers;
             }
             catch
@@ -53,9 +53,9 @@ namespace WelleNex.BLL
         //把压缩后的二进制还原成DataTable
         public static DataTable ConvertZipBufferToDataTable(Byte[] zipBuffer)
         {
-            Byte[] zzz = Decompress(zipBuffer);
+            Byte[] buffer = Decompress(zipBuffer);
             BinaryFormatter binFormatter = new BinaryFormatter();
-            DataSetSurrogate dss = binFormatter.Deserialize(new MemoryStream(zzz)) as DataSetSurrogate;
+            DataSetSurrogate dss = binFormatter.Deserialize(new MemoryStream(buffer)) as DataSetSurrogate;
             DataSet tempDataSet = dss.ConvertToDataSet();
             DataTable tempDataTable = tempDataSet.Tables[0];
             return tempDataTable;
@@ -63,9 +63,9 @@ namespace WelleNex.BLL
         //把压缩后的二进制还原成DataSet
         public static DataSet ConvertZipBufferToDataSet(Byte[] zipBuffer)
         {
-            Byte[] zzz = Decompress(zipBuffer);
+            Byte[] buffer = Decompress(zipBuffer);
             BinaryFormatter binFormatter = new BinaryFormatter();
-            DataSetSurrogate dss = binFormatter.Deserialize(new MemoryStream(zzz)) as DataSetSurrogate;
+            DataSetSurrogate dss = binFormatter.Deserialize(new MemoryStream(buffer)) as DataSetSurrogate;
             DataSet tempDataSet = dss.ConvertToDataSet();
             return tempDataSet;
         }
@@ -78,8 +78,7 @@ namespace WelleNex.BLL
             MemoryStream ms = new MemoryStream();
             binFormatter.Serialize(ms, dss);
             Byte[] bytes = ms.ToArray();
-            Byte[] zzz = Compress(bytes);
-            return zzz;
+            return Compress(bytes);
         }
         //压缩
         public static byte[] Compress(byte[] data)
@@ -91,7 +90,7 @@ namespace WelleNex.BLL
             stream.Close();
             ms.Position = 0;
             byte[] bytes = new byte[ms.Length];
-            ms.Read(bytes, 0, int.Parse(ms.Length.ToString()));
+            ms.Read(bytes, 0, (int)ms.Length);
             return bytes;
         }
     }

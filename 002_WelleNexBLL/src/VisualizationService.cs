@@ -25,8 +25,8 @@ namespace WelleNex.BLL
                 string sql = "exec pr_Vis_GetDataByRequire @mPageSize,@mPageIndex,@mCorpID";
                 SqlParameterList sp = new SqlParameterList();
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
-                sp.Add("@mPageSize", System.Data.SqlDbType.Int, (int)4, (int)ipageSize);
-                sp.Add("@mPageIndex", System.Data.SqlDbType.Int, (int)4, (int)ipageIndex);
+                sp.Add("@mPageSize", System.Data.SqlDbType.Int, 4, ipageSize);
+                sp.Add("@mPageIndex", System.Data.SqlDbType.Int, 4, ipageIndex);
                 var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);
@@ -57,8 +57,8 @@ namespace WelleNex.BLL
                 string sql = "exec pr_Vis_GetDataByStock @mPageSize,@mPageIndex,@mCorpID";
                 SqlParameterList sp = new SqlParameterList();
                 sp.Add("@mCorpID", System.Data.SqlDbType.Int, mCorpID);
-                sp.Add("@mPageSize", System.Data.SqlDbType.Int, (int)4, (int)ipageSize);
-                sp.Add("@mPageIndex", System.Data.SqlDbType.Int, (int)4, (int)ipageIndex);
+                sp.Add("@mPageSize", System.Data.SqlDbType.Int, 4, ipageSize);
+                sp.Add("@mPageIndex", System.Data.SqlDbType.Int, 4, ipageIndex);
                 var alParas = sp.Get_List();
 
                 ArrayList alsql = DBHelper.Select(sql, alParas, connMaster);

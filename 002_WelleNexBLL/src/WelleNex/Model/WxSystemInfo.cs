@@ -142,9 +142,8 @@ namespace WelleNex.Model
         {
             try
             {
-                string dSystemAppJson = ConvertToInt(HostId) + "," + mCorpId + "," + mStockID + "," + mWeixinID + "," + mMemberID + "," + sHostIP;
-                string text = Encrypt(dSystemAppJson);
-                return text;
+                string dSystemAppJson = HostId + "," + mCorpId + "," + mStockID + "," + mWeixinID + "," + mMemberID + "," + sHostIP;
+                return Encrypt(dSystemAppJson);
             }
             catch
             {
